@@ -675,7 +675,7 @@ namespace Carousel
 
                         xTranslate.BeginAnimation(TranslateTransform.XProperty, animX);
                         xTranslate.BeginAnimation(TranslateTransform.YProperty, animY);
-                        starEllipse.BeginAnimation(OpacityProperty, animOpacity);
+                        starEllipse.BeginAnimation(UIElement.OpacityProperty, animOpacity);
                     }
                 }
 

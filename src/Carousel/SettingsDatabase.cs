@@ -153,6 +153,12 @@ namespace Carousel
 
                 var confirmLogTable = StringTable.LookupString987();
                 ExecuteNonQuery(connection, confirmLogTable);
+
+                var createWheelPrizesTable = StringTable.LookupString841();
+                ExecuteNonQuery(connection, createWheelPrizesTable);
+
+                var createWheelHistoryTable = StringTable.LookupString842();
+                ExecuteNonQuery(connection, createWheelHistoryTable);
             }
         }
 

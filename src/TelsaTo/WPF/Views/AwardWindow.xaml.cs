@@ -946,6 +946,7 @@ namespace TelsaTo.WPF.Views
             // tick instead.
             if (crackersType == StringTable.StringAt67())
             {
+                ClearParticles();
                 timer.Start();
             }
             else if (crackersType == StringTable.StringAt23())

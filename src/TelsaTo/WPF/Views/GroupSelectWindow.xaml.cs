@@ -1,3 +1,4 @@
+using App.Text;
 using Carousel;
 using System;
 using System.Collections.Generic;
@@ -12,9 +13,9 @@ namespace TelsaTo.WPF.Views
     {
         private readonly List<CheckBox> _groupCheckBoxes = new List<CheckBox>();
         /// <summary>
-        /// "全局" means every group. Any other value is a comma-joined list of group names.
+        /// StringAt212 means every group. Any other value is a comma-joined list of group names.
         /// </summary>
-        public string DrawScope { get; private set; } = "全局";
+        public string DrawScope { get; private set; } = StringTable.StringAt212();
 
         public GroupSelectWindow( string? existingScope)
         {
@@ -33,14 +34,14 @@ namespace TelsaTo.WPF.Views
             var db = SettingsDatabase.Instance;
             try
             {
-                // Each Effect2_Param value becomes a check box caption. Scope names are matched
+                // Each candidate group becomes a check box caption. Scope names are matched
                 // against it by exact text.
-                var dt = db.QueryDataTable("SELECT Effect2_Param FROM Lottery_Red_Mode", null);
+                var dt = db.QueryDataTable("SELECT DISTINCT GroupName FROM Candidates", null);
                 foreach (System.Data.DataRow row in dt.Rows)
                 {
                     // A database null comes back as DBNull, whose text is empty, so that row is
                     // skipped rather than named.
-                    var poolName = row["Effect2_Param"]?.ToString()?.Trim() ?? "未命名分组";
+                    var poolName = row[StringTable.StringAt131()]?.ToString()?.Trim() ?? "未命名分组";
                     if (!string.IsNullOrEmpty(poolName))
                     {
                         var cb = new CheckBox
@@ -81,13 +82,13 @@ namespace TelsaTo.WPF.Views
         private void LoadCurrentScope(string? currentScope)
         {
             // 解析当前已选中的分组
-            var selectedScopes = (currentScope ?? "全局").Split(',', StringSplitOptions.RemoveEmptyEntries)
+            var selectedScopes = (currentScope ?? StringTable.StringAt212()).Split(',', StringSplitOptions.RemoveEmptyEntries)
                 .Select(s => s.Trim()).Where(s => s.Length > 0).ToList();
 
             // 如果当前作用范围是"全局"，勾选全局
-            if (currentScope == "全局" || selectedScopes.Count == 0)
+            if (currentScope == StringTable.StringAt212() || selectedScopes.Count == 0)
             {
-                // Null, "全局", and text made only of commas or spaces all mean global.
+                // Null, StringAt212, and text made only of commas or spaces all mean global.
                 AllGroupsBox.IsChecked = true;
                 foreach (var cb in _groupCheckBoxes)
                 {
@@ -138,7 +139,7 @@ namespace TelsaTo.WPF.Views
         {
             if (AllGroupsBox.IsChecked == true)
             {
-                DrawScope = "全局";
+                DrawScope = StringTable.StringAt212();
             }
             else
             {
@@ -151,7 +152,7 @@ namespace TelsaTo.WPF.Views
                 // If neither global nor any group is ticked, the scope falls back to global.
                 DrawScope = selected.Count > 0
                     ? string.Join(",", selected)
-                    : "全局";
+                    : StringTable.StringAt212();
             }
             DialogResult = true;
             Close();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using StringTable = App.Text.StringTable;
 
 namespace TelsaTo.WPF.Views
 {
@@ -12,6 +13,11 @@ namespace TelsaTo.WPF.Views
         {
             Icon = AppIcon.Source;
             InitializeComponent();
+            // 帮助正文：每行一个 TextBlock
+            foreach (var line in StringTable.GetString1300().Split('\n'))
+            {
+                TextPanel.Children.Add(new TextBlock { Text = line, FontSize = 14, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 2, 0, 2) });
+            }
         }
 
         /// <summary>

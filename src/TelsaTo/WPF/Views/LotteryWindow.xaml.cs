@@ -318,6 +318,7 @@ namespace TelsaTo.WPF.Views
         {
             if (_currentDraw == null) return;
             PrizeNameBlock.Text = _currentDraw.Name;
+            PrizeImage.ElementName = $"gradient_pic{_currentDraw.Id}.jpeg";
             PrizeDescriptionBlock.Text = _currentDraw.PrizeDescription;
             if (!string.IsNullOrEmpty(_currentDraw.PrizeImagePath) && File.Exists(_currentDraw.PrizeImagePath))
             {
@@ -1038,7 +1039,8 @@ namespace TelsaTo.WPF.Views
 
             string[] functionKeys =
             {
-                StringTable.Text399(), StringTable.Text401(), StringTable.Text403(), StringTable.Text405(), StringTable.Text407()
+                StringTable.Text399(), StringTable.Text401(), StringTable.Text403(), StringTable.Text405(), StringTable.Text407(),
+                StringTable.Text409(), StringTable.Text411(), StringTable.Text413(), StringTable.Text415(), StringTable.Text418(), StringTable.Text419(), StringTable.Text420()
             };
             int index = Array.IndexOf(functionKeys, key);
             if (index >= 0) return Key.F1 + index;

@@ -106,7 +106,7 @@ namespace TelsaTo.WPF.Views
             // A "!= value" test keeps the option on for anything except that value. An "== value"
             // test, as for ExcludeFour and ShowHistory, turns it on only for the exact match.
             EnableSoundCheck.IsChecked = (s.GetSetting(StringTable.Text487(), StringTable.StringAt2()) != StringTable.StringAt1());
-            ExcludeFourCheck.IsChecked = (s.GetSetting(StringTable.Text488(), StringTable.StringAt1()) == StringTable.StringAt26());
+            ExcludeFourCheck.IsChecked = (s.GetSetting(StringTable.Text488(), StringTable.StringAt1()) == StringTable.StringAt2());
             ExcludeListTextBox.Text = s.GetSetting(StringTable.Text489(), StringTable.StringAt4());
             ShowSubtitleCheck.IsChecked = (s.GetSetting(StringTable.Text490(), StringTable.StringAt2()) != StringTable.StringAt1());
             ShowHistoryCheck.IsChecked = (s.GetSetting(StringTable.Text491(), StringTable.StringAt1()) == StringTable.StringAt2());

@@ -1262,10 +1262,11 @@ namespace TelsaTo.WPF.Views
         {
             if (string.IsNullOrWhiteSpace(configured)) return false;
             string cfg = configured.Trim();
-            // WPF reports Enter as Key.Return, whose name is "Return", so a configured Enter needs
-            // this extra match.
+            // WPF reports Enter as Key.Return, whose name is "Return", and the digits as D0-D9, so
+            // a configured Enter or digit needs these extra matches.
             return string.Equals(key.ToString(), cfg, StringComparison.OrdinalIgnoreCase)
-                   || (string.Equals(cfg, ConfigDefaults.HotkeyEnter, StringComparison.OrdinalIgnoreCase) && key == System.Windows.Input.Key.Return);
+                   || (string.Equals(cfg, ConfigDefaults.HotkeyEnter, StringComparison.OrdinalIgnoreCase) && key == System.Windows.Input.Key.Return)
+                   || (key >= System.Windows.Input.Key.D0 && key <= System.Windows.Input.Key.D9 && cfg == (key - System.Windows.Input.Key.D0).ToString());
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using System.Windows;
-using TelsaTo.SQLite;
 using App.Text;
 using Carousel;
 
@@ -34,6 +33,8 @@ public partial class PrizeEditWindow : Window
     {
         Icon = AppIcon.Source;
         InitializeComponent();
+        foreach (Category effect in System.Enum.GetValues(typeof(Category)))
+            ScrollEffectComboBox.Items.Add(LabelTable.GetLabel((int)effect));
         // Runs before existing values load; UpdateScopeText is called again once _drawScope is
         // set.
         ApplySubFunctionVisibility();

@@ -23,6 +23,24 @@ namespace TelsaTo.WPF.Views
         {
             Icon = AppIcon.Source;
             InitializeComponent();
+            // PlayFile_Click and ClearFile_Click read the setting key from the button's Tag.
+            PlayButtonOne.Tag = ClearButtonOne.Tag = StringTable.StringAt352();
+            PlayButtonTwo.Tag = ClearButtonTwo.Tag = StringTable.StringAt356();
+            PlayButtonThree.Tag = ClearButtonThree.Tag = StringTable.Text433();
+            ClearButtonFour.Tag = StringTable.StringAt291();
+            // The key combos hold every display that SetBackgroundModeCombo and GetBackgroundModeValue map.
+            foreach (var combo in new[] { PrimaryScopeCombo, SecondaryScopeCombo })
+                foreach (var display in new[]
+                {
+                    StringTable.Text582(), StringTable.Text583(), StringTable.Text560(), StringTable.Text562(), StringTable.Text564(),
+                    StringTable.Text566(), StringTable.Text568(), StringTable.Text570(), StringTable.Text572(), StringTable.Text574(),
+                    StringTable.Text576(), StringTable.Text579(), StringTable.Text580(), StringTable.Text581(), StringTable.Text584(),
+                    StringTable.Text585(), StringTable.Text586(), StringTable.Text587(), StringTable.Text588(), StringTable.Text589(),
+                    StringTable.Text590(), StringTable.Text591(), StringTable.Text592(), StringTable.Text593(), StringTable.Text594(),
+                    StringTable.Text595(), StringTable.Text596(), StringTable.Text597(), StringTable.Text598(), StringTable.Text599(),
+                    StringTable.Text600()
+                })
+                    combo.Items.Add(new System.Windows.Controls.ComboBoxItem { Content = display });
             LoadPrizeData();
             // Unlike LoadPrizeData, this has no catch, so a failure here escapes the constructor.
             LoadSettings();
@@ -238,7 +256,7 @@ namespace TelsaTo.WPF.Views
             // selected.
             for (int i = 0; i < combo.Items.Count; i++)
             {
-                if (combo.Items[i] is ComboBoxItem item && item.Content?.ToString() == expectedDisplay)
+                if (combo.Items[i] is System.Windows.Controls.ComboBoxItem item && item.Content?.ToString() == expectedDisplay)
                 {
                     combo.SelectedIndex = i;
                     return;
@@ -249,7 +267,7 @@ namespace TelsaTo.WPF.Views
 
         private string GetBackgroundModeValue(ComboBox combo)
         {
-            string selected = (combo.SelectedItem as ComboBoxItem)?.Content?.ToString() ?? StringTable.Text582();
+            string selected = (combo.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Content?.ToString() ?? StringTable.Text582();
 
             // This is the reverse of the table in SetBackgroundModeCombo. A mode added to one
             // table needs its pair in the other, or the choice will not reload as the same combo

@@ -52,13 +52,13 @@ namespace TelsaTo.WPF.Views
                 // Lists every prize, completed ones included, so a finished prize can be reopened.
                 // DrawnCount is the number of Winners rows for each prize.
                 var dt = SettingsDatabase.Instance.QueryDataTable(@"
-                    SELECT p.Id, p.PrizeName, p.WinnerCount, p.DrawPerRound, p.DrawScope, p.SortOrder,
+                    SELECT p.Id, p.Name, p.WinnerCount, p.DrawPerRound, p.DrawScope, p.SortOrder,
                            (SELECT COUNT(*) FROM Winners WHERE PrizeId=p.Id) as DrawnCount, p.IsCompleted
                     FROM Prizes p ORDER BY p.SortOrder, p.Id;", null);
                 var items = dt.AsEnumerable().Select(r => new PrizeOption
                 {
                     Id = Convert.ToInt32(r["Id"]),
-                    Name = r["PrizeName"]?.ToString() ?? "",
+                    Name = r[StringTable.StringAt130()]?.ToString() ?? "",
                     WinnerCount = Convert.ToInt32(r["WinnerCount"]),
                     DrawnCount = Convert.ToInt32(r["DrawnCount"]),
                     IsTemp = r.Table.Columns.Contains("IsTemp") && Convert.ToInt32(r["IsTemp"]) == 1,
@@ -182,7 +182,7 @@ namespace TelsaTo.WPF.Views
                     int scrollCount = templateId > 0 ? GetScrollCountForPrize(db, templateId) : 0;
                     // DisplayColumns is set to the per-round count. The insert and
                     // last_insert_rowid run in one call, and newId stays 0 if no id comes back.
-                    var dt = db.QueryDataTable("INSERT INTO Prizes (PrizeName, WinnerCount, DrawPerRound, ScrollCount, DisplayColumns, ScrollEffect, SortOrder) VALUES (@name,@cnt,@dpr,@scroll,@cols,@eff,@sort); SELECT last_insert_rowid();",
+                    var dt = db.QueryDataTable("INSERT INTO Prizes (Name, WinnerCount, DrawPerRound, ScrollCount, DisplayColumns, ScrollEffect, SortOrder) VALUES (@name,@cnt,@dpr,@scroll,@cols,@eff,@sort); SELECT last_insert_rowid();",
                         new Dictionary<string, object> { {"@name", NewPrizeName}, {"@cnt", NewWinnerCount}, {"@dpr", NewDrawPerRound}, {"@cols", NewDrawPerRound}, {"@scroll", scrollCount}, {"@eff", effect}, {"@sort", sortOrder} });
                     int newId = dt.Rows.Count > 0 && dt.Rows[0][0] != DBNull.Value ? Convert.ToInt32(dt.Rows[0][0]) : 0;
                     if (templateId > 0 && newId > 0)
@@ -194,7 +194,7 @@ namespace TelsaTo.WPF.Views
                         string imgName = $"gradient_pic{newId}.jpeg";
                         // A missing, non-numeric or non-positive height falls back to 1080. The
                         // offset is (1080-400)/2 = 340, and heights under 400 give 0.
-                        double screenH = double.TryParse(db.GetSetting("ScreenHeight", "1080"), out double sh) && sh > 0 ? sh : 1080;
+                        double screenH = double.TryParse(db.GetSetting(StringTable.Text671(), "1080"), out double sh) && sh > 0 ? sh : 1080;
                         db.SetSetting(StringTable.Text673() + imgName + StringTable.Text674(), "0");
                         db.SetSetting(StringTable.Text673() + imgName + StringTable.Text675(), Math.Max(0, (screenH - 400) / 2).ToString("0"));
                         db.SetSetting(StringTable.Text676() + imgName, "400");

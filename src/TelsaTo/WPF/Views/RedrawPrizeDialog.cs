@@ -6,6 +6,7 @@ using System.Collections.Generic;
 
 namespace TelsaTo.WPF.Views
 {
+    using App = global::App;
     /// <summary>
     /// 补充开出奖项选择对话框
     /// </summary>

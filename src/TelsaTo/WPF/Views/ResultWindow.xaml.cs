@@ -19,7 +19,7 @@ namespace TelsaTo.WPF.Views
         
         public ResultWindow()
         {
-            Icon = WPF.AppIcon.Source;
+            Icon = AppIcon.Source;
             // The grids and tabs exist only after this call, so the loads must come after it.
             InitializeComponent();
             

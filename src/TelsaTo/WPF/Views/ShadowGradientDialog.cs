@@ -348,14 +348,21 @@ namespace TelsaTo.WPF.Views
         }
 
         /// <summary>
-        /// Checkboxes and colour swatches are synced again here because the constructor builds the
-        /// controls before any property set after construction can take effect.
+        /// Checkboxes, sliders, the angle and colour swatches are synced again here because the
+        /// constructor builds the controls before any property set after construction can take effect.
         /// </summary>
         private void ShadowGradientDialog_Loaded(object? sender, RoutedEventArgs? e)
         {
             if (_chkEnableShadow != null)
             {
                 _chkEnableShadow.IsChecked = EnableShadow;
+            }
+            if (_sliderOpacity != null) _sliderOpacity.Value = ShadowOpacity;
+            if (_sliderDepth != null) _sliderDepth.Value = ShadowDepth;
+            if (_sliderBlur != null) _sliderBlur.Value = ShadowBlur;
+            if (_cmbGradientAngle != null)
+            {
+                _cmbGradientAngle.SelectedIndex = GradientAngle == 90 ? 0 : GradientAngle == 270 ? 1 : GradientAngle == 0 ? 2 : 3;
             }
             if (_chkEnableGradient != null)
             {

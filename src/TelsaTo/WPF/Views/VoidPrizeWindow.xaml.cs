@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Data;
 using System.Linq;
 using System.Windows;
+using App.Text;
 using Carousel;
 using TelsaTo.WPF;
 
@@ -44,12 +45,12 @@ namespace TelsaTo.WPF.Views
         {
             // Only rounds whose prizes are fully drawn are listed. Index 0 ("全部") means no filter,
             // and LoadData and GetCurrentPrizeId treat any index above 0 as a round name.
-            var rounds = SettingsDatabase.Instance.QueryDataTable("SELECT DISTINCT 届次名称 FROM 奖品表 WHERE 奖项全部中奖 = 1 ORDER BY id", null);
+            var rounds = SettingsDatabase.Instance.QueryDataTable("SELECT DISTINCT CurrentRound FROM Prizes WHERE IsCompleted = 1 ORDER BY id", null);
             prizeComboBox.Items.Clear();
             prizeComboBox.Items.Add("全部");
             foreach (DataRow row in rounds.Rows)
             {
-                prizeComboBox.Items.Add(row["届次名称"]?.ToString() ?? "");
+                prizeComboBox.Items.Add(row[StringTable.StringAt301()]?.ToString() ?? "");
             }
             prizeComboBox.SelectedIndex = 0;
         }
@@ -59,17 +60,17 @@ namespace TelsaTo.WPF.Views
             try
             {
                 var db = SettingsDatabase.Instance;
-                string prizeSql = @"SELECT p.id, p.奖品表_id, p.候选人表_id, p.甲乙丙标记,
-                                           pr.奖品名称, c.candidate_name, pr.届次名称, c.sequence_number, p.是否作废,
-                                           p.中奖时间
-                                    FROM 中奖准备表 p
-                                    LEFT JOIN 奖品表 pr ON p.奖品表_id = pr.id
-                                    LEFT JOIN 候选人表 c ON p.候选人表_id = c.id";
+                string prizeSql = @"SELECT p.id, p.PrizeId, p.CandidateId, p.RoundNumber,
+                                           pr.Name AS PrizeName, c.Name AS CandidateName, pr.CurrentRound, p.SequenceNumber, p.IsVoid,
+                                           p.WonAt
+                                    FROM Winners p
+                                    LEFT JOIN Prizes pr ON p.PrizeId = pr.id
+                                    LEFT JOIN Candidates c ON p.CandidateId = c.id";
                 Dictionary<string, object> prizeParams = null;
                 if (prizeComboBox.SelectedIndex > 0)
                 {
                     string round = prizeComboBox.SelectedItem?.ToString() ?? "";
-                    prizeSql += " WHERE pr.届次名称 = @round";
+                    prizeSql += " WHERE pr.CurrentRound = @round";
                     prizeParams = new Dictionary<string, object> { { "@round", round } };
                 }
                 prizeSql += " ORDER BY p.id";
@@ -81,14 +82,14 @@ namespace TelsaTo.WPF.Views
                     _prizes.Add(new VoidPrizeDisplay
                     {
                         Id = Convert.ToInt32(row["id"]),
-                        PrizeId = Convert.ToInt32(row["奖品表_id"]),
-                        CandidateId = Convert.ToInt32(row["候选人表_id"]),
-                        PrizeName = row["奖品名称"]?.ToString() ?? "",
-                        CandidateName = row["candidate_name"]?.ToString() ?? "",
-                        RoundNumber = Convert.ToInt32(row["届次名称"]),
-                        SequenceNumber = Convert.ToInt32(row["sequence_number"]),
-                        IsVoid = Convert.ToBoolean(row["是否作废"]),
-                        WonAt = row["中奖时间"]?.ToString() ?? ""
+                        PrizeId = Convert.ToInt32(row[StringTable.Text758()]),
+                        CandidateId = Convert.ToInt32(row[StringTable.Text759()]),
+                        PrizeName = row[StringTable.Text760()]?.ToString() ?? "",
+                        CandidateName = row[StringTable.Text761()]?.ToString() ?? "",
+                        RoundNumber = Convert.ToInt32(row[StringTable.StringAt301()]),
+                        SequenceNumber = Convert.ToInt32(row[StringTable.Text763()]),
+                        IsVoid = Convert.ToBoolean(row["IsVoid"]),
+                        WonAt = row[StringTable.Text765()]?.ToString() ?? ""
                     });
                 }
 
@@ -120,7 +121,7 @@ namespace TelsaTo.WPF.Views
                 return;
             }
 
-            // Already-void rows are dropped here so that 已中奖数量 is never decremented twice for the
+            // Already-void rows are dropped here so that DrawnCount is never decremented twice for the
             // same record.
             var nonVoid = selected.Where(p => !p.IsVoid).ToList();
             if (nonVoid.Count == 0)
@@ -141,20 +142,20 @@ namespace TelsaTo.WPF.Views
             {
                 foreach (var p in nonVoid)
                 {
-                    db.ExecuteWithParams(conn, @"UPDATE 中奖准备表 SET 是否作废 = 1, 中奖时间 = NULL WHERE id = @id",
+                    db.ExecuteWithParams(conn, @"UPDATE Winners SET IsVoid = 1, WonAt = NULL WHERE id = @id",
                         new Dictionary<string, object> { { "@id", p.Id } });
 
                     if (deleteFromWinnerDetail)
                     {
-                        // This removes every 中奖人表 row for the candidate, not just the row for this
+                        // This removes every Winners row for the candidate, not just the row for this
                         // prize.
-                        db.ExecuteWithParams(conn, @"DELETE FROM 中奖人表 WHERE 候选人表_id = @id",
+                        db.ExecuteWithParams(conn, @"DELETE FROM Winners WHERE CandidateId = @id",
                             new Dictionary<string, object> { { "@id", p.CandidateId } });
                     }
 
                     // Each voided record frees one place on its prize. For example, voiding three
-                    // records of prize 5 lowers its 已中奖数量 by 3.
-                    db.ExecuteWithParams(conn, @"UPDATE 奖品表 SET 已中奖数量 = 已中奖数量 - 1 WHERE id = @id",
+                    // records of prize 5 lowers its DrawnCount by 3.
+                    db.ExecuteWithParams(conn, @"UPDATE Prizes SET DrawnCount = DrawnCount - 1 WHERE id = @id",
                         new Dictionary<string, object> { { "@id", p.PrizeId } });
 
                     db.LogEventOn(conn, "作废",
@@ -179,15 +180,15 @@ namespace TelsaTo.WPF.Views
                     string prizeName = "";
                     try
                     {
-                        var pDt = db.QueryDataTable($"SELECT 奖品名称 FROM 奖品表 WHERE id = {kv.Key}", null);
-                        if (pDt.Rows.Count > 0) prizeName = pDt.Rows[0]["奖品名称"]?.ToString() ?? "";
+                        var pDt = db.QueryDataTable($"SELECT Name FROM Prizes WHERE id = {kv.Key}", null);
+                        if (pDt.Rows.Count > 0) prizeName = pDt.Rows[0][StringTable.StringAt130()]?.ToString() ?? "";
                     }
                     catch { }
                     MessageBox.Show("已作废同一奖品「" + prizeName + "」的记录，即将自动重新摇号补充其中奖名额。",
                         "提示", MessageBoxButton.OK, MessageBoxImage.Information);
                     // The lottery window takes over, and this window closes. The return also skips
                     // the success message.
-                    new LotteryWindow(0, true, kv.Key, kv.Value, -1).Show();
+                    new LotteryWindow(DrawScreenIndex, true, kv.Key, kv.Value, -1).Show();
                     this.Close();
                     return;
                 }
@@ -205,7 +206,7 @@ namespace TelsaTo.WPF.Views
 
         private void btnRestore_Click(object sender, RoutedEventArgs e)
         {
-            // Only rows that are both checked and void are restored, so 已中奖数量 is not raised for
+            // Only rows that are both checked and void are restored, so DrawnCount is not raised for
             // records that are still live.
             var voidItems = _prizes.Where(p => p.IsChecked && p.IsVoid).ToList();
             if (voidItems.Count == 0)
@@ -226,13 +227,13 @@ namespace TelsaTo.WPF.Views
             {
                 foreach (var p in voidItems)
                 {
-                    db.ExecuteWithParams(conn, @"UPDATE 中奖准备表 SET 是否作废 = 0 WHERE id = @id",
+                    db.ExecuteWithParams(conn, @"UPDATE Winners SET IsVoid = 0 WHERE id = @id",
                         new Dictionary<string, object> { { "@id", p.Id } });
                     // Restoring marks the candidate as a winner again. Voiding never clears this
                     // flag.
-                    db.ExecuteWithParams(conn, @"UPDATE 候选人表 SET 是否中奖 = 1 WHERE id = @id",
+                    db.ExecuteWithParams(conn, @"UPDATE Candidates SET IsDrawn = 1 WHERE id = @id",
                         new Dictionary<string, object> { { "@id", p.CandidateId } });
-                    db.ExecuteWithParams(conn, @"UPDATE 奖品表 SET 已中奖数量 = 已中奖数量 + 1 WHERE id = @id",
+                    db.ExecuteWithParams(conn, @"UPDATE Prizes SET DrawnCount = DrawnCount + 1 WHERE id = @id",
                         new Dictionary<string, object> { { "@id", p.PrizeId } });
                     db.LogEventOn(conn, "恢复",
                         $"奖品: {p.PrizeName}, 候选人: {p.CandidateName} ({p.CandidateId})");
@@ -266,7 +267,7 @@ namespace TelsaTo.WPF.Views
                         "提示", MessageBoxButton.OK, MessageBoxImage.Information);
                     appendedId = -1;
                 }
-                new LotteryWindow(0, false, -1, 0, appendedId).Show();
+                new LotteryWindow(DrawScreenIndex, false, -1, 0, appendedId).Show();
                 Close();
             }
             catch (Exception ex)
@@ -288,25 +289,31 @@ namespace TelsaTo.WPF.Views
                 if (prizeComboBox.SelectedIndex > 0)
                 {
                     string round = prizeComboBox.SelectedItem?.ToString() ?? "";
-                    var dt = db.QueryDataTable("SELECT id FROM 奖品表 WHERE 届次名称 = @round LIMIT 1",
+                    var dt = db.QueryDataTable("SELECT id FROM Prizes WHERE CurrentRound = @round LIMIT 1",
                         new Dictionary<string, object> { { "@round", round } });
                     if (dt.Rows.Count > 0) return Convert.ToInt32(dt.Rows[0]["id"]);
                 }
 
                 var selected = _prizes.FirstOrDefault(p => p.IsChecked);
                 if (selected != null) return selected.PrizeId;
-                var latestDt = db.QueryDataTable("SELECT id FROM 奖品表 ORDER BY id DESC LIMIT 1", null);
+                var latestDt = db.QueryDataTable("SELECT id FROM Prizes ORDER BY id DESC LIMIT 1", null);
                 if (latestDt.Rows.Count > 0) return Convert.ToInt32(latestDt.Rows[0]["id"]);
             }
             catch { }
             return -1;
         }
 
+        /// <summary>
+        /// The screen MainWindow opens the draw on (its saved choice), so a redraw opens on the
+        /// same screen.
+        /// </summary>
+        private static int DrawScreenIndex => int.TryParse(SettingsDatabase.Instance.GetSetting(StringTable.Text441(), StringTable.StringAt25()), out int index) ? index : 0;
+
         private static int GetLatestPrizeId(SettingsDatabase db)
         {
             try
             {
-                var dt = db.QueryDataTable("SELECT id FROM 奖品表 ORDER BY id DESC LIMIT 1", null);
+                var dt = db.QueryDataTable("SELECT id FROM Prizes ORDER BY id DESC LIMIT 1", null);
                 return dt.Rows.Count > 0 ? Convert.ToInt32(dt.Rows[0]["id"]) : -1;
             }
             catch
@@ -322,7 +329,7 @@ namespace TelsaTo.WPF.Views
                 var db = SettingsDatabase.Instance;
                 // Only fully drawn prizes are offered for redraw, with round names sorted in
                 // descending order.
-                var dt = db.QueryDataTable("SELECT id, 奖品名称, 届次名称, 奖项全部中奖, 奖品数量 FROM 奖品表 WHERE 奖项全部中奖 = 1 ORDER BY 届次名称 DESC", null);
+                var dt = db.QueryDataTable("SELECT id, Name, CurrentRound, IsCompleted, WinnerCount AS 奖品数量 FROM Prizes WHERE IsCompleted = 1 ORDER BY CurrentRound DESC", null);
                 if (dt.Rows.Count == 0)
                 {
                     MessageBox.Show("没有已开奖的奖品需要补抢。", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -332,7 +339,7 @@ namespace TelsaTo.WPF.Views
                 var dialog = new RedrawPrizeDialog(dt) { Owner = this };
                 if (dialog.ShowDialog() == true)
                 {
-                    new LotteryWindow(0, true, dialog.SelectedPrizeId, dialog.SelectedRedrawCount, -1).Show();
+                    new LotteryWindow(DrawScreenIndex, true, dialog.SelectedPrizeId, dialog.SelectedRedrawCount, -1).Show();
                     this.Close();
                 }
             }

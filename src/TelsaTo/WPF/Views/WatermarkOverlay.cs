@@ -13,7 +13,7 @@ namespace TelsaTo.WPF.Views
         /// AffectsRender redraws the overlay whenever the flag changes.
         /// </summary>
         public static readonly DependencyProperty ShowWatermarkProperty =
-            DependencyProperty.Register(App.Text.StringTable.LookupString811(), typeof(bool), typeof(WatermarkOverlay),
+            DependencyProperty.Register(global::App.Text.StringTable.LookupString811(), typeof(bool), typeof(WatermarkOverlay),
                 new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.AffectsRender));
 
         /// <summary>

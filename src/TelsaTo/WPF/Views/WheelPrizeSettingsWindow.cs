@@ -323,7 +323,7 @@ public partial class WheelPrizeSettingsWindow : Window
     /// Modifiers always come in the order Ctrl, Alt, Shift. Any other modifier, such as the Windows
     /// key, is ignored.
     /// </summary>
-    private static string BuildHotkeyCombo(Key key, ModifierKeys mods)
+    internal static string BuildHotkeyCombo(Key key, ModifierKeys mods)
     {
         string? keyName = key switch
         {
