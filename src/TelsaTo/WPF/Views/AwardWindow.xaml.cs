@@ -277,8 +277,17 @@ namespace TelsaTo.WPF.Views
             if (gradientEnabled)
             {
                 var gb = new LinearGradientBrush(gradientStart, gradientEnd, gradientAngle);
-                // With the gradient off, Foreground is left as it is.
                 prizeText.Foreground = gb;
+            }
+            else if (prizeText.Foreground is LinearGradientBrush)
+            {
+                // A gradient turned off gives the text back its saved font colour.
+                string[] fc = SettingsDatabase.Instance.GetSetting(StringTable.StringAt52(), StringTable.StringAt49()).Split('|');
+                try
+                {
+                    prizeText.Foreground = new SolidColorBrush(WpfColor.FromRgb(Convert.ToByte(fc[0]), Convert.ToByte(fc[1]), Convert.ToByte(fc[2])));
+                }
+                catch { }
             }
         }
 
