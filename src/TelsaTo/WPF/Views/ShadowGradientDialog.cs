@@ -250,8 +250,8 @@ namespace TelsaTo.WPF.Views
             {
                 // Index-to-angle map follows the combo item order: 0→90, 1→270, 2→0, 3→180. No
                 // selection (-1) falls back to 90. It must match the copy in BtnOk_Click and the
-                // reverse map in InitializeComponent, where any unlisted angle, such as 45,
-                // selects index 3 (180).
+                // reverse maps in InitializeComponent and the Loaded handler, where any unlisted
+                // angle, such as 45, selects index 3 (180).
                 int angle = _cmbGradientAngle?.SelectedIndex == 0 ? 90 :
                            _cmbGradientAngle?.SelectedIndex == 1 ? 270 :
                            _cmbGradientAngle?.SelectedIndex == 2 ? 0 :
