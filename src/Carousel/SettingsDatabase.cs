@@ -159,6 +159,10 @@ namespace Carousel
 
                 var createWheelHistoryTable = StringTable.LookupString842();
                 ExecuteNonQuery(connection, createWheelHistoryTable);
+
+                // The candidate groups that GroupSelectWindow offers as draw scopes.
+                var createGroupsView = StringTable.LookupString1120();
+                ExecuteNonQuery(connection, createGroupsView);
             }
         }
 

@@ -143,4 +143,22 @@ public class PrizeTests
             Db.ExecuteUpdate(StringTable.StringAt174(), new() { [StringTable.StringAt175()] = person });
         }
     }
+
+    [Fact]
+    public void GroupSelectWindowOffersEachCandidateGroupOnce()
+    {
+        var ids = new[] { "GrpA", "GrpA", "GrpB" }.Select(g => Convert.ToInt32(Db.QueryDataTable(
+            "INSERT INTO Candidates (Name, GroupName) VALUES ('x', @g); SELECT last_insert_rowid()", new() { ["@g"] = g }).Rows[0][0])).ToList();
+        try
+        {
+            // GroupSelectWindow.LoadPoolOptions' statement.
+            var groups = Db.QueryDataTable("SELECT Effect2_Param FROM Lottery_Red_Mode", null).AsEnumerable()
+                .Select(r => r["Effect2_Param"]?.ToString()).Where(g => g!.StartsWith("Grp")).OrderBy(g => g);
+            Assert.Equal(new[] { "GrpA", "GrpB" }, groups);
+        }
+        finally
+        {
+            foreach (int id in ids) Db.ExecuteUpdate(StringTable.StringAt174(), new() { [StringTable.StringAt175()] = id });
+        }
+    }
 }

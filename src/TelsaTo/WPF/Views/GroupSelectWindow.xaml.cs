@@ -34,14 +34,14 @@ namespace TelsaTo.WPF.Views
             var db = SettingsDatabase.Instance;
             try
             {
-                // Each candidate group becomes a check box caption. Scope names are matched
+                // Each Effect2_Param value becomes a check box caption. Scope names are matched
                 // against it by exact text.
-                var dt = db.QueryDataTable("SELECT DISTINCT GroupName FROM Candidates", null);
+                var dt = db.QueryDataTable("SELECT Effect2_Param FROM Lottery_Red_Mode", null);
                 foreach (System.Data.DataRow row in dt.Rows)
                 {
                     // A database null comes back as DBNull, whose text is empty, so that row is
                     // skipped rather than named.
-                    var poolName = row[StringTable.StringAt131()]?.ToString()?.Trim() ?? "未命名分组";
+                    var poolName = row["Effect2_Param"]?.ToString()?.Trim() ?? "未命名分组";
                     if (!string.IsNullOrEmpty(poolName))
                     {
                         var cb = new CheckBox
