@@ -209,7 +209,7 @@ namespace TelsaTo.WPF.Controls
         public void RestorePosition()
         {
             if (!(Parent is Canvas parent)) return;
-            if (IsFillEffect) { SetLeft(this, 0); SetTop(this, 0); return; }
+            if (IsFillEffect) { FitToParent(); return; }
             var db = SettingsDatabase.Instance;
             if (!string.IsNullOrEmpty(ScopeKey)
                 && double.TryParse(db.GetSetting(Key(StringTable.Text674()), StringTable.StringAt4()), out double x)

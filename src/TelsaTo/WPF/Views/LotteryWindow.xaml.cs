@@ -320,6 +320,7 @@ namespace TelsaTo.WPF.Views
             PrizeNameBlock.Text = _currentDraw.Name;
             PrizeImage.ElementName = $"gradient_pic{_currentDraw.Id}.jpeg";
             PrizeDescriptionBlock.Text = _currentDraw.PrizeDescription;
+            PrizeImage.Source = null;
             if (!string.IsNullOrEmpty(_currentDraw.PrizeImagePath) && File.Exists(_currentDraw.PrizeImagePath))
             {
                 try
@@ -1000,16 +1001,18 @@ namespace TelsaTo.WPF.Views
             var setting = SettingsDatabase.Instance;
             string drawKey = setting.GetSetting(StringTable.Text393(), StringTable.Text394());
             string nextKey = setting.GetSetting(StringTable.Text395(), StringTable.Text394());
+            // F10 arrives as Key.System, with the key itself in SystemKey.
+            var pressed = e.Key == Key.System ? e.SystemKey : e.Key;
 
             // The hotkeys work only while their buttons are enabled and visible, so hiding the
             // buttons also disables them. The draw key is checked first, and both are checked
             // before the fixed keys.
-            if (e.Key == ParseActionKey(drawKey) && DrawButton.IsEnabled && DrawButton.Visibility == Visibility.Visible)
+            if (pressed == ParseActionKey(drawKey) && DrawButton.IsEnabled && DrawButton.Visibility == Visibility.Visible)
             {
                 StartDraw(false);
                 return;
             }
-            if (e.Key == ParseActionKey(nextKey) && NextButton.IsEnabled && NextButton.Visibility == Visibility.Visible)
+            if (pressed == ParseActionKey(nextKey) && NextButton.IsEnabled && NextButton.Visibility == Visibility.Visible)
             {
                 FinishDraw(false);
                 return;

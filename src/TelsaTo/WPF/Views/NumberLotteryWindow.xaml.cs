@@ -1236,11 +1236,13 @@ namespace TelsaTo.WPF.Views
                 string startKey = Cfg(StartHotkeyKey, ConfigDefaults.EmptyString);
                 if (string.IsNullOrWhiteSpace(startKey)) startKey = Cfg(ConfigKeys.HotkeyStart, ConfigDefaults.HotkeyF2);
                 string nextKey = Cfg(ConfigKeys.HotkeyNext, ConfigDefaults.HotkeyF3);
+                // F10 arrives as Key.System, with the key itself in SystemKey.
+                var pressed = e.Key == Key.System ? e.SystemKey : e.Key;
 
                 // The next key only stops while rolling, and the start key only starts while idle.
                 if (_isRolling)
                 {
-                    if (KeyMatches(e.Key, nextKey))
+                    if (KeyMatches(pressed, nextKey))
                     {
                         e.Handled = true;
                         DoubleClick_Stop();
@@ -1248,7 +1250,7 @@ namespace TelsaTo.WPF.Views
                 }
                 else
                 {
-                    if (KeyMatches(e.Key, startKey))
+                    if (KeyMatches(pressed, startKey))
                     {
                         e.Handled = true;
                         StartRoll();

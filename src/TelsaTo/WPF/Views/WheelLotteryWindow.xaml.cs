@@ -364,7 +364,8 @@ namespace TelsaTo.WPF.Views
             double from = rotate.Angle % 360;
             double to = from + laps * 360 + ((final - from) % 360 + 360) % 360;
             var animation = new DoubleAnimation(from, to, TimeSpan.FromSeconds(seconds)) { EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut } };
-            animation.Completed += (s, e) => OnLanded();
+            // The clock runs on after Escape closes the window; a closed window records nothing.
+            animation.Completed += (s, e) => { if (IsVisible) OnLanded(); };
             rotate.BeginAnimation(RotateTransform.AngleProperty, animation);
         }
 
@@ -407,9 +408,11 @@ namespace TelsaTo.WPF.Views
             }
             string startKey = Cfg(StringTable.LookupString887(), StringTable.StringAt4()).Trim();
             if (startKey.Length == 0) startKey = StringTable.Text394();
-            if (string.Equals(e.Key.ToString(), startKey, StringComparison.OrdinalIgnoreCase)
-                || (e.Key == Key.Return && string.Equals(startKey, StringTable.Text478(), StringComparison.OrdinalIgnoreCase))
-                || (startKey.Length == 1 && char.IsDigit(startKey[0]) && (e.Key == Key.D0 + (startKey[0] - '0') || e.Key == Key.NumPad0 + (startKey[0] - '0'))))
+            // F10 arrives as Key.System. A held modifier leaves the key to the prizes' hotkeys.
+            Key key = e.Key == Key.System ? e.SystemKey : e.Key;
+            if (Keyboard.Modifiers == ModifierKeys.None && (string.Equals(key.ToString(), startKey, StringComparison.OrdinalIgnoreCase)
+                || (key == Key.Return && string.Equals(startKey, StringTable.Text478(), StringComparison.OrdinalIgnoreCase))
+                || (startKey.Length == 1 && char.IsDigit(startKey[0]) && (key == Key.D0 + (startKey[0] - '0') || key == Key.NumPad0 + (startKey[0] - '0')))))
             {
                 e.Handled = true;
                 StartOrStop(null);
@@ -417,7 +420,7 @@ namespace TelsaTo.WPF.Views
             }
             if (_spinning) return;
             // A prize's own hotkey, in the form the prize settings capture, spins to that prize.
-            string combo = WheelPrizeSettingsWindow.BuildHotkeyCombo(e.Key == Key.System ? e.SystemKey : e.Key, Keyboard.Modifiers);
+            string combo = WheelPrizeSettingsWindow.BuildHotkeyCombo(key, Keyboard.Modifiers);
             var prize = combo.Length == 0 ? null
                 : _prizes.FirstOrDefault(p => string.Equals(p.Hotkey, combo, StringComparison.OrdinalIgnoreCase) && CanWin(p));
             if (prize == null) return;
