@@ -511,6 +511,11 @@ public partial class CandidateWindow : Window
             .Select(g => g.First())
             .ToList();
 
+        // The stored rows dropped here are deleted by the next save, as in the delete handlers.
+        foreach (var candidate in _candidates.Except(uniqueCandidates))
+            if (candidate.Id > 0)
+                _deletedIds.Add(candidate.Id);
+
         _candidates.Clear();
         foreach (var candidate in uniqueCandidates)
         {
