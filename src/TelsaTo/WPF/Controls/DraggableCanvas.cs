@@ -180,8 +180,10 @@ namespace TelsaTo.WPF.Controls
         }
 
         /// <summary>
-        /// Applies the saved size scaled to the window, or the default size. Fill effects fit
-        /// their parent, and other auto-sized effects keep the size they set themselves.
+        /// Applies the saved size scaled to the window, or the default size, whose height is in the
+        /// same base-resolution units and is scaled too, so the default band keeps clear of the
+        /// window's other parts. Fill effects fit their parent, and other auto-sized effects keep
+        /// the size they set themselves.
         /// </summary>
         public void LoadSize()
         {
@@ -198,7 +200,7 @@ namespace TelsaTo.WPF.Controls
             else
             {
                 Width = DefaultWidth;
-                Height = DefaultHeight;
+                Height = DefaultHeight * GetScaleY();
             }
         }
 

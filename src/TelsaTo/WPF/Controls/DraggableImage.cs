@@ -23,6 +23,8 @@ namespace TelsaTo.WPF.Controls
         private string elementName;
         private double defaultLeft = double.NaN;
         private double defaultTop = double.NaN;
+        private double defaultWidth = double.NaN;
+        private double defaultHeight = double.NaN;
         private ContextMenu contextMenu;
         private Action restoreAllHandler;
         private Action exitWindowHandler;
@@ -308,6 +310,13 @@ namespace TelsaTo.WPF.Controls
                 Canvas.SetTop(this, t * GetScaleY());
             }
             double defaultSize = GetSizeScale();
+            // The layout size is captured once, like the position, so a later restore (the next
+            // prize, a resize) scales it again rather than the size already scaled.
+            if (double.IsNaN(defaultWidth))
+            {
+                defaultWidth = this.Width;
+                defaultHeight = this.Height;
+            }
             string savedSizeStr = settings.GetSetting(StringTable.Text673() + elementName + StringTable.GetString1170(), StringTable.StringAt4());
             double savedSize;
             // The size is scaled and floored at 40. A saved 200 at scale 0.5 gives 100; a saved 60
@@ -319,8 +328,8 @@ namespace TelsaTo.WPF.Controls
             }
             else
             {
-                this.Width = Math.Max(40.000, this.Width * defaultSize);
-                this.Height = Math.Max(40.000, this.Height * defaultSize);
+                this.Width = Math.Max(40.000, defaultWidth * defaultSize);
+                this.Height = Math.Max(40.000, defaultHeight * defaultSize);
             }
             // A missing visibility setting defaults to visible.
             string visibility = settings.GetSetting(StringTable.Text673() + elementName + StringTable.LookupString1119(), StringTable.StringAt2());

@@ -64,6 +64,11 @@ namespace TelsaTo.WPF.Views
         private enum DrawState { Idle, Drawing, Ready, Finishing }
         private DrawState _drawState = DrawState.Idle;
         private bool _dataLoadFailed;
+        /// <summary>
+        /// The hide-buttons setting (StringAt290). It wins over the buttons' own saved visibility,
+        /// so it is applied again after every restore of their positions.
+        /// </summary>
+        private bool _hideButtons;
         private ILotteryEffect? _effect;
 
         public LotteryWindow(int screenIndex) : this(screenIndex, false, -1, 0, -1) { }
@@ -157,9 +162,9 @@ namespace TelsaTo.WPF.Views
             // An unparsable or undefined mode value falls back to default(Mode).
             _mode = int.TryParse(setting.GetSetting(StringTable.StringAt24(), StringTable.StringAt25()), out int mode) && Enum.IsDefined(typeof(Mode), mode) ? (Mode)mode : default;
 
-            bool hideButtons = setting.GetSetting(StringTable.StringAt290(), StringTable.StringAt1()) == StringTable.StringAt2();
-            DrawButton.Visibility = hideButtons ? Visibility.Collapsed : Visibility.Visible;
-            NextButton.Visibility = hideButtons ? Visibility.Collapsed : Visibility.Visible;
+            _hideButtons = setting.GetSetting(StringTable.StringAt290(), StringTable.StringAt1()) == StringTable.StringAt2();
+            DrawButton.Visibility = _hideButtons ? Visibility.Collapsed : Visibility.Visible;
+            NextButton.Visibility = _hideButtons ? Visibility.Collapsed : Visibility.Visible;
 
             string backgroundPath = PathResolver.ResolvePath(setting.GetSetting(StringTable.StringAt291(), StringTable.StringAt4()));
             if (!string.IsNullOrEmpty(backgroundPath) && File.Exists(backgroundPath))
@@ -460,7 +465,7 @@ namespace TelsaTo.WPF.Views
             FontSettings.SetScope(effectScope);
 
             // Before layout ActualWidth is 0, so the width falls back to 1280. The height is
-            // always 400.
+            // always 400 in base-resolution units.
             DrawCanvas.DefaultWidth = StageCanvas.ActualWidth > 0 ? StageCanvas.ActualWidth : 1280;
             DrawCanvas.DefaultHeight = 400;
             if (DrawCanvas.AutoSizeCanvas)
@@ -1285,6 +1290,7 @@ namespace TelsaTo.WPF.Views
                 PrizeImage.RestoreState();
                 DrawButton.RestorePosition();
                 NextButton.RestorePosition();
+                if (_hideButtons) DrawButton.Visibility = NextButton.Visibility = Visibility.Collapsed;
                 DrawCanvas.DefaultWidth = StageCanvas.ActualWidth;
                 DrawCanvas.DefaultHeight = 400;
                 if (DrawCanvas.AutoSizeCanvas)
@@ -1333,6 +1339,7 @@ namespace TelsaTo.WPF.Views
                 ApplyCenterHorizontal(DrawInfoBlock, width);
 
                 ApplyCenteredPairHorizontal(DrawButton, NextButton, width, 20 * (width / 1920.0));
+                if (_hideButtons) DrawButton.Visibility = NextButton.Visibility = Visibility.Collapsed;
 
                 if (WinnerTickerBlock.Parent is Canvas tickerCanvas && tickerCanvas.ActualWidth > 0)
                 {
