@@ -253,8 +253,11 @@ namespace TelsaTo.WPF.Controls
         {
             if (string.IsNullOrEmpty(elementName)) return;
             var settings = SettingsDatabase.Instance;
-            // Only Width is stored, because the menu always keeps width and height equal.
-            settings.SetSetting(StringTable.Text673() + elementName + StringTable.GetString1170(), this.Width.ToString());
+            // Only Width is stored, because the menu always keeps width and height equal. Like the
+            // position it is stored in base-resolution units: SavePosition first records the screen
+            // as the base, and dividing by the size scale undoes the scaling RestoreState applies.
+            SavePosition();
+            settings.SetSetting(StringTable.Text673() + elementName + StringTable.GetString1170(), (this.Width / GetSizeScale()).ToString());
         }
 
         private void SaveVisibility()

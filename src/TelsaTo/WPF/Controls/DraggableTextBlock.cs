@@ -409,8 +409,10 @@ namespace TelsaTo.WPF.Controls
             if (string.IsNullOrEmpty(ElementName)) return;
             var settings = SettingsDatabase.Instance;
             string separator = StringTable.StringAt72();
-            // Stores the size currently displayed, which is already the scaled value after a load.
-            string fontSettings = $"{FontFamily.Source}{separator}{FontSize}{separator}{(FontWeight == FontWeights.Bold ? 1 : 0)}{separator}{(FontStyle == FontStyles.Italic ? 1 : 0)}";
+            // Like the position, the size is stored in base-resolution units: SavePosition first
+            // records the screen as the base, and dividing by the scale undoes LoadSettings' scaling.
+            SavePosition();
+            string fontSettings = $"{FontFamily.Source}{separator}{FontSize / GetCurrentScale()}{separator}{(FontWeight == FontWeights.Bold ? 1 : 0)}{separator}{(FontStyle == FontStyles.Italic ? 1 : 0)}";
             settings.SetSetting(StringTable.Text673() + ElementName + StringTable.GetString1178(), fontSettings);
         }
 
