@@ -279,6 +279,9 @@ namespace TelsaTo.WPF.Controls
             {
                 startColor = grad.GradientStops[0].Color;
                 endColor = grad.GradientStops[grad.GradientStops.Count - 1].Color;
+                // The brush keeps no angle, so the stored one is shown, as the colour menu reads it.
+                if (double.TryParse(SettingsDatabase.Instance.GetSetting(StringTable.Text673() + ElementName + StringTable.GetString1175(), StringTable.StringAt45()), out double parsedAngle))
+                    angle = parsedAngle;
             }
 
             var dialog = new Views.ShadowGradientDialog
