@@ -18,7 +18,15 @@ public class DraggableButton : System.Windows.Controls.Button
     /// </summary>
     private double? _layoutLeft;
     private double? _layoutTop;
+    /// <summary>
+    /// The layout size and font size, captured once like the position, so each restore (a resize,
+    /// the next prize) scales them afresh rather than the values an earlier restore scaled.
+    /// </summary>
+    private double? _layoutFontSize;
+    private double _layoutWidth;
+    private double _layoutHeight;
     private Point _dragStart;
+    private Point _pressPoint;
     private bool _isDragging;
     private bool _hasDragMoved;
     private string _elementName;
@@ -78,6 +86,7 @@ public class DraggableButton : System.Windows.Controls.Button
         _isDragging = true;
         _hasDragMoved = false;
         _dragStart = e.GetPosition(this);
+        _pressPoint = e.GetPosition(Parent as IInputElement);
         CaptureMouse();
         e.Handled = true;
     }
@@ -95,12 +104,12 @@ public class DraggableButton : System.Windows.Controls.Button
             var dx = pos.X - _dragStart.X;
             var dy = pos.Y - _dragStart.Y;
 
-            // The button follows the pointer from the first move. The system drag threshold only
-            // decides whether the release counts as a drag or a click.
+            // The button follows the pointer from the first move. The system drag threshold, measured
+            // from the press point, only decides whether the release counts as a drag or a click.
             if (!_hasDragMoved)
             {
-                if (Math.Abs(dx) > SystemParameters.MinimumHorizontalDragDistance
-                    || Math.Abs(dy) > SystemParameters.MinimumVerticalDragDistance)
+                if (Math.Abs(pos.X - _pressPoint.X) > SystemParameters.MinimumHorizontalDragDistance
+                    || Math.Abs(pos.Y - _pressPoint.Y) > SystemParameters.MinimumVerticalDragDistance)
                 {
                     _hasDragMoved = true;
                 }
@@ -343,16 +352,28 @@ public class DraggableButton : System.Windows.Controls.Button
         Visibility = visibility == StringTable.StringAt2() ? Visibility.Visible : Visibility.Collapsed;
 
         var factor = ComputeLayoutScale();
+        if (_layoutFontSize == null)
+        {
+            _layoutWidth = Width;
+            _layoutHeight = Height;
+            _layoutFontSize = FontSize;
+        }
 
         // 应用缩放：对宽高和字体尺寸进行等比缩放。
         // 拉伸时给底限保护：高度不低于 36，宽度不低于 60，字体不低于 12，保证显示清晰。
         if (factor > 0 && System.Math.Abs(factor - 1.0) > 0.001)
         {
             // Sizes scale by the smaller axis ratio, with floors. For example, a factor of 0.5 on
-            // a width of 100 gives 60, not 50. Ratios within 0.001 of 1 are skipped.
-            Width = System.Math.Max(60, Width * factor);
-            Height = System.Math.Max(36, Height * factor);
-            FontSize = System.Math.Max(12, FontSize * factor);
+            // a width of 100 gives 60, not 50. Ratios within 0.001 of 1 keep the layout sizes.
+            Width = System.Math.Max(60, _layoutWidth * factor);
+            Height = System.Math.Max(36, _layoutHeight * factor);
+            FontSize = System.Math.Max(12, _layoutFontSize.Value * factor);
+        }
+        else
+        {
+            Width = _layoutWidth;
+            Height = _layoutHeight;
+            FontSize = _layoutFontSize.Value;
         }
 
         // 布局完成后再检查一次视口，位置被修正时保存。
