@@ -146,6 +146,13 @@ public class DraggableButton : System.Windows.Controls.Button
         ReleaseMouseCapture();
     }
 
+    protected override void OnLostMouseCapture(System.Windows.Input.MouseEventArgs e)
+    {
+        base.OnLostMouseCapture(e);
+        // A capture lost before the release (another window takes focus) ends the drag.
+        _isDragging = false;
+    }
+
     /// <summary>
     /// 将位置重置到原点并保存
     /// </summary>

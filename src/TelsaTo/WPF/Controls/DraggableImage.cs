@@ -164,6 +164,13 @@ namespace TelsaTo.WPF.Controls
             }
         }
 
+        protected override void OnLostMouseCapture(MouseEventArgs g)
+        {
+            base.OnLostMouseCapture(g);
+            // A capture lost before the release (another window takes focus) ends the drag.
+            isDragging = false;
+        }
+
         private void ShowSizeDialog()
         {
             // Width and height are both set to the chosen size, so the image stays square.

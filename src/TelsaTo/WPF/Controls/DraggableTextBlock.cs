@@ -147,6 +147,13 @@ namespace TelsaTo.WPF.Controls
             }
         }
 
+        protected override void OnLostMouseCapture(MouseEventArgs e)
+        {
+            base.OnLostMouseCapture(e);
+            // A capture lost before the release (another window takes focus) ends the drag.
+            _isDragging = false;
+        }
+
         private void FontMenuItem_Click(object sender, RoutedEventArgs e)
         {
             // 使用Windows窗體的Font對話框獲取字體
@@ -158,9 +165,10 @@ namespace TelsaTo.WPF.Controls
             if (FontStyle == System.Windows.FontStyles.Italic || FontStyle == System.Windows.FontStyles.Oblique)
                 fontStyle |= System.Drawing.FontStyle.Italic;
 
-            System.Windows.Forms.FontDialog fontDialog = new System.Windows.Forms.FontDialog
+            using System.Drawing.Font currentFont = new System.Drawing.Font(FontFamily.Source, (float)FontSize, fontStyle);
+            using System.Windows.Forms.FontDialog fontDialog = new System.Windows.Forms.FontDialog
             {
-                Font = new System.Drawing.Font(FontFamily.Source, (float)FontSize, fontStyle)
+                Font = currentFont
             };
 
             if (fontDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -169,6 +177,7 @@ namespace TelsaTo.WPF.Controls
                 FontSize = fontDialog.Font.Size;
                 FontWeight = fontDialog.Font.Bold ? System.Windows.FontWeights.Bold : System.Windows.FontWeights.Normal;
                 FontStyle = fontDialog.Font.Italic ? System.Windows.FontStyles.Italic : System.Windows.FontStyles.Normal;
+                fontDialog.Font.Dispose();
                 SaveFontSettings();
             }
         }
