@@ -42,6 +42,8 @@ namespace TelsaTo.WPF.Views
 
         // 文字是否自动滚动
         private bool autoMoveToNext = true;
+        // Scrolling state before the pointer entered the text, given back when it leaves.
+        private bool scrollBeforeHover = true;
         /// <summary>
         /// Pixels moved per tick, shared by text and wall scrolling.
         /// </summary>
@@ -916,21 +918,22 @@ namespace TelsaTo.WPF.Views
                 isMouseDown = false;
                 prizeText.ReleaseMouseCapture();
                 SettingsDatabase.Instance.SetSetting(StringTable.StringAt27(), textOffsetX.ToString());
-                autoMoveToNext = true;
+                autoMoveToNext = scrollBeforeHover;
             }
         }
 
         private void Border_MouseEnter(object sender, MouseEventArgs e)
         {
+            scrollBeforeHover = autoMoveToNext;
             autoMoveToNext = false;
         }
 
         private void Border_MouseLeave(object sender, MouseEventArgs e)
         {
             // Leaving the text does not resume scrolling during a drag. The button release resumes
-            // it.
+            // it. Both give back the state from before the hover, so a pause the user chose stays.
             if (!isMouseDown)
-                autoMoveToNext = true;
+                autoMoveToNext = scrollBeforeHover;
         }
 
         // ==================== 烟花 ====================
@@ -1428,6 +1431,8 @@ namespace TelsaTo.WPF.Views
                             prizeText.FontWeight = dlg.Font.Bold ? FontWeights.Bold : FontWeights.Normal;
                             prizeText.Foreground = new System.Windows.Media.SolidColorBrush(
                                 WpfColor.FromRgb(dlg.Color.R, dlg.Color.G, dlg.Color.B));
+                            // An enabled gradient stays on top of the new colour.
+                            ApplyStyleStates();
 
                             UpdateDisplayContent();
                         }
@@ -1563,16 +1568,18 @@ namespace TelsaTo.WPF.Views
         {
             try
             {
-                // The previous player and reader are released first, so the old track stops before
-                // a new one opens.
+                // The previous player and reader are released and cleared first, so the old track
+                // stops before a new one opens and its late stop event finds nothing to rewind.
                 if (wavePlayer != null)
                 {
                     wavePlayer.Stop();
                     wavePlayer.Dispose();
+                    wavePlayer = null;
                 }
                 if (audioFileReader != null)
                 {
                     audioFileReader.Dispose();
+                    audioFileReader = null;
                 }
                 // With no file, nothing is opened and no music plays.
                 if (string.IsNullOrEmpty(musicPath) || !File.Exists(musicPath))
@@ -1686,10 +1693,11 @@ namespace TelsaTo.WPF.Views
 
         private void AudioPlayer_PlaybackStopped(object sender, StoppedEventArgs e)
         {
-            if (audioFileReader != null && wavePlayer != null)
+            if (sender == wavePlayer && audioFileReader != null && wavePlayer != null)
             {
                 // Rewinding and replaying on every stop makes the track loop. The null check stops
-                // a restart once OnClosed has disposed and cleared both fields.
+                // a restart once OnClosed has disposed and cleared both fields, and the sender
+                // check ignores the stop of a player already replaced.
                 audioFileReader.Position = 0;
                 wavePlayer.Play();
             }
