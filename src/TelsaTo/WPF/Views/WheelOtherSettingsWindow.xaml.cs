@@ -441,10 +441,12 @@ namespace TelsaTo.WPF.Views
 
         /// <summary>
         /// Disposes both objects but leaves the fields set. The next CleanupAudio disposes them
-        /// again, each inside its own try block.
+        /// again, each inside its own try block. The stop of a player already replaced by a newer
+        /// preview is ignored, so it cannot release the newer one.
         /// </summary>
         private void OnPlaybackStopped(object sender, StoppedEventArgs e)
         {
+            if (sender != _audioPlayer) return;
             try
             {
                 _audioReader?.Dispose();
@@ -458,14 +460,14 @@ namespace TelsaTo.WPF.Views
         #region 字体设置
 
         /// <summary>
-        /// Only defaultValue is parsed; the value stored under settingKey is not read, so the
-        /// dialog always opens at the default font. A size that fails to parse falls back to 16.
+        /// The value stored under settingKey is parsed, or defaultValue when none is stored, so the
+        /// dialog opens at the current font and colour. A size that fails to parse falls back to 16.
         /// Bold is set only when the third part equals the bold marker. If the dialog is cancelled
         /// or anything throws, nothing is saved.
         /// </summary>
         private void PickFont(string settingKey, string defaultValue)
         {
-            string[] parts = defaultValue.Split('|', StringSplitOptions.None);
+            string[] parts = SettingsDatabase.Instance.GetSetting(settingKey, defaultValue).Split('|', StringSplitOptions.None);
             string fontFamily = parts.Length != 0 ? parts[0] : StringTable.StringAt71();
             float fontSize = parts.Length > 1 && float.TryParse(parts[1], out float parsedSize) ? parsedSize : 16f;
             bool isBold = parts.Length > 2 && parts[2] == StringTable.LookupString877();
@@ -476,6 +478,8 @@ namespace TelsaTo.WPF.Views
                     fontDialog.Font = new System.Drawing.Font(fontFamily, fontSize,
                         isBold ? System.Drawing.FontStyle.Bold : System.Drawing.FontStyle.Regular);
                     fontDialog.ShowColor = true;
+                    if (parts.Length > 5 && byte.TryParse(parts[3], out byte red) && byte.TryParse(parts[4], out byte green) && byte.TryParse(parts[5], out byte blue))
+                        fontDialog.Color = System.Drawing.Color.FromArgb(red, green, blue);
                     if (fontDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
                         string separator = StringTable.StringAt72();
