@@ -300,7 +300,8 @@ public partial class WheelPrizeSettingsWindow : Window
             return;
         }
 
-        var combo = BuildHotkeyCombo(e.Key, Keyboard.Modifiers);
+        // Alt combinations and F10 arrive as Key.System, with the key itself in SystemKey.
+        var combo = BuildHotkeyCombo(e.Key == Key.System ? e.SystemKey : e.Key, Keyboard.Modifiers);
         // Unsupported keys are swallowed, and the existing hotkey stays unchanged.
         if (string.IsNullOrEmpty(combo))
         {
