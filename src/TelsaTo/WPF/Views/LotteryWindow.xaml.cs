@@ -664,6 +664,8 @@ namespace TelsaTo.WPF.Views
                 StopCountdown();
 
                 var batchList = new List<MediaItem>();
+                int drawnBefore = _currentDraw!.DrawnCount, roundBefore = _currentDraw.CurrentRound;
+                var undrawnBefore = _allCandidates.Where(p => !p.IsDrawn).ToList();
                 using (SqliteConnection conn = SettingsDatabase.Instance.OpenConnection())
                 {
                     using (SqliteTransaction transaction = conn.BeginTransaction())
@@ -695,13 +697,17 @@ namespace TelsaTo.WPF.Views
                                 { StringTable.StringAt175(), _currentDraw.Id }
                             });
                             // The winner rows, log entries and progress written through conn
-                            // commit together. If any write throws, they roll back together and
-                            // the outer catch returns the state to Idle without a message.
+                            // commit together. If any write throws, they roll back together, the
+                            // count, round and drawn flags go back to their values before the
+                            // batch, and the outer catch returns the state to Idle with a message.
                             transaction.Commit();
                         }
                         catch
                         {
                             try { transaction.Rollback(); } catch { }
+                            _currentDraw.DrawnCount = drawnBefore;
+                            _currentDraw.CurrentRound = roundBefore;
+                            foreach (var p in undrawnBefore) p.IsDrawn = false;
                             throw;
                         }
                     }
@@ -737,11 +743,12 @@ namespace TelsaTo.WPF.Views
                     _newDrawFinished = true;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 _drawState = DrawState.Idle;
                 DrawButton.IsEnabled = true;
                 NextButton.IsEnabled = false;
+                MessageBox.Show(StringTable.StringAt355() + ex.Message, StringTable.StringAt14(), MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
