@@ -39,6 +39,12 @@ namespace TelsaTo.WPF.Views
             
             LoadAwardResults();
             LoadCollectorResults();
+            // The second grid sits on the unselected tab, out of the visual tree, and would make
+            // its columns and rows only once that tab is shown. It is laid out here at the
+            // window's size, so print and export find its columns and rows.
+            SecondGrid.Measure(new Size(Width, Height));
+            SecondGrid.Arrange(new Rect(0, 0, Width, Height));
+            SecondGrid.UpdateLayout();
         }
         
         /// <summary>
@@ -236,7 +242,7 @@ namespace TelsaTo.WPF.Views
         /// </summary>
         private void ExportToCsv(string filePath)
         {
-            using (var writer = new StreamWriter(filePath, false, System.Text.Encoding.UTF8))
+            using (var writer = new StreamWriter(filePath, false, new System.Text.UTF8Encoding(false)))
             {
                 // 写入BOM标记以支持中文
                 writer.Write('\uFEFF');
