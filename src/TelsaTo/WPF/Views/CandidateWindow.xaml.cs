@@ -566,6 +566,7 @@ public partial class CandidateWindow : Window
 
         var originalIsReadOnly = CandidateGrid.IsReadOnly;
 
+        ButtonPanel.IsEnabled = false;
         SaveButton.IsEnabled = false;
         TextImportButton.IsEnabled = false;
         ExcelImportButton.IsEnabled = false;
@@ -610,6 +611,7 @@ public partial class CandidateWindow : Window
         finally
         {
             _isSaving = false;
+            ButtonPanel.IsEnabled = true;
             SaveButton.IsEnabled = true;
             TextImportButton.IsEnabled = true;
             ExcelImportButton.IsEnabled = true;
@@ -726,7 +728,12 @@ public partial class CandidateWindow : Window
             var result = MessageBox.Show(StringTable.StringAt192(), StringTable.StringAt193(), MessageBoxButton.YesNoCancel,
                 MessageBoxImage.Question);
             if (result == MessageBoxResult.Yes)
+            {
                 SaveChanges();
+                // A save that failed, or could not run, leaves the changes pending and the
+                // window open.
+                e.Cancel = _hasModifications;
+            }
             else if (result == MessageBoxResult.Cancel) e.Cancel = true;
         }
 
