@@ -11,6 +11,7 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
+using App.Text;
 using Carousel;
 using NAudio.Wave;
 using TelsaTo.WPF.Controls;
@@ -601,9 +602,16 @@ namespace TelsaTo.WPF.Views
             };
             if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                // The file lists oldest first, one entry per line.
-                File.WriteAllLines(dlg.FileName, _history, Encoding.UTF8);
-                MessageBox.Show(ConfigDefaults.HistoryExportedMessage + dlg.FileName, ConfigDefaults.MessageCaptionDone, MessageBoxButton.OK, MessageBoxImage.Information);
+                try
+                {
+                    // The file lists oldest first, one entry per line.
+                    File.WriteAllLines(dlg.FileName, _history, Encoding.UTF8);
+                    MessageBox.Show(ConfigDefaults.HistoryExportedMessage + dlg.FileName, ConfigDefaults.MessageCaptionDone, MessageBoxButton.OK, MessageBoxImage.Information);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(StringTable.StringAt266() + ex.Message, StringTable.StringAt14(), MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
         }
 
