@@ -270,9 +270,9 @@ namespace TelsaTo.WPF.Views
         private void InitDigitBlocks()
         {
             _currentNumbers.Clear();
-            // -1 marks every unit as not yet stopped. The unit count comes from DigitCount, which
-            // is always 2 to 11.
-            _currentNumbers.AddRange(Enumerable.Repeat(-1, DigitCount));
+            // int.MinValue marks every unit as not yet stopped, since a range may hold negative
+            // values. The unit count comes from DigitCount, which is always 2 to 11.
+            _currentNumbers.AddRange(Enumerable.Repeat(int.MinValue, DigitCount));
             _stopIndex = -1;
             _isRolling = false;
             _isStopping = false;
@@ -506,8 +506,8 @@ namespace TelsaTo.WPF.Views
 
         private void AddHistory(string result)
         {
-            // Numbering continues from the count. After a restore that count equals the retained
-            // entries, so the next entry is numbered one higher.
+            // Numbering continues from the count. After a restore that count is the newest retained
+            // entry's number, so the next entry is numbered one higher.
             _historyCount++;
             string entry = $"{ConfigDefaults.HistoryEntryPrefix}{_historyCount}{ConfigDefaults.HistoryEntrySeparator}{result}";
             // Newest entries are prepended so the ticker reads newest first. This text keeps every
@@ -545,7 +545,10 @@ namespace TelsaTo.WPF.Views
                 _history.Clear();
                 _history.AddRange(saved);
                 if (_history.Count > 20) _history.RemoveRange(0, _history.Count - 20);
-                _historyCount = _history.Count;
+                // Numbering goes on from the newest entry's number, which may exceed the 20 kept.
+                string newest = _history[^1];
+                int sep = newest.IndexOf(ConfigDefaults.HistoryEntrySeparator, StringComparison.Ordinal);
+                _historyCount = sep > ConfigDefaults.HistoryEntryPrefix.Length && int.TryParse(newest[ConfigDefaults.HistoryEntryPrefix.Length..sep], out int n) ? n : _history.Count;
                 _historyText = ConfigDefaults.EmptyString;
                 // The ticker is rebuilt newest first, matching the order AddHistory produces.
                 for (int i = _history.Count - 1; i >= 0; i--)
@@ -863,10 +866,11 @@ namespace TelsaTo.WPF.Views
         private void ConfirmStop(int unitIndex, int value)
         {
             // Both flags clear before the pulse effect. From here StartRoll accepts the hotkey
-            // again while the effect runs. Button states are restored only in OnStopSpinDone.
+            // again while the effect runs. Button states are restored only in OnStopSpinDone,
+            // and only when no new roll has started by then.
             _isRolling = false;
             _isStopping = false;
-            // A value of 0 or more marks the unit as stopped. FirstUnstoppedIndex and
+            // Any value but int.MinValue marks the unit as stopped. FirstUnstoppedIndex and
             // OnStopSpinDone read this.
             _currentNumbers[unitIndex] = value;
             SetUnitNumber(unitIndex, value);
@@ -936,9 +940,11 @@ namespace TelsaTo.WPF.Views
 
         private void OnStopSpinDone()
         {
+            // A roll started by the hotkey during the effect keeps the button states it set.
+            if (_isRolling) return;
             // When every unit has stopped, the result is recorded once and Start stays disabled
             // until Reset or Clear rebuilds the units.
-            if (_currentNumbers.All(n => n >= 0))
+            if (_currentNumbers.All(n => n != int.MinValue))
             {
                 var parts = new List<string>();
                 for (int i = 0; i < _currentNumbers.Count; i++)
@@ -962,13 +968,13 @@ namespace TelsaTo.WPF.Views
             {
                 for (int i = 0; i < _currentNumbers.Count; i++)
                 {
-                    if (_currentNumbers[i] < 0) return i;
+                    if (_currentNumbers[i] == int.MinValue) return i;
                 }
                 return -1;
             }
             for (int i = _currentNumbers.Count - 1; i >= 0; i--)
             {
-                if (_currentNumbers[i] < 0) return i;
+                if (_currentNumbers[i] == int.MinValue) return i;
             }
             return -1;
         }
@@ -1025,8 +1031,8 @@ namespace TelsaTo.WPF.Views
                     try { player.Dispose(); } catch { }
                     try { reader.Dispose(); } catch { }
                 };
-                player.Init(reader);
-                player.Play();
+                try { player.Init(reader); player.Play(); }
+                catch { try { player.Dispose(); } catch { } try { reader.Dispose(); } catch { } throw; }
                 // The fields are assigned only after Init and Play succeed. If either throws, the
                 // catch leaves them null, as StopSoundPlayback left them.
                 _player = player;
@@ -1057,8 +1063,8 @@ namespace TelsaTo.WPF.Views
                     try { splayer.Dispose(); } catch { }
                     try { sreader.Dispose(); } catch { }
                 };
-                splayer.Init(sreader);
-                splayer.Play();
+                try { splayer.Init(sreader); splayer.Play(); }
+                catch { try { splayer.Dispose(); } catch { } try { sreader.Dispose(); } catch { } throw; }
             }
             catch { }
         }
