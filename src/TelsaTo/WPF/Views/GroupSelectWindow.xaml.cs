@@ -59,7 +59,9 @@ namespace TelsaTo.WPF.Views
             }
             catch
             {
-                // 数据库读取失败则显示默认选项
+                // 数据库读取失败则显示默认选项. Confirming is turned off, so the saved scope is not
+                // replaced by global for want of the group boxes; closing keeps it.
+                OkButton.IsEnabled = false;
             }
 
             // 无分组时显示提示
