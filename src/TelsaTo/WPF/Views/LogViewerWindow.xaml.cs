@@ -62,7 +62,7 @@ namespace TelsaTo.WPF.Views
         {
             if (LogGrid == null || !_isInitializing) return;
 
-            // Any failure is swallowed, and the grid keeps its previous rows.
+            // Any failure is swallowed, and the grid is emptied, so no rows show as matching.
             try
             {
                 var db = SettingsDatabase.Instance;
@@ -113,7 +113,7 @@ namespace TelsaTo.WPF.Views
             }
             catch (Exception)
             {
-                // ignore
+                LogGrid.ItemsSource = null;
             }
         }
 
