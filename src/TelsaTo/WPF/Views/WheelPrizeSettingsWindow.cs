@@ -477,9 +477,13 @@ public partial class WheelPrizeSettingsWindow : Window
             {
                 try
                 {
-                    // Only checks that the text parses. Any exception from the converter counts as
-                    // an invalid hotkey.
-                    _ = new KeyGestureConverter().ConvertFromString(row.Hotkey.Trim());
+                    // Only checks that the text parses. Any exception from the converters counts as
+                    // an invalid hotkey. Modifiers and key are parsed apart, since a plain letter or
+                    // digit, which the hotkey cell records, is no valid KeyGesture.
+                    string hotkey = row.Hotkey.Trim();
+                    int cut = hotkey.LastIndexOf(StringTable.Text722(), StringComparison.Ordinal);
+                    if (cut > 0) _ = new ModifierKeysConverter().ConvertFromString(hotkey[..cut]);
+                    _ = new KeyConverter().ConvertFromString(hotkey[(cut + 1)..]);
                 }
                 catch
                 {
