@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.Json;
 using App.Text;
 
@@ -180,12 +181,12 @@ namespace Carousel
 
         /// <summary>按 key + 类型取值（缺失或解析失败则返回默认）</summary>
         public static double GetDouble(Dictionary<string, string> dict, string key, double fallback)
-        { return double.TryParse(GetString(dict, key, fallback.ToString()), out var v) ? v : fallback; }
+        { return double.TryParse(GetString(dict, key, fallback.ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture, out var v) ? v : fallback; }
 
         /// <summary>
         /// The fallback goes through ToString and is parsed back when the key is missing. A stored
-        /// "1.5" fails integer parsing and yields fallback. Both this and GetDouble parse with the
-        /// current culture.
+        /// "1.5" fails integer parsing and yields fallback. This parses with the current culture;
+        /// GetDouble parses with the invariant one, the form of the defaults.
         /// </summary>
         public static int GetInt(Dictionary<string, string> dict, string key, int fallback)
         { return int.TryParse(GetString(dict, key, fallback.ToString()), out var v) ? v : fallback; }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using App.Text;
 using Carousel;
 using Xunit;
@@ -46,6 +47,22 @@ namespace Lottery.Tests
             Assert.Equal(5, PresetStore.GetInt(loaded, StringTable.LookupString1068(), 5));
             Assert.True(PresetStore.GetBool(loaded, StringTable.LookupString1073(), true));
             Assert.False(PresetStore.GetBool(loaded, StringTable.LookupString1073(), false));
+        }
+
+        [Fact]
+        public void FractionalDefaultReadsTheSameUnderACommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                PresetStore.ResetPreset(2);
+                var loaded = PresetStore.LoadPreset(2);
+
+                Assert.Equal(0.62, PresetStore.GetDouble(loaded, StringTable.LookupString1032(), 0));
+                Assert.Equal(2.5, PresetStore.GetDouble(loaded, "PresetStoreTests.Missing", 2.5));
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
     }
 }
