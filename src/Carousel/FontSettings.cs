@@ -65,8 +65,9 @@ namespace Carousel
                         })
                         {
                             // Key layout is suffix, separator, scope, then sub-key. In the other
-                            // branch it is suffix, separator, scope, the same layout Scoped
-                            // produces.
+                            // branch it is the layout Scoped produces: the bare suffix for an empty
+                            // scope, except the columns key, which its readers always build with
+                            // the separator.
                             var source = suffix + StringTable.LookupString966() + sourceScope + s;
                             var target = suffix + StringTable.LookupString966() + targetScope + s;
                             var val = db.GetSetting(source, StringTable.StringAt4());
@@ -78,7 +79,7 @@ namespace Carousel
                     else
                     {
                         var srcKey = suffix + StringTable.LookupString966() + sourceScope;
-                        var tgtKey = suffix + StringTable.LookupString966() + targetScope;
+                        var tgtKey = string.IsNullOrEmpty(targetScope) && suffix != StringTable.StringAt347() ? suffix : suffix + StringTable.LookupString966() + targetScope;
                         var srcVal = db.GetSetting(srcKey, StringTable.StringAt4());
                         if (srcVal != StringTable.StringAt4() && db.GetSetting(tgtKey, StringTable.StringAt4()) == StringTable.StringAt4())
                             db.SetSetting(tgtKey, srcVal);
