@@ -34,7 +34,8 @@ namespace Carousel
 
         /// <summary>
         /// Built once under _lock, and Initialize runs inside the same lock, so concurrent first
-        /// callers neither create two instances nor run table setup twice.
+        /// callers neither create two instances nor run table setup twice. The instance is
+        /// published only after Initialize succeeds; a failed setup is tried again on next use.
         /// </summary>
         public static SettingsDatabase Instance
         {
@@ -46,8 +47,9 @@ namespace Carousel
                     {
                         if (_instance == null)
                         {
-                            _instance = new SettingsDatabase();
-                            _instance.Initialize();
+                            var instance = new SettingsDatabase();
+                            instance.Initialize();
+                            _instance = instance;
                         }
                     }
                 }

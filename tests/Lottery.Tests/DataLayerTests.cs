@@ -39,6 +39,19 @@ public class DataLayerTests
     }
 
     [Fact]
+    public void AFirstSetupThatFailsIsRunAgainOnTheNextUse()
+    {
+        // As at the first use in a fresh start, with a file standing where the data folder goes.
+        typeof(SettingsDatabase).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.SetValue(null, null);
+        DeleteDataDir();
+        File.WriteAllText(PathResolver.DataDir, "");
+        Assert.ThrowsAny<IOException>(() => SettingsDatabase.Instance);
+
+        File.Delete(PathResolver.DataDir);
+        Assert.Contains("Settings", TableNames());
+    }
+
+    [Fact]
     public void SettingReadsBackAndAMissingOneGivesItsDefault()
     {
         var db = SettingsDatabase.Instance;
