@@ -289,7 +289,7 @@ namespace Carousel
                 _style = PresetStore.LoadPreset((int)EffectType);
                 _imageSize = PresetStore.GetInt(_style, StringTable.LookupString1027(), 140);
                 _configuredRowCount = PresetStore.GetInt(_style, StringTable.LookupString1016(), 0);
-                _visibleCount = Math.Max(1, PresetStore.GetInt(_style, StringTable.LookupString1018(), 1));
+                _visibleCount = Math.Max(1, PresetStore.GetInt(_style, StringTable.LookupString1018(), 5));
 
                 double uiFontScale = FontSettings.GetZoomRatio();
 
@@ -770,6 +770,12 @@ namespace Carousel
                         root.Measure(new Size(width, double.PositiveInfinity));
                         expandedHeight = root.DesiredSize.Height;
                         hasExpandedHeight = true;
+                    }
+                    else
+                    {
+                        // The whole item, picture and name, as leaving the centre shrinks both.
+                        root.Measure(new Size(width, double.PositiveInfinity));
+                        itemHeight = root.DesiredSize.Height;
                     }
                 }
             }
