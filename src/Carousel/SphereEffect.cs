@@ -499,9 +499,9 @@ namespace Carousel
                     BorderThickness = new Thickness(3),
                     Effect = new DropShadowEffect { Color = Colors.Gold, BlurRadius = 22, ShadowDepth = 0, Opacity = 0.85 }
                 };
-                // A single winner's text is fitted to the width scaled by _winnerScale. Multiple
-                // winners use the plain card width.
-                card.Child = CreateContent(_winners[index], CardSize, true, count <= 1 ? _winnerScale : 1.0);
+                // The text is fitted to the plain card width; a single winner's card is then
+                // enlarged as a whole by _winnerScale below.
+                card.Child = CreateContent(_winners[index], CardSize, true, 1.0);
                 card.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
 
                 double width = card.DesiredSize.Width;
