@@ -585,7 +585,9 @@ namespace Carousel
                 if (doAnimate)
                 {
                     var begin = TimeSpan.FromMilliseconds(idx * stagger);
-                    // Pops in from 40% of the final size with a slight overshoot.
+                    // Pops in from 40% of the final size with a slight overshoot, and waits at
+                    // 40% until its delayed start.
+                    scale.ScaleX = scale.ScaleY = 0.4 * baseScale;
                     var scaleAnim = new DoubleAnimation { From = 0.4 * baseScale, To = baseScale, Duration = TimeSpan.FromMilliseconds(700), BeginTime = begin, EasingFunction = new BackEase { EasingMode = EasingMode.EaseOut, Amplitude = 0.3 } };
                     scale.BeginAnimation(ScaleTransform.ScaleXProperty, scaleAnim);
                     scale.BeginAnimation(ScaleTransform.ScaleYProperty, scaleAnim);
