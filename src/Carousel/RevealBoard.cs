@@ -137,6 +137,7 @@ namespace Carousel
             // then builds cards sized to its winners.
             if (cardCount <= 0)
             {
+                canvas?.Children.Clear();
                 return;
             }
 
@@ -187,6 +188,8 @@ namespace Carousel
             }
 
             autoRevealing = true;
+            // A second call in the same batch replaces the earlier timer, which must stop first.
+            revealTimer?.Stop();
             revealTimer = new DispatcherTimer
             {
                 Interval = TimeSpan.FromMilliseconds(Math.Max(50, revealIntervalMs))
