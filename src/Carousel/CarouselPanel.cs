@@ -40,6 +40,7 @@ namespace Carousel
         private List<LotteryItem> _items = new List<LotteryItem>();
         private Mode _mode;
         private DispatcherTimer _timer;
+        private DispatcherTimer _revealTimer;
         private int _currentIndex;
         private bool _isScrolling;
         private readonly List<LotteryItem> _winners = new List<LotteryItem>();
@@ -96,7 +97,8 @@ namespace Carousel
             // Unsubscribing first keeps a repeated Initialize from attaching the handler twice.
             FontSettings.Changed -= OnFontSettingsChanged;
             FontSettings.Changed += OnFontSettingsChanged;
-            // The tick interval is never below 20 ms.
+            // The tick interval is never below 20 ms. A timer from an earlier Initialize stops first.
+            _timer?.Stop();
             _timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(Math.Max(20, _intervalMs)) };
             _timer.Tick += OnTick;
             _gridLayer = new Canvas { IsHitTestVisible = false };
@@ -115,6 +117,7 @@ namespace Carousel
             _isStopping = false;
             _winnerIndexes.Clear();
             _cursors.Clear();
+            _revealTimer?.Stop();
             _revealLayer.Children.Clear();
             // Shuffle runs before BuildGrid so the grid shows the new order. Cursor, target and
             // winner indexes are all positions in this order, so EnqueueWinners must follow
@@ -205,6 +208,7 @@ namespace Carousel
         {
             FontSettings.Changed -= OnFontSettingsChanged;
             _timer?.Stop();
+            _revealTimer?.Stop();
             // This removes every child of the host, not only the three layers added in Initialize.
             _host?.Children.Clear();
         }
@@ -544,8 +548,9 @@ namespace Carousel
         {
             if (_winners.Count == 0) return;
             if (!_showReveal) return;
-            // This one-shot timer waits at least 100 ms and stops itself on its first tick.
-            var revealTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(Math.Max(100, _revealDelayMs)) };
+            // This one-shot timer waits at least 100 ms and stops itself on its first tick. A new
+            // batch or Stop2 stops it before then.
+            var revealTimer = _revealTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(Math.Max(100, _revealDelayMs)) };
             revealTimer.Tick += delegate
             {
                 revealTimer.Stop();
