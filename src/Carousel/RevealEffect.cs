@@ -334,7 +334,7 @@ namespace Carousel
             // blank canvas.
             if (winners == null || winners.Count == 0) return;
 
-            List<UIElement> elements = DisplayGridFloats(winners, _showOrbitPath, out _, false);
+            List<UIElement> elements = DisplayGridFloats(winners, true, out _, false);
             if (!_showOrbitPath) return;
 
             foreach (UIElement element in elements)
