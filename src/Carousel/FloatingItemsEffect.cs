@@ -437,12 +437,14 @@ namespace Carousel
 
         private void EnsureStarfieldLayers()
         {
-			int starCount = Math.Max(10, cachedStarCount);
+			// One dot per star made in Initialize, so a star count changed during a draw takes
+			// effect at the next Initialize.
+			int starCount = _stars.Count;
             int namedCount = Math.Min(_prizes.Count, 15);
 
 			// Rebuild only when flagged dirty or when the star count or name count no longer
-			// matches. Both counts must be computed here exactly as in Initialize and
-			// UpdateStarsPositions, or the layers are rebuilt on every frame.
+			// matches. The name count must be computed here exactly as in UpdateStarsPositions,
+			// or the layers are rebuilt on every frame.
 			if (!_layersDirty && _starDots.Count == starCount && _starNameUIs.Count == namedCount)
                 return;
 
