@@ -61,6 +61,7 @@ namespace Carousel
             
             InitializeAll();
             
+            _movingTimer?.Stop();
             _movingTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(30) };
             _movingTimer.Tick += OnMovingTimerTick;
 

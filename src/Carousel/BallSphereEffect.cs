@@ -70,6 +70,7 @@ namespace Carousel
             _liftDuration = PresetStore.GetInt(_parameters, StringTable.LookupString1024(), 1500);
             _time = 0;
 
+            _animationTimer?.Stop();
             _animationTimer = new System.Windows.Threading.DispatcherTimer();
             // The 30 ms interval matches the 30.0 in the decay exponent and the 0.03 time step per
             // tick.

@@ -113,6 +113,7 @@ namespace Carousel
 
             // Ticks about every 16 ms; StartBatch and Stop2 rely on this timer, so Initialize must
             // come first.
+            _timer?.Stop();
             _timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(16) };
             _timer.Tick += OnTimerTick;
         }

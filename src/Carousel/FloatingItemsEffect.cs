@@ -134,6 +134,7 @@ namespace Carousel
                 });
             }
 
+            _animationTimer?.Stop();
             _animationTimer = new System.Windows.Threading.DispatcherTimer();
             _animationTimer.Interval = TimeSpan.FromMilliseconds(16);
             _animationTimer.Tick += Timer_Tick;

@@ -94,6 +94,7 @@ namespace Carousel
             FontSettings.Changed -= OnConfigurationChanged;
             FontSettings.Changed += OnConfigurationChanged;
 
+            _stepTimer?.Stop();
             _stepTimer = new DispatcherTimer
             {
                 Interval = TimeSpan.FromMilliseconds(PresetStore.GetInt(_effectConfig, StringTable.LookupString1008(), 70))

@@ -78,6 +78,7 @@ namespace Carousel
             _slowdownMs = PresetStore.GetInt(_preset, StringTable.LookupString1024(), 1500);
             _pulsePhase = 0.0;
 
+            _timer?.Stop();
             _timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(30) };
             _timer.Tick += OnTick;
 
