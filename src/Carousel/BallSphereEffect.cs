@@ -577,6 +577,9 @@ namespace Carousel
                 {
                     var delay = TimeSpan.FromMilliseconds(i * stagger);
                     var dur = TimeSpan.FromSeconds(animBase);
+                    // Until its delayed start each element waits in the animation's first state.
+                    scaleT.ScaleX = scaleT.ScaleY = 0.4 * bestScaleForOne;
+                    rotTransform.Angle = -420;
                     // Grows from 40% to full size while unwinding from -420° to 0, which is more
                     // than one full turn.
                     var scaleAnim = new DoubleAnimation

@@ -686,6 +686,8 @@ namespace Carousel
                 if (shouldAnimateShine)
                 {
                     TimeSpan delayMs = TimeSpan.FromMilliseconds(i * delayMsStep);
+                    // Until its delayed start each item waits at its starting scale.
+                    scaleTransform.ScaleX = scaleTransform.ScaleY = 0.3 * itemScale;
 
                     // The item grows from 30% of its final scale. BackEase with amplitude 0.3
                     // overshoots slightly before it settles.

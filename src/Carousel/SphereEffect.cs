@@ -586,6 +586,9 @@ namespace Carousel
                 if (animate)
                 {
                     TimeSpan delay = TimeSpan.FromMilliseconds(index * staggerMs);
+                    // Until its delayed start each card waits in the animation's first state.
+                    scale.ScaleX = scale.ScaleY = 0.1 * cardScale;
+                    rotate.Angle = -420.0;
                     var grow = new DoubleAnimation
                     {
                         From = 0.1 * cardScale,
