@@ -1,22 +1,20 @@
-using System.Runtime.InteropServices;
 using System.Text;
 
 namespace App.Text
 {
-	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	internal partial class StringTable
 	{
 		/// <summary>
 		/// Holds the UTF-8 bytes of every entry back to back. Each accessor reads its own span, and
 		/// each span starts where the one before it ends. For example, entry 0 covers bytes 0..13,
 		/// so entry 1 starts at 14. The array must be assigned before any accessor runs. A null
-		/// array makes Encoding.GetString throw ArgumentNullException. The array must hold at least
-		/// 7783 bytes, the end of the last span (7738 + 45). A shorter array makes the later
-		/// accessors throw ArgumentOutOfRangeException.
+		/// array makes Encoding.GetString throw ArgumentNullException. The array must reach at least
+		/// the end of the last span, in whichever part it is declared. A shorter array makes the
+		/// later accessors throw ArgumentOutOfRangeException.
 		/// </summary>
 		internal static byte[] EncodedBytes;
 		/// <summary>
-		/// One slot per accessor, indexed 0 to 385, so the array needs at least 386 elements. A
+		/// One slot per accessor, indexed by slot number, so it needs the highest slot plus one. A
 		/// null slot means "not decoded yet"; any other value is returned as is. Assigning a new
 		/// array empties the cache, so every entry is decoded again on its next call. Replacing
 		/// EncodedBytes alone does not: entries already cached keep the text decoded from the old
@@ -1766,7 +1764,7 @@ namespace App.Text
 
 		public static string StringAt340()
 		{
-			// The longest span in the table: 6653 + 152 = 6805, the offset of entry 341.
+			// The longest span in this part: 6653 + 152 = 6805, the offset of entry 341.
 			return CachedStrings[340] ?? DecodeAndCache(340, 6653, 152);
 		}
 
@@ -1994,10 +1992,8 @@ namespace App.Text
 
 		public static string StringAt385()
 		{
-			// The last entry. Its end, 7738 + 45 = 7783, is the smallest length EncodedBytes may
-			// have. Index 385 is the highest slot, so CachedStrings needs at least 386 elements.
-			// An entry added after this one must start at 7783 and use slot 386, and both arrays
-			// must grow to match.
+			// The last entry of this part. Its end, 7738 + 45 = 7783, is where the next part's
+			// first entry, slot 386, starts.
 			return CachedStrings[385] ?? DecodeAndCache(385, 7738, 45);
 		}
 	}
