@@ -48,7 +48,7 @@ namespace TelsaTo.WPF.Controls
             this.AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler(HandlePreviewUp), true);
         }
 
-        private void HandlePreviewDown(object d, MouseButtonEventArgs e)
+        private void HandlePreviewDown(object sender, MouseButtonEventArgs e)
         {
             if (!this.EnablePreviewDrag) return;
             pressing = true;
@@ -57,7 +57,7 @@ namespace TelsaTo.WPF.Controls
             dragStart = e.GetPosition(this);
         }
 
-        private void HandlePreviewMove(object d, MouseEventArgs e)
+        private void HandlePreviewMove(object sender, MouseEventArgs e)
         {
             if (!this.EnablePreviewDrag || !pressing) return;
 
@@ -77,15 +77,15 @@ namespace TelsaTo.WPF.Controls
 
             // Keeps the grab point under the cursor. If the element was grabbed at (10,5) and the
             // pointer is at (300,200) in the parent, Left becomes 290 and Top 195.
-            if (dragging && this.Parent is UIElement emm)
+            if (dragging && this.Parent is UIElement parent)
             {
-                Point currentPos = e.GetPosition(emm);
+                Point currentPos = e.GetPosition(parent);
                 this.SetValue(Canvas.LeftProperty, currentPos.X - dragStart.X);
                 this.SetValue(Canvas.TopProperty, currentPos.Y - dragStart.Y);
             }
         }
 
-        private void HandlePreviewUp(object d, MouseButtonEventArgs e)
+        private void HandlePreviewUp(object sender, MouseButtonEventArgs e)
         {
             if (!this.EnablePreviewDrag || !pressing) return;
             pressing = false;
@@ -103,23 +103,23 @@ namespace TelsaTo.WPF.Controls
             }
         }
 
-        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs d)
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
-            base.OnMouseLeftButtonDown(d);
+            base.OnMouseLeftButtonDown(e);
             pressing = true;
             dragging = false;
             mouseCaptured = false;
-            dragStart = d.GetPosition(this);
+            dragStart = e.GetPosition(this);
             // Marked handled so the press is not also handled by ancestors.
-            d.Handled = true;
+            e.Handled = true;
         }
 
-        protected override void OnMouseMove(MouseEventArgs d)
+        protected override void OnMouseMove(MouseEventArgs e)
         {
-            base.OnMouseMove(d);
+            base.OnMouseMove(e);
             if (!pressing) return;
 
-            Point pos = d.GetPosition(this);
+            Point pos = e.GetPosition(this);
             if (Math.Abs(pos.X - dragStart.X) > 3 || Math.Abs(pos.Y - dragStart.Y) > 3)
             {
                 dragging = true;
@@ -130,17 +130,17 @@ namespace TelsaTo.WPF.Controls
                 }
             }
 
-            if (dragging && this.Parent is UIElement emm)
+            if (dragging && this.Parent is UIElement parent)
             {
-                Point currentPos = d.GetPosition(emm);
+                Point currentPos = e.GetPosition(parent);
                 this.SetValue(Canvas.LeftProperty, currentPos.X - dragStart.X);
                 this.SetValue(Canvas.TopProperty, currentPos.Y - dragStart.Y);
             }
         }
 
-        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs d)
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
         {
-            base.OnMouseLeftButtonUp(d);
+            base.OnMouseLeftButtonUp(e);
             if (pressing)
             {
                 pressing = false;

@@ -62,9 +62,9 @@ namespace TelsaTo.WPF.Controls
             Effect = new DropShadowEffect { Color = Color.FromRgb(0xFF, 0xC8, 0x3C), BlurRadius = 16, ShadowDepth = 0, Opacity = 0.85 };
         }
 
-        protected override void OnRenderSizeChanged(SizeChangedInfo g)
+        protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
-            base.OnRenderSizeChanged(g);
+            base.OnRenderSizeChanged(sizeInfo);
             double r = 12.0;
             if (this.ActualWidth > 0.0 && this.ActualHeight > 0.0)
             {
@@ -85,10 +85,10 @@ namespace TelsaTo.WPF.Controls
             }
         }
 
-        protected override void OnRender(DrawingContext g)
+        protected override void OnRender(DrawingContext dc)
         {
             EnsureClip();
-            base.OnRender(g);
+            base.OnRender(dc);
             double rad = 12.0;
             if (this.ActualWidth < 4.0 || this.ActualHeight < 4.0) return;
             // The pen is centred on the path. Insetting by 1.5 keeps the whole 3-unit stroke
@@ -96,11 +96,11 @@ namespace TelsaTo.WPF.Controls
             var rect = new Rect(1.5, 1.5, this.ActualWidth - 3, this.ActualHeight - 3);
             var glow = new System.Windows.Media.Pen(new LinearGradientBrush(Color.FromRgb(0xFF, 0xD2, 0x3C), Color.FromRgb(0xFF, 0x96, 0x14), 45), 3.0);
             glow.Freeze();
-            g.DrawRoundedRectangle(null, glow, rect, rad, rad);
+            dc.DrawRoundedRectangle(null, glow, rect, rad, rad);
             var inner = new System.Windows.Media.Pen(new SolidColorBrush(Color.FromArgb(110, 255, 255, 255)), 1.0);
             inner.Freeze();
             // Inner highlight inset 4.5 with radius 12 − 3 = 9, never below 4.
-            g.DrawRoundedRectangle(null, inner, new Rect(4.5, 4.5, this.ActualWidth - 9, this.ActualHeight - 9), Math.Max(4.0, rad - 3), Math.Max(4.0, rad - 3));
+            dc.DrawRoundedRectangle(null, inner, new Rect(4.5, 4.5, this.ActualWidth - 9, this.ActualHeight - 9), Math.Max(4.0, rad - 3), Math.Max(4.0, rad - 3));
         }
 
         private void BuildContextMenu()
@@ -123,24 +123,24 @@ namespace TelsaTo.WPF.Controls
             ContextMenu = contextMenu;
         }
 
-        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs g)
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
-            base.OnMouseLeftButtonDown(g);
+            base.OnMouseLeftButtonDown(e);
             // Unlike DraggableElement there is no movement threshold: a press starts a drag at
             // once, and release always saves.
             isDragging = true;
-            dragStart = g.GetPosition(this);
+            dragStart = e.GetPosition(this);
             this.CaptureMouse();
-            g.Handled = true;
+            e.Handled = true;
         }
 
-        protected override void OnMouseMove(MouseEventArgs g)
+        protected override void OnMouseMove(MouseEventArgs e)
         {
-            base.OnMouseMove(g);
+            base.OnMouseMove(e);
             if (isDragging)
             {
                 // The element moves only while its parent is a Canvas.
-                Point pos = g.GetPosition(this.Parent as UIElement);
+                Point pos = e.GetPosition(this.Parent as UIElement);
                 double newLeft = pos.X - dragStart.X;
                 double newTop = pos.Y - dragStart.Y;
 
@@ -152,9 +152,9 @@ namespace TelsaTo.WPF.Controls
             }
         }
 
-        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs g)
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
         {
-            base.OnMouseLeftButtonUp(g);
+            base.OnMouseLeftButtonUp(e);
             if (isDragging)
             {
                 isDragging = false;
@@ -164,9 +164,9 @@ namespace TelsaTo.WPF.Controls
             }
         }
 
-        protected override void OnLostMouseCapture(MouseEventArgs g)
+        protected override void OnLostMouseCapture(MouseEventArgs e)
         {
-            base.OnLostMouseCapture(g);
+            base.OnLostMouseCapture(e);
             // A capture lost before the release (another window takes focus) ends the drag.
             isDragging = false;
         }
@@ -319,7 +319,7 @@ namespace TelsaTo.WPF.Controls
                 Canvas.SetLeft(this, l * GetScaleX());
                 Canvas.SetTop(this, t * GetScaleY());
             }
-            double defaultSize = GetSizeScale();
+            double sizeScale = GetSizeScale();
             // The layout size is captured once, like the position, so a later restore (the next
             // prize, a resize) scales it again rather than the size already scaled.
             if (double.IsNaN(defaultWidth))
@@ -333,13 +333,13 @@ namespace TelsaTo.WPF.Controls
             // at scale 0.5 gives 40.
             if (double.TryParse(savedSizeStr, out savedSize))
             {
-                this.Width = Math.Max(40.000, savedSize * defaultSize);
-                this.Height = Math.Max(40.000, savedSize * defaultSize);
+                this.Width = Math.Max(40.000, savedSize * sizeScale);
+                this.Height = Math.Max(40.000, savedSize * sizeScale);
             }
             else
             {
-                this.Width = Math.Max(40.000, defaultWidth * defaultSize);
-                this.Height = Math.Max(40.000, defaultHeight * defaultSize);
+                this.Width = Math.Max(40.000, defaultWidth * sizeScale);
+                this.Height = Math.Max(40.000, defaultHeight * sizeScale);
             }
             // A missing visibility setting defaults to visible.
             string visibility = settings.GetSetting(StringTable.Text673() + elementName + StringTable.LookupString1119(), StringTable.StringAt2());
@@ -348,12 +348,12 @@ namespace TelsaTo.WPF.Controls
             this.Dispatcher.BeginInvoke(new Action(EnsureInView), System.Windows.Threading.DispatcherPriority.Loaded);
         }
 
-        private void OnResizeClick(object g, RoutedEventArgs h)
+        private void OnResizeClick(object sender, RoutedEventArgs e)
         {
             ShowSizeDialog();
         }
 
-        private void OnResetSizeClick(object g, RoutedEventArgs h)
+        private void OnResetSizeClick(object sender, RoutedEventArgs e)
         {
             // Resets only the size. The position stays where it is.
             this.Width = 200;
@@ -361,7 +361,7 @@ namespace TelsaTo.WPF.Controls
             SaveSize();
         }
 
-        private void OnHideClick(object g, RoutedEventArgs h)
+        private void OnHideClick(object sender, RoutedEventArgs e)
         {
             // Collapsed, so the image takes no layout space. Only visibility is saved.
             this.Visibility = Visibility.Collapsed;
@@ -372,7 +372,7 @@ namespace TelsaTo.WPF.Controls
         /// If the owner has supplied a handler, the whole action is delegated to it. Otherwise only
         /// this image moves to the canvas origin and is saved; its visibility is not changed.
         /// </summary>
-        private void OnRestoreAllClick(object g, RoutedEventArgs h)
+        private void OnRestoreAllClick(object sender, RoutedEventArgs e)
         {
             if (restoreAllHandler != null)
             {
