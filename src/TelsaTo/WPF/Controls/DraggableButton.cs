@@ -156,7 +156,7 @@ public class DraggableButton : System.Windows.Controls.Button
     /// <summary>
     /// 将位置重置到原点并保存
     /// </summary>
-    private void ResetPositionTemporary()
+    private void ResetPosition()
     {
         // Used only when no restore-all handler is set. It does nothing outside a Canvas.
         if (Parent is Canvas)
@@ -272,8 +272,8 @@ public class DraggableButton : System.Windows.Controls.Button
 
         // 先将视觉绝对位置反向处理：去掉窗口等比缩放
         var window = Window.GetWindow(this);
-        var actualWidth2 = window != null && window.ActualWidth > 0 ? window.ActualWidth : window?.Width ?? 0;
-        var actualHeight2 = window != null && window.ActualHeight > 0 ? window.ActualHeight : window?.Height ?? 0;
+        var actualWidth = window != null && window.ActualWidth > 0 ? window.ActualWidth : window?.Width ?? 0;
+        var actualHeight = window != null && window.ActualHeight > 0 ? window.ActualHeight : window?.Height ?? 0;
 
         var currentScreen = GetCurrentScreen(window);
         // Prefers the monitor that holds the window over the primary screen.
@@ -281,14 +281,14 @@ public class DraggableButton : System.Windows.Controls.Button
         var screenHeight = currentScreen?.Bounds.Height ?? SystemParameters.PrimaryScreenHeight;
 
         // 换算到屏幕分辨率坐标（屏幕 / 实际窗口）
-        if (actualWidth2 > 0 && actualHeight2 > 0 && screenWidth > 0 && screenHeight > 0)
+        if (actualWidth > 0 && actualHeight > 0 && screenWidth > 0 && screenHeight > 0)
         {
             // Stored coordinates are in screen-resolution units, and the screen size becomes the
             // new base. For example, left 100 in a 960-wide window on a 1920 screen is saved as
             // 200; restoring gives 200 * 960 / 1920 = 100. If any size is unknown, raw canvas
             // coordinates are stored and the base is left unchanged.
-            x = x * screenWidth / actualWidth2;
-            y = y * screenHeight / actualHeight2;
+            x = x * screenWidth / actualWidth;
+            y = y * screenHeight / actualHeight;
 
             // 同步更新基准分辨率
             settingManager.SetSetting(StringTable.LookupString829(), screenWidth.ToString(StringTable.StringAt25()));
@@ -417,7 +417,7 @@ public class DraggableButton : System.Windows.Controls.Button
         else
         {
             // 兜底：未被注入时退化为单元素重置（保证独立使用时不报错）
-            ResetPositionTemporary();
+            ResetPosition();
         }
     }
 }

@@ -208,16 +208,16 @@ namespace TelsaTo.WPF.Controls
                 Color selectedColor = Color.FromRgb(colorDialog.Color.R, colorDialog.Color.G, colorDialog.Color.B);
                 
                 // 如果當前有漸層，更新第一個顏色
-                if (hasGradient && Foreground is LinearGradientBrush gradientBrush2 && gradientBrush2.GradientStops.Count > 0)
+                if (hasGradient && Foreground is LinearGradientBrush foregroundGradient && foregroundGradient.GradientStops.Count > 0)
                 {
                     // With a gradient, only the first stop is replaced. The gradient is then
                     // re-saved with its last stop and stored angle, with 90 used when the stored
                     // angle does not parse.
-                    gradientBrush2.GradientStops[0] = new GradientStop(selectedColor, gradientBrush2.GradientStops[0].Offset);
+                    foregroundGradient.GradientStops[0] = new GradientStop(selectedColor, foregroundGradient.GradientStops[0].Offset);
                     
                     // 保存漸層設置
-                    Color endColor = gradientBrush2.GradientStops.Count > 1 ? 
-                        gradientBrush2.GradientStops[gradientBrush2.GradientStops.Count - 1].Color : selectedColor;
+                    Color endColor = foregroundGradient.GradientStops.Count > 1 ? 
+                        foregroundGradient.GradientStops[foregroundGradient.GradientStops.Count - 1].Color : selectedColor;
                     
                     double angle = 90;
                     if (double.TryParse(SettingsDatabase.Instance.GetSetting(StringTable.Text673() + ElementName + StringTable.GetString1175(), StringTable.StringAt45()), out double parsedAngle))
@@ -517,9 +517,9 @@ namespace TelsaTo.WPF.Controls
             }
         }
 
-        private void SetGradient(bool enabled, Color startColor)
+        private void SetGradient(bool enabled, Color endColor)
         {
-            SetGradient(enabled, Colors.White, startColor, 45);
+            SetGradient(enabled, Colors.White, endColor, 45);
         }
 
         private void SetGradient(bool enabled, Color startColor, Color endColor, double angle)

@@ -56,11 +56,11 @@ namespace TelsaTo.WPF.Controls
             {
                 // With left -60 and width 100, the centre is at -10. That counts as outside even
                 // though 40 pixels still show.
-                double overlapLeft = left + elementWidth / 2;
-                double overlapTop = top + elementHeight / 2;
-                bool overlapOutOfViewport =
-                    overlapLeft < 0 || overlapLeft > canvasWidth ||
-                    overlapTop < 0 || overlapTop > canvasHeight;
+                double elementCenterX = left + elementWidth / 2;
+                double elementCenterY = top + elementHeight / 2;
+                bool centerOutOfViewport =
+                    elementCenterX < 0 || elementCenterX > canvasWidth ||
+                    elementCenterY < 0 || elementCenterY > canvasHeight;
 
                 // With a 200-wide canvas, a 100x100 element at left 150, top 0 shows 50x100, a
                 // ratio of 0.5, so it stays put.
@@ -72,7 +72,7 @@ namespace TelsaTo.WPF.Controls
 
                 bool mostlyOutside = visibleWidth <= 0 || visibleHeight <= 0 || visibleRatio < 0.3;
 
-                if (!overlapOutOfViewport && !mostlyOutside)
+                if (!centerOutOfViewport && !mostlyOutside)
                     return false; // 无需调整
             }
             else if (!isOutOfViewport)
