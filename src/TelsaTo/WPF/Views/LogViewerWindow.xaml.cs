@@ -19,7 +19,7 @@ namespace TelsaTo.WPF.Views
         /// ApplyFilter, LoadStats and the change handlers do nothing, so events raised by
         /// InitializeComponent and LoadDates run no query.
         /// </summary>
-        private bool _isInitializing = false;
+        private bool _isReady = false;
 
         public LogViewerWindow()
         {
@@ -28,7 +28,7 @@ namespace TelsaTo.WPF.Views
             // LoadDates sets SelectedIndex, which raises Filter_Changed. The flag is still false
             // at that point, so no query runs yet.
             LoadDates();
-            _isInitializing = true;
+            _isReady = true;
             ApplyFilter();
             LoadStats();
         }
@@ -60,7 +60,7 @@ namespace TelsaTo.WPF.Views
 
         private void ApplyFilter()
         {
-            if (LogGrid == null || !_isInitializing) return;
+            if (LogGrid == null || !_isReady) return;
 
             // Any failure is swallowed, and the grid is emptied, so no rows show as matching.
             try
@@ -119,7 +119,7 @@ namespace TelsaTo.WPF.Views
 
         private void LoadStats()
         {
-            if (CountText == null || !_isInitializing) return;
+            if (CountText == null || !_isReady) return;
             try
             {
                 var db = SettingsDatabase.Instance;
@@ -143,11 +143,11 @@ namespace TelsaTo.WPF.Views
         /// </summary>
         private void Filter_Changed(object sender, SelectionChangedEventArgs e)
         {
-            if (_isInitializing) ApplyFilter();
+            if (_isReady) ApplyFilter();
         }
         private void TxtSearch_Changed(object sender, TextChangedEventArgs e)
         {
-            if (_isInitializing) ApplyFilter();
+            if (_isReady) ApplyFilter();
         }
         #endregion
 
@@ -177,11 +177,11 @@ namespace TelsaTo.WPF.Views
             }
             if (FilterComboBox != null && FilterComboBox.SelectedIndex > 0)
             {
-                string d = FilterComboBox.SelectedItem?.ToString() ?? StringTable.StringAt4();
-                if (!string.IsNullOrEmpty(d))
+                string selectedDate = FilterComboBox.SelectedItem?.ToString() ?? StringTable.StringAt4();
+                if (!string.IsNullOrEmpty(selectedDate))
                 {
                     sql += StringTable.StringAt244();
-                    p[StringTable.StringAt245()] = d;
+                    p[StringTable.StringAt245()] = selectedDate;
                 }
             }
             if (SearchBox != null && !string.IsNullOrWhiteSpace(SearchBox.Text))

@@ -21,11 +21,11 @@ namespace TelsaTo.WPF.Views
         {
             Icon = AppIcon.Source;
             InitializeComponent();
-            InitAwardTypes();
+            InitScreenChoices();
             licenseButton.ToolTip = XorCodec.DecodeText(StringTable.Text437());
             Licensing.RefreshRegistered();
             StartClock();
-            // Cleared only after InitAwardTypes has set the index. From here on, every user change
+            // Cleared only after InitScreenChoices has set the index. From here on, every user change
             // in the combo box is persisted.
             _isInitializing = false;
         }
@@ -57,7 +57,7 @@ namespace TelsaTo.WPF.Views
         /// Fills the screen choices and restores the last saved index. The second option is only
         /// added when more than one monitor is attached.
         /// </summary>
-        private void InitAwardTypes()
+        private void InitScreenChoices()
         {
             screenComboBox.Items.Clear();
             screenComboBox.Items.Add(StringTable.Text439());
@@ -84,13 +84,13 @@ namespace TelsaTo.WPF.Views
 
         private void CmbAwardType_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            // Skips the writes triggered by InitAwardTypes itself.
+            // Skips the writes triggered by InitScreenChoices itself.
             if (_isInitializing) return;
 
             // 保存选择到数据库
             if (screenComboBox.SelectedIndex >= 0)
             {
-                // Stored as text; InitAwardTypes reads it back with int.TryParse.
+                // Stored as text; InitScreenChoices reads it back with int.TryParse.
                 SettingsDatabase.Instance.SetSetting(StringTable.Text441(), screenComboBox.SelectedIndex.ToString());
             }
         }
