@@ -93,7 +93,7 @@ public partial class CandidateWindow : Window
             CandidateGrid.ItemsSource = null;
             CandidateGrid.ItemsSource = _candidates;
             _hasModifications = false;
-            UpdateTitle();
+            UpdateStatusText();
             UpdateGroupColumnVisibility();
         }
         catch (Exception ex)
@@ -107,7 +107,7 @@ public partial class CandidateWindow : Window
         }
     }
 
-    private void UpdateTitle()
+    private void UpdateStatusText()
     {
         if (StatusText != null)
             StatusText.Text = _hasModifications
@@ -167,7 +167,7 @@ public partial class CandidateWindow : Window
         if (!_isLoading && _isWindowReady)
         {
             _hasModifications = true;
-            UpdateTitle();
+            UpdateStatusText();
         }
     }
 
@@ -189,7 +189,7 @@ public partial class CandidateWindow : Window
             });
             _hasModifications = true;
             ApplyFilter();
-            UpdateTitle();
+            UpdateStatusText();
         }
     }
 
@@ -218,7 +218,7 @@ public partial class CandidateWindow : Window
 
             _hasModifications = true;
             ApplyFilter();
-            UpdateTitle();
+            UpdateStatusText();
         }
     }
 
@@ -244,7 +244,7 @@ public partial class CandidateWindow : Window
             _candidates.Clear();
             _hasModifications = true;
             ApplyFilter();
-            UpdateTitle();
+            UpdateStatusText();
         }
     }
 
@@ -283,7 +283,7 @@ public partial class CandidateWindow : Window
                 {
                     _hasModifications = true;
                     ApplyFilter();
-                    UpdateTitle();
+                    UpdateStatusText();
                 }
 
                 MessageBox.Show($"{StringTable.StringAt149()}{addedCount}{StringTable.StringAt150()}",
@@ -379,7 +379,7 @@ public partial class CandidateWindow : Window
         {
             _hasModifications = true;
             ApplyFilter();
-            UpdateTitle();
+            UpdateStatusText();
         }
 
         MessageBox.Show($"{StringTable.StringAt159()}{addedCount}{StringTable.StringAt150()}",
@@ -437,7 +437,7 @@ public partial class CandidateWindow : Window
             {
                 _hasModifications = true;
                 ApplyFilter();
-                UpdateTitle();
+                UpdateStatusText();
             }
 
             MessageBox.Show($"{StringTable.StringAt149()}{addedCount}{StringTable.StringAt166()}",
@@ -476,7 +476,7 @@ public partial class CandidateWindow : Window
             {
                 _hasModifications = true;
                 ApplyFilter();
-                UpdateTitle();
+                UpdateStatusText();
             }
 
             MessageBox.Show($"{StringTable.StringAt167()}{addedCount}{StringTable.StringAt168()}",
@@ -498,7 +498,7 @@ public partial class CandidateWindow : Window
         foreach (var item in shuffled) _candidates.Add(item);
         _hasModifications = true;
         ApplyFilter();
-        UpdateTitle();
+        UpdateStatusText();
     }
 
     private void BtnRemoveDuplicates_Click(object sender, RoutedEventArgs e)
@@ -525,7 +525,7 @@ public partial class CandidateWindow : Window
         var removedCount = countBefore - _candidates.Count;
         _hasModifications = true;
         ApplyFilter();
-        UpdateTitle();
+        UpdateStatusText();
         MessageBox.Show($"{StringTable.StringAt170()}{removedCount}{StringTable.StringAt171()}",
             StringTable.StringAt169(), MessageBoxButton.OK, MessageBoxImage.Information);
     }
@@ -545,7 +545,7 @@ public partial class CandidateWindow : Window
 
         _hasModifications = true;
         ApplyFilter();
-        UpdateTitle();
+        UpdateStatusText();
         MessageBox.Show($"{StringTable.StringAt172()}{maxLength}{StringTable.StringAt173()}",
             StringTable.StringAt169(), MessageBoxButton.OK, MessageBoxImage.Information);
     }
@@ -618,7 +618,7 @@ public partial class CandidateWindow : Window
             FolderImportButton.IsEnabled = true;
             CandidateGrid.IsReadOnly = originalIsReadOnly;
             Cursor = null;
-            UpdateTitle();
+            UpdateStatusText();
         }
     }
 
@@ -717,7 +717,7 @@ public partial class CandidateWindow : Window
         finally
         {
             _isSaving = false;
-            UpdateTitle();
+            UpdateStatusText();
         }
     }
 

@@ -46,7 +46,7 @@ namespace TelsaTo.WPF.Views
         {
             // Clearing the items gives index -1. Ignoring that keeps the current panel.
             if (EffectSelector.SelectedIndex < 0) return;
-            _currentEffectId = (int)Math.Max(0, Math.Min(7, EffectSelector.SelectedIndex));
+            _currentEffectId = Math.Max(0, Math.Min(7, EffectSelector.SelectedIndex));
             BuildParamControls();
         }
 

@@ -41,7 +41,7 @@ namespace TelsaTo.WPF.Views
             InitializeComponent();
             _currentPrizeId = currentPrizeId;
             LoadCompletedPrizes();
-            NewPrizeName_box();
+            FillDefaultPrizeName();
             UpdateOriginalInfo();
         }
 
@@ -99,11 +99,11 @@ namespace TelsaTo.WPF.Views
             }
             else
             {
-                NewPrizeName_box();
+                FillDefaultPrizeName();
             }
         }
 
-        private void NewPrizeName_box()
+        private void FillDefaultPrizeName()
         {
             // Fills the name only when it is blank, so a typed name survives switching modes. The
             // default name is the time of day, e.g. "奖项 143005" at 14:30:05.
@@ -187,7 +187,7 @@ namespace TelsaTo.WPF.Views
                     int newId = dt.Rows.Count > 0 && dt.Rows[0][0] != DBNull.Value ? Convert.ToInt32(dt.Rows[0][0]) : 0;
                     if (templateId > 0 && newId > 0)
                     {
-                        CopyImageSettingsForNewPlayer(db, templateId, newId);
+                        CopyImageSettingsToNewPrize(db, templateId, newId);
                     }
                     else if (newId > 0 && effect == 0)
                     {
@@ -241,7 +241,7 @@ namespace TelsaTo.WPF.Views
         }
 
         /// <summary>复制所有引用旧奖项 Id 的背景图配置到新奖项 Id</summary>
-        private static void CopyImageSettingsForNewPlayer(SettingsDatabase db, int oldId, int newId)
+        private static void CopyImageSettingsToNewPrize(SettingsDatabase db, int oldId, int newId)
         {
             try
             {
@@ -252,7 +252,7 @@ namespace TelsaTo.WPF.Views
                 {
                     string key = r["Key"]?.ToString() ?? "";
                     string value = r["Value"]?.ToString() ?? "";
-                    if (ContainsOldPlayerCount(key, oldId, "gradient_pic"))
+                    if (ContainsPrefixedId(key, oldId, "gradient_pic"))
                         db.SetSetting(key.Replace($"gradient_pic{oldId}", $"gradient_pic{newId}"), value);
                 }
             }
@@ -260,7 +260,7 @@ namespace TelsaTo.WPF.Views
         }
 
         /// <summary>检查 Key 中是否包含指定前缀+数字的 Id</summary>
-        private static bool ContainsOldPlayerCount(string key, int targetId, string prefix)
+        private static bool ContainsPrefixedId(string key, int targetId, string prefix)
         {
             // Reads the whole digit run after each occurrence, so with targetId 1 a key containing
             // "gradient_pic12" is 12 and does not match. A run too long for int fails TryParse and

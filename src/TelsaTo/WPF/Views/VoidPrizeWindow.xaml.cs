@@ -173,10 +173,10 @@ namespace TelsaTo.WPF.Views
                 // voiding two records of prize 7 gives {7: 2}, and LotteryWindow is then opened
                 // with prize 7 and count 2. If the records span several prizes, the user picks one
                 // prize in the dialog instead.
-                var roundGroups = nonVoid.GroupBy(p => p.PrizeId).ToDictionary(g => g.Key, g => g.Count());
-                if (roundGroups.Count == 1)
+                var prizeGroups = nonVoid.GroupBy(p => p.PrizeId).ToDictionary(g => g.Key, g => g.Count());
+                if (prizeGroups.Count == 1)
                 {
-                    var kv = roundGroups.First();
+                    var kv = prizeGroups.First();
                     string prizeName = "";
                     try
                     {
@@ -192,7 +192,7 @@ namespace TelsaTo.WPF.Views
                     this.Close();
                     return;
                 }
-                if (roundGroups.Count > 1)
+                if (prizeGroups.Count > 1)
                 {
                     ShowRedrawDialog();
                 }
