@@ -25,8 +25,8 @@ namespace TelsaTo.WPF
 
             try
             {
-                var db = Carousel.SettingsDatabase.Instance.GetSetting(StringTable.StringAt0(), StringTable.StringAt1());
-                if (db == StringTable.StringAt2())
+                var passwordSetting = Carousel.SettingsDatabase.Instance.GetSetting(StringTable.StringAt0(), StringTable.StringAt1());
+                if (passwordSetting == StringTable.StringAt2())
                 {
                     var password = Carousel.SettingsDatabase.Instance.GetSetting(StringTable.StringAt3(), StringTable.StringAt4());
                     var authenticated = false;
