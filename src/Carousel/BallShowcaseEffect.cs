@@ -20,44 +20,42 @@ namespace Carousel
     {
         private const double SidePadding = 20.0;
         private const double ImageBaseSize = 70.0;
-        private const double PeakScale = 2.05;
-        private const double BaseScaleFactor = 0.6;
         private const double SpacingBetweenItems = 14.0;
 
         public int LayoutColumns { get; set; } = 0;
 
         private Canvas _canvas;
-        private Mode _backend;
+        private Mode _renderMode;
         private DispatcherTimer _movingTimer;
         private double _baseOffset;
-        private double _accelOffset;
+        private double _riseOffset;
         private bool _isRunning;
         private bool _stopRequested;
         private int _curveShift;
 
         private List<LotteryItem> participants = new List<LotteryItem>();
         private double baseVelocity = 0.1;
-        private double acceleration = 0.012;
-        private readonly List<LotteryItem> _scrollParticipants = new List<LotteryItem>();
+        private double riseVelocity = 0.012;
+        private readonly List<LotteryItem> _winners = new List<LotteryItem>();
         private Dictionary<string, string> _raw = new Dictionary<string, string>();
         private double _speed = 1.0;
         private int _particleCount = 42;
         private double _sizeScale = 1.0;
         private double AutoScaleMax = 2.2;
-        private int _scrollDuration = 1500;
-        private readonly List<Ellipse> _scrollElements = new List<Ellipse>();
-        private readonly List<BallVisual> _cachedParticleElements = new List<BallVisual>();
+        private int _slowdownDuration = 1500;
+        private readonly List<Ellipse> _particleDots = new List<Ellipse>();
+        private readonly List<BallVisual> _slotVisuals = new List<BallVisual>();
         private bool _layoutCacheInvalidated = true;
 
         public string EffectName => StringTable.LookupString1107();
         public Category EffectType => Category.Slot4;
 
-        public void Initialize(Canvas canvas, List<LotteryItem> participants, int viewerId)
+        public void Initialize(Canvas canvas, List<LotteryItem> participants, int winnerCount)
         {
             _canvas = canvas;
             // A null list becomes empty, which makes StartBatch do nothing.
             this.participants = participants ?? new List<LotteryItem>();
-            _backend = RenderHelpers.GetRenderMode();
+            _renderMode = RenderHelpers.GetRenderMode();
             
             InitializeAll();
             
@@ -69,7 +67,7 @@ namespace Carousel
             FontSettings.Changed -= FontSettings_Changed;
             FontSettings.Changed += FontSettings_Changed;
 
-            LayoutScrollText();
+            FitCanvas();
         }
 
         private void InitializeAll()
@@ -80,14 +78,14 @@ namespace Carousel
             // Stored as a percentage: 100 gives a scale of 1.0.
             _sizeScale = PresetStore.GetDouble(_raw, StringTable.LookupString1054(), 100.0) / 100.0;
             AutoScaleMax = PresetStore.GetDouble(_raw, StringTable.LookupString1040(), 2.2);
-            _scrollDuration = PresetStore.GetInt(_raw, StringTable.LookupString1024(), 1500);
+            _slowdownDuration = PresetStore.GetInt(_raw, StringTable.LookupString1024(), 1500);
         }
 
         private void FontSettings_Changed()
         {
             try
             {
-                _backend = RenderHelpers.GetRenderMode();
+                _renderMode = RenderHelpers.GetRenderMode();
                 InitializeAll();
                 if (_canvas == null) return;
                 
@@ -100,8 +98,8 @@ namespace Carousel
                 }
                 
                 // When idle, the winners grid is redrawn at once without the pop-in animation.
-                if (_scrollParticipants.Count > 0)
-                    ApplyScrollLayout(false);
+                if (_winners.Count > 0)
+                    ShowWinners(false);
             }
             catch
             {
@@ -122,13 +120,13 @@ namespace Carousel
             // Speeds are restored from the preset each batch. The offsets are kept, so the spiral
             // resumes where the last draw left it.
             baseVelocity = 0.1 * _speed;
-            acceleration = 0.012 * _speed;
+            riseVelocity = 0.012 * _speed;
             _movingTimer.Start();
         }
 
         public void EnqueueWinners(List<LotteryItem> selected)
         {
-            _scrollParticipants.Clear();
+            _winners.Clear();
             if (selected != null)
             {
                 foreach (var sel in selected)
@@ -136,9 +134,9 @@ namespace Carousel
                     // Prefers the entrant from the draw list with the same Id and falls back to
                     // the given item. A later entry with an Id already taken is dropped, keeping
                     // first-seen order.
-                    var scrollMatch = participants.Find(p => p.Id == sel.Id) ?? sel;
-                    if (scrollMatch != null && !_scrollParticipants.Exists(p => p.Id == scrollMatch.Id))
-                        _scrollParticipants.Add(scrollMatch);
+                    var match = participants.Find(p => p.Id == sel.Id) ?? sel;
+                    if (match != null && !_winners.Exists(p => p.Id == match.Id))
+                        _winners.Add(match);
                 }
             }
             // Doesn't stop at once; the timer decays the motion and then shows the grid.
@@ -150,14 +148,14 @@ namespace Carousel
             FontSettings.Changed -= FontSettings_Changed;
             _movingTimer?.Stop();
             _canvas?.Children.Clear();
-            _scrollElements.Clear();
-            _cachedParticleElements.Clear();
+            _particleDots.Clear();
+            _slotVisuals.Clear();
             _layoutCacheInvalidated = true;
         }
 
         public void LayoutCards()
         {
-            LayoutScrollText();
+            FitCanvas();
         }
 
         /// <summary>
@@ -165,7 +163,7 @@ namespace Carousel
         /// gives 1824×1026. Falls back to the window when the parent has no size yet, and does
         /// nothing if neither has one.
         /// </summary>
-        private void LayoutScrollText()
+        private void FitCanvas()
         {
             if (_canvas == null)
                 return;
@@ -220,28 +218,28 @@ namespace Carousel
 
             if (_stopRequested)
             {
-                // Per-tick factor chosen so that after _scrollDuration ms of 30 ms ticks both
+                // Per-tick factor chosen so that after _slowdownDuration ms of 30 ms ticks both
                 // speeds would be 0.001 of their value. For 1500 ms that is 50 ticks of about
                 // 0.871 each. The 200 ms floor keeps the slowdown from being shorter than about
                 // seven ticks.
-                double decay = Math.Pow(0.001, 30.0 / Math.Max(200, _scrollDuration));
+                double decay = Math.Pow(0.001, 30.0 / Math.Max(200, _slowdownDuration));
                 baseVelocity *= decay;
-                acceleration *= decay;
+                riseVelocity *= decay;
 
                 // At speed 1 the base velocity of 0.1 drops below this after about 34 ticks,
                 // roughly 1 s with a 1500 ms duration. The grid replaces the spiral only then, so
                 // higher speeds take longer to settle.
-                if (Math.Abs(baseVelocity) < 0.0009 && Math.Abs(acceleration) < 0.0009)
+                if (Math.Abs(baseVelocity) < 0.0009 && Math.Abs(riseVelocity) < 0.0009)
                 {
                     _isRunning = false;
                     _movingTimer.Stop();
-                    ApplyScrollLayout();
+                    ShowWinners();
                     return;
                 }
             }
 
             _baseOffset += baseVelocity;
-            _accelOffset += acceleration;
+            _riseOffset += riseVelocity;
 
             UpdateScrollPosition();
         }
@@ -268,12 +266,12 @@ namespace Carousel
         {
             // At least 4 particles whatever the preset says.
             int pc = Math.Max(4, _particleCount);
-            for (int i = 0; i < pc && i < _scrollElements.Count; i++)
+            for (int i = 0; i < pc && i < _particleDots.Count; i++)
             {
                 // Particles are spread evenly over one cycle by i/pc and all advance by
-                // _accelOffset. Phase 0 is the bottom and phase near 1 the top, after which a
+                // _riseOffset. Phase 0 is the bottom and phase near 1 the top, after which a
                 // particle wraps back to the bottom.
-                double phase = ((double)i / pc + _accelOffset) % 1.0;
+                double phase = ((double)i / pc + _riseOffset) % 1.0;
 
                 double yP = yBottom - phase * (yBottom - yTop);
                 // Radius narrows to 28% at the top, giving the spiral a funnel shape.
@@ -286,7 +284,7 @@ namespace Carousel
                 // Particles shrink from 22 px at the bottom to 8 px at the top and fade from 0.95
                 // to 0.6 opacity.
                 double diameter = 8 + 14 * (1.0 - phase);
-                var ellipse = _scrollElements[i];
+                var ellipse = _particleDots[i];
                 ellipse.Width = diameter;
                 ellipse.Height = diameter;
                 ellipse.Opacity = 0.6 + 0.35 * (1.0 - phase);
@@ -306,10 +304,10 @@ namespace Carousel
             // entrants beyond the first 16 are shown too.
             _curveShift = (_curveShift + 1) % Math.Max(1, participants.Count);
 
-            for (int i = 0; i < slotCount && i < _cachedParticleElements.Count; i++)
+            for (int i = 0; i < slotCount && i < _slotVisuals.Count; i++)
             {
                 // Slots climb 1.4 times as fast as the particles.
-                double phase = ((double)i / slotCount + _accelOffset * 1.4) % 1.0;
+                double phase = ((double)i / slotCount + _riseOffset * 1.4) % 1.0;
 
                 double y = yBottom - phase * (yBottom - yTop);
                 double amp = baseAmp * 0.85 * (1.0 - 0.7 * phase);
@@ -324,7 +322,7 @@ namespace Carousel
                 int partIndex = (i + _curveShift) % participants.Count;
                 var p = participants[partIndex];
 
-                var cached = _cachedParticleElements[i];
+                var cached = _slotVisuals[i];
 
                 // Re-measured only when the name changes, so an unchanged label costs no layout
                 // pass per tick. The half sizes keep the new text centred on its point.
@@ -368,23 +366,23 @@ namespace Carousel
             int slotCount = Math.Min(participants.Count, 16);
             // Rebuilt after any invalidation (batch start, settings change while drawing, grid
             // shown) or when the particle or slot count changed.
-            if (!_layoutCacheInvalidated && _scrollElements.Count == particles && _cachedParticleElements.Count == slotCount) return;
+            if (!_layoutCacheInvalidated && _particleDots.Count == particles && _slotVisuals.Count == slotCount) return;
 
             // Clears every child of the canvas, not just spiral elements.
             _canvas.Children.Clear();
-            _scrollElements.Clear();
-            _cachedParticleElements.Clear();
+            _particleDots.Clear();
+            _slotVisuals.Clear();
 
             for (int i = 0; i < particles; i++)
             {
                 var ellipse = new System.Windows.Shapes.Ellipse
                 {
-                    Fill = _blueBrushes[i % _blueBrushes.Length],
+                    Fill = _dotBrushes[i % _dotBrushes.Length],
                     Width = 12,
                     Height = 12
                 };
                 _canvas.Children.Add(ellipse);
-                _scrollElements.Add(ellipse);
+                _particleDots.Add(ellipse);
             }
 
             // additional slot elements (limit to avoid extra load)
@@ -392,22 +390,22 @@ namespace Carousel
             {
                 // Slot i is built from entrant i and palette colour i. Later entrants reach the
                 // slot only through rotation.
-                var cached = BuildScrollCachedElement(participants[i], RenderHelpers.palette[i % RenderHelpers.palette.Length]);
+                var cached = BuildSlotVisual(participants[i], RenderHelpers.palette[i % RenderHelpers.palette.Length]);
                 _canvas.Children.Add(cached.Element);
-                _cachedParticleElements.Add(cached);
+                _slotVisuals.Add(cached);
             }
 
             _layoutCacheInvalidated = false;
         }
 
-        private BallVisual BuildScrollCachedElement(LotteryItem p, Color color)
+        private BallVisual BuildSlotVisual(LotteryItem p, Color color)
         {
             var cached = new BallVisual();
             var bitmap = RenderHelpers.LoadImage(p.ImagePath);
 
             // A photo is used only when the render mode is On and the image loads; otherwise the
             // name is drawn.
-            if (_backend == Mode.On && bitmap != null)
+            if (_renderMode == Mode.On && bitmap != null)
             {
                 double size = ImageBaseSize * FontSettings.GetZoomRatio();
                 var image = new Image
@@ -447,20 +445,20 @@ namespace Carousel
         /// Shows the winners as a grid centred on the canvas, replacing the spiral. With no winners
         /// the canvas is just cleared.
         /// </summary>
-        private void ApplyScrollLayout(bool doAnimate = true)
+        private void ShowWinners(bool doAnimate = true)
         {
             _canvas.Children.Clear();
             _layoutCacheInvalidated = true;
 
-            if (_scrollParticipants.Count == 0)
+            if (_winners.Count == 0)
                 return;
 
-            int count = _scrollParticipants.Count;
+            int count = _winners.Count;
             var entries = new List<(UIElement el, double w, double h)>();
             for (int i = 0; i < count; i++)
             {
-                var p = _scrollParticipants[i];
-                var el = BuildScrollElement(p, 220);
+                var p = _winners[i];
+                var el = BuildWinnerElement(p, 220);
                 el.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
                 var sz = el.DesiredSize;
                 double w = sz.Width;
@@ -489,9 +487,8 @@ namespace Carousel
             double totalW = colWidths.Sum() + (cols - 1) * SpacingBetweenItems;
             double totalH = rowHeights.Sum() + (rows - 1) * SpacingBetweenItems;
 
-            double sidePad = 20.0;
-            double availW = Math.Max(50, _canvas.ActualWidth - (sidePad * 2));
-            double availH = Math.Max(50, _canvas.ActualHeight - (sidePad * 2));
+            double availW = Math.Max(50, _canvas.ActualWidth - (SidePadding * 2));
+            double availH = Math.Max(50, _canvas.ActualHeight - (SidePadding * 2));
 
             double scaleFit = 1.0;
             // Only shrinks to fit; a grid that already fits stays at scale 1.
@@ -596,7 +593,7 @@ namespace Carousel
             }
         }
 
-        private FrameworkElement BuildScrollElement(LotteryItem p, double maxW)
+        private FrameworkElement BuildWinnerElement(LotteryItem p, double maxW)
         {
             var color = RenderHelpers.PaletteColor(p.Id);
             var bitmap = RenderHelpers.LoadImage(p.ImagePath);
@@ -604,7 +601,7 @@ namespace Carousel
             // but not below 0.3.
             double imageScale = Math.Max(0.3, maxW / 220.0);
 
-            if (_backend == Mode.On && bitmap != null)
+            if (_renderMode == Mode.On && bitmap != null)
             {
                 var panel = new StackPanel { Orientation = Orientation.Vertical, HorizontalAlignment = HorizontalAlignment.Center };
                 double size = 143.50 * FontSettings.GetZoomRatio() * imageScale;
@@ -618,7 +615,7 @@ namespace Carousel
                     Clip = RenderHelpers.CreateShape(size, size),
                     Effect = new DropShadowEffect { Color = Colors.Gold, BlurRadius = 24, ShadowDepth = 0, Opacity = 0.9 }
                 };
-                var nameText = CreateScrollTextBlock(p.Name, 12 * imageScale, Brushes.Gold, maxW);
+                var nameText = CreateWinnerTextBlock(p.Name, 12 * imageScale, Brushes.Gold, maxW);
                 nameText.HorizontalAlignment = HorizontalAlignment.Center;
                 nameText.Margin = new Thickness(0, 8, 0, 0);
                 nameText.Effect = new DropShadowEffect { Color = Colors.Black, BlurRadius = 5, ShadowDepth = 2, Opacity = 0.6 };
@@ -627,12 +624,12 @@ namespace Carousel
                 return panel;
             }
 
-            var tb = CreateScrollTextBlock(p.Name, (40 * imageScale), Brushes.Gold, maxW);
+            var tb = CreateWinnerTextBlock(p.Name, (40 * imageScale), Brushes.Gold, maxW);
             tb.Effect = new DropShadowEffect { Color = color, BlurRadius = 30, ShadowDepth = 0, Opacity = 0.95 };
             return tb;
         }
 
-        private static TextBlock CreateScrollTextBlock(string text, double size, Brush fg, double maxWidth)
+        private static TextBlock CreateWinnerTextBlock(string text, double size, Brush fg, double maxWidth)
         {
             var tb = FontSettings.CreateTextBlock(
                 text,
@@ -668,9 +665,9 @@ namespace Carousel
             return tb;
         }
 
-        private static readonly RadialGradientBrush[] _blueBrushes = CreateBlueBrushes();
+        private static readonly RadialGradientBrush[] _dotBrushes = CreateDotBrushes();
 
-        private static RadialGradientBrush[] CreateBlueBrushes()
+        private static RadialGradientBrush[] CreateDotBrushes()
         {
             var result = new RadialGradientBrush[RenderHelpers.palette.Length];
             for (int i = 0; i < result.Length; i++)
