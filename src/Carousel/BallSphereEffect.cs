@@ -23,10 +23,7 @@ namespace Carousel
         public Category EffectType => Category.Slot2;
 
         // 布局常量
-        private const double SPHERE_IMAGE_SIZE = 20d;
         private const double IMAGE_SIZE = 70d;
-        private const double SPHERE_BASE_SCALE = 2.05;
-        private const double BREATHING_STRENGTH = 0.6;
 
         // 参数
         private Canvas _gridContainer;
@@ -34,21 +31,21 @@ namespace Carousel
         private System.Windows.Threading.DispatcherTimer _animationTimer;
         private double _rotationX;
         private double _rotationY;
-        private double _currentAngleX = 0.04;
-        private double _currentAngleY = 0.06;
+        private double _spinSpeedX = 0.04;
+        private double _spinSpeedY = 0.06;
         private double _time = 0;
-        private double _sphereScale = 1.0;
+        private double _speedFactor = 1.0;
         private double _spreadScale = 0.62;
         private System.Collections.Generic.List<LotteryItem> _participants = new System.Collections.Generic.List<LotteryItem>();
         private readonly System.Collections.Generic.List<LotteryItem> _winners = new System.Collections.Generic.List<LotteryItem>();
-        private readonly Random _winnerRandom = new Random();
+        private readonly Random _random = new Random();
         private bool _isAnimating = false;
         private bool _hasWinners = false;
         private Dictionary<string, string> _parameters = new Dictionary<string, string>();
         private int _animationDuration = 2200;
         private bool _useBreathing = true;
         private double _zoomFactor = 2.8;
-        private int _liftDuration = 1500;
+        private int _slowdownDuration = 1500;
 
         public int LayoutColumns { get; set; } = 0;
 
@@ -62,12 +59,12 @@ namespace Carousel
             _participants = participants ?? new System.Collections.Generic.List<LotteryItem>();
             _displayStyle = RenderHelpers.GetRenderMode();
             _parameters = PresetStore.LoadPreset((int)EffectType);
-            _sphereScale = PresetStore.GetDouble(_parameters, StringTable.LookupString1030(), 1.0);
+            _speedFactor = PresetStore.GetDouble(_parameters, StringTable.LookupString1030(), 1.0);
             _spreadScale = PresetStore.GetDouble(_parameters, StringTable.LookupString1032(), 0.62);
             _animationDuration = PresetStore.GetInt(_parameters, StringTable.LookupString1035(), 2200);
             _useBreathing = PresetStore.GetBool(_parameters, StringTable.LookupString1038(), true);
             _zoomFactor = PresetStore.GetDouble(_parameters, StringTable.LookupString1040(), 2.8);
-            _liftDuration = PresetStore.GetInt(_parameters, StringTable.LookupString1024(), 1500);
+            _slowdownDuration = PresetStore.GetInt(_parameters, StringTable.LookupString1024(), 1500);
             _time = 0;
 
             _animationTimer?.Stop();
@@ -90,26 +87,26 @@ namespace Carousel
             {
                 _displayStyle = RenderHelpers.GetRenderMode();
                 _parameters = PresetStore.LoadPreset((int)EffectType);
-                _sphereScale = PresetStore.GetDouble(_parameters, StringTable.LookupString1030(), 1.0);
+                _speedFactor = PresetStore.GetDouble(_parameters, StringTable.LookupString1030(), 1.0);
                 _spreadScale = PresetStore.GetDouble(_parameters, StringTable.LookupString1032(), 0.62);
                 _animationDuration = PresetStore.GetInt(_parameters, StringTable.LookupString1035(), 2200);
                 _useBreathing = PresetStore.GetBool(_parameters, StringTable.LookupString1038(), true);
                 _zoomFactor = PresetStore.GetDouble(_parameters, StringTable.LookupString1040(), 2.8);
-                _liftDuration = PresetStore.GetInt(_parameters, StringTable.LookupString1024(), 1500);
+                _slowdownDuration = PresetStore.GetInt(_parameters, StringTable.LookupString1024(), 1500);
                 if (_gridContainer == null) return;
 
                 if (_isAnimating)
                 {
                     // A style change during the spin resets the speed to its starting value, even
                     // mid-deceleration. The visuals are rebuilt so that the new mode takes effect.
-                    _currentAngleX = 0.04 * _sphereScale;
-                    _currentAngleY = 0.06 * _sphereScale;
+                    _spinSpeedX = 0.04 * _speedFactor;
+                    _spinSpeedY = 0.06 * _speedFactor;
                     _sphereItemsDirty = true;
                     ArrangeSphereItems();
                 }
                 else if (_winners.Count > 0)
                 {
-                    Render(false);
+                    ShowWinners(false);
                 }
             }
             catch
@@ -196,13 +193,13 @@ namespace Carousel
 
             // 只渲染随机抽取的 100 个可见项
             _renderPersons = _participants.Count > 100
-                ? _participants.OrderBy(_ => _winnerRandom.Next()).Take(100).ToList()
+                ? _participants.OrderBy(_ => _random.Next()).Take(100).ToList()
                 : new System.Collections.Generic.List<LotteryItem>(_participants);
             _sphereItemsDirty = true;
 
-            // 初始转速（baseSpeed * sphereScale 作为各轴初速度）
-            _currentAngleX = 0.04 * _sphereScale;
-            _currentAngleY = 0.06 * _sphereScale;
+            // 初始转速（baseSpeed * speedFactor 作为各轴初速度）
+            _spinSpeedX = 0.04 * _speedFactor;
+            _spinSpeedY = 0.06 * _speedFactor;
 
             _animationTimer.Start();
         }
@@ -247,26 +244,26 @@ namespace Carousel
             if (_hasWinners)
             {
                 // 指数衰减
-                double decay = Math.Pow(0.02, 30.0 / Math.Max(100, _liftDuration));
-                _currentAngleX *= decay;
-                _currentAngleY *= decay;
+                double decay = Math.Pow(0.02, 30.0 / Math.Max(100, _slowdownDuration));
+                _spinSpeedX *= decay;
+                _spinSpeedY *= decay;
 
                 // Both axes must fall below the threshold. At scale 1.0, X reaches 0.0008 (0.04 ×
-                // 0.02) at about _liftDuration, but Y starts at 0.06 and needs about five more
-                // ticks. So the stop comes slightly after the lift time.
-                if (Math.Abs(_currentAngleX) < 0.0008 && Math.Abs(_currentAngleY) < 0.0008)
+                // 0.02) at about _slowdownDuration, but Y starts at 0.06 and needs about five more
+                // ticks. So the stop comes slightly after the slowdown time.
+                if (Math.Abs(_spinSpeedX) < 0.0008 && Math.Abs(_spinSpeedY) < 0.0008)
                 {
-                    // Cleared before Render so that a display-style change from now on redraws the
-                    // winner grid instead of the sphere.
+                    // Cleared before ShowWinners so that a display-style change from now on redraws
+                    // the winner grid instead of the sphere.
                     _isAnimating = false;
                     _animationTimer.Stop();
-                    Render();
+                    ShowWinners();
                     return;
                 }
             }
 
-            _rotationX += _currentAngleX;
-            _rotationY += _currentAngleY;
+            _rotationX += _spinSpeedX;
+            _rotationY += _spinSpeedY;
             _time += 0.03;
             ArrangeSphereItems();
         }
@@ -446,14 +443,14 @@ namespace Carousel
             }
 
             element.RenderTransformOrigin = new Point(0.5, 0.5);
-            var scale2 = new ScaleTransform(1.0, 1.0);
-            element.RenderTransform = scale2;
+            var scaleTransform = new ScaleTransform(1.0, 1.0);
+            element.RenderTransform = scaleTransform;
 
             _gridContainer.Children.Add(element);
             return new BallVisual
             {
                 Element = element,
-                scaleTransform = scale2,
+                scaleTransform = scaleTransform,
                 halfWidth = halfWidth,
                 halfHeight = halfHeight,
                 shadowEffect = effect
@@ -469,7 +466,7 @@ namespace Carousel
             public ScaleTransform scaleTransform = new ScaleTransform(1.0, 1.0);
         }
 
-        private void Render(bool animate = true)
+        private void ShowWinners(bool animate = true)
         {
             _gridContainer.Children.Clear();
             // The canvas is cleared first, so an empty winner list leaves it blank.
@@ -526,7 +523,7 @@ namespace Carousel
 
             // A single winner is drawn at the preset zoom factor instead of the fit scale, so it
             // can exceed the container. With several winners, the fit scale is used.
-            double bestScaleForOne = _winners.Count <= 1 ? _zoomFactor : scale;
+            double itemScale = _winners.Count <= 1 ? _zoomFactor : scale;
             double startX = (_gridContainer.ActualWidth - totalWidth * scale) / 2;
             double startY = (_gridContainer.ActualHeight - totalHeight * scale) / 2;
             // Each winner animates for at least 0.8 s. Starts are staggered by duration/8, capped
@@ -559,7 +556,7 @@ namespace Carousel
                 double centerX = startX + colOffsets[col] + colWidths[col] * scale / 2;
                 double centerY = startY + rowOffsets[row] + rowHeights[row] * scale / 2;
 
-                var scaleT = new ScaleTransform(bestScaleForOne, bestScaleForOne);
+                var scaleT = new ScaleTransform(itemScale, itemScale);
                 var rotTransform = new RotateTransform(0);
                 element.RenderTransform = new TransformGroup
                 {
@@ -578,14 +575,14 @@ namespace Carousel
                     var delay = TimeSpan.FromMilliseconds(i * stagger);
                     var dur = TimeSpan.FromSeconds(animBase);
                     // Until its delayed start each element waits in the animation's first state.
-                    scaleT.ScaleX = scaleT.ScaleY = 0.4 * bestScaleForOne;
+                    scaleT.ScaleX = scaleT.ScaleY = 0.4 * itemScale;
                     rotTransform.Angle = -420;
                     // Grows from 40% to full size while unwinding from -420° to 0, which is more
                     // than one full turn.
                     var scaleAnim = new DoubleAnimation
                     {
-                        From = 0.4 * bestScaleForOne,
-                        To = bestScaleForOne,
+                        From = 0.4 * itemScale,
+                        To = itemScale,
                         Duration = dur,
                         BeginTime = delay,
                         EasingFunction = new QuadraticEase { EasingMode = EasingMode.EaseOut }
@@ -608,12 +605,12 @@ namespace Carousel
         /// <summary>
         /// 创建展台元素：有头像时为带边框的头像加姓名，否则为发光的姓名文字。
         /// </summary>
-        private UIElement CreatePodiumElement(LotteryItem p, double userScale)
+        private UIElement CreatePodiumElement(LotteryItem p, double maxWidth)
         {
             var color = RenderHelpers.PaletteColor(p.Id);
             var img = RenderHelpers.LoadImage(p.ImagePath);
-            // Render passes 220, which makes s exactly 1. Smaller values are floored at 0.3.
-            double s = Math.Max(0.3, userScale / 220.0);
+            // ShowWinners passes 220, which makes s exactly 1. Smaller values are floored at 0.3.
+            double s = Math.Max(0.3, maxWidth / 220.0);
 
             if (_displayStyle == Mode.On && img != null)
             {
@@ -652,7 +649,7 @@ namespace Carousel
                 });
 
                 var textBlock = CreateWinnerTextBlock(p.Name, 12 * s,
-                    System.Windows.Media.Brushes.Gold, userScale);
+                    System.Windows.Media.Brushes.Gold, maxWidth);
                 textBlock.HorizontalAlignment = HorizontalAlignment.Center;
                 textBlock.Margin = new Thickness(0, 8, 0, 0);
                 textBlock.Effect = new DropShadowEffect
@@ -670,7 +667,7 @@ namespace Carousel
             else
             {
                 var textBlock = CreateWinnerTextBlock(p.Name, 40 * s,
-                    System.Windows.Media.Brushes.Gold, userScale);
+                    System.Windows.Media.Brushes.Gold, maxWidth);
                 textBlock.Effect = new System.Windows.Media.Effects.DropShadowEffect
                 {
                     Color = color,
@@ -685,10 +682,10 @@ namespace Carousel
         /// <summary>
         /// 为展台项文字生成 TextBlock：不换行 + maxWidth 限制 + 过长时按比例缩小字号。
         /// </summary>
-        private static TextBlock CreateWinnerTextBlock(string text, double desiredSize,
+        private static TextBlock CreateWinnerTextBlock(string text, double fontSize,
             Brush brush, double maxWidth)
         {
-            var tb = FontSettings.CreateTextBlock(text, desiredSize, brush, maxWidth,
+            var tb = FontSettings.CreateTextBlock(text, fontSize, brush, maxWidth,
                 FontWeights.Bold, TextAlignment.Center, 1.0, true);
             tb.TextTrimming = TextTrimming.None;
             tb.TextWrapping = TextWrapping.NoWrap;
