@@ -14,9 +14,6 @@ namespace Carousel
 {
     public class FloatingItemsEffect : ILotteryEffect
     {
-		private const double DefaultGalaxyRadiusFactor = 20.0;
-		private const double DefaultRotationTimeMs = 70.0;
-		private const double DefaultRotationSpeed = 2.05;
 		private const double DefaultMaxRadiusFactor = 0.6; // scale factor for starfield reach
         
         private Canvas _containerCanvas;
@@ -25,7 +22,7 @@ namespace Carousel
         private bool _isPrelotteryMode;
         private bool _isTransitioningToReveal;
         private double _time;
-        private int _currentStarIndex;
+        private int _nameWindowStart;
         private int _frameCounter;
         private List<LotteryItem> _revealQueue = new List<LotteryItem>();
         private List<LotteryItem> _prizes = new List<LotteryItem>();
@@ -38,7 +35,7 @@ namespace Carousel
         private double cachedPrelotteryTurns = 1.0;
         private double cachedSingleScale = 2.2;
         private int cachedSlowDownDuration = 1500;
-        private double cachedPrizeScale0 = 1.0;
+        private double cachedFieldScale = 1.0;
         
         // 星海专属粒子参数
         private readonly Random _starRng = new Random();
@@ -71,7 +68,7 @@ namespace Carousel
 
 		// 预冻结背景色刷，避免每个粒子都新建可变笔刷对象
 		private static readonly RadialGradientBrush[] _dotBrushes = CreateDotBrushes();
-		private static readonly SolidColorBrush _pendingRingBrush = new SolidColorBrush(Colors.Gold);
+		private static readonly SolidColorBrush _burstBrush = new SolidColorBrush(Colors.Gold);
 
 		private static RadialGradientBrush[] CreateDotBrushes()
 		{
@@ -110,7 +107,7 @@ namespace Carousel
         public Category EffectType => Category.Slot5;
 
         // Lifecycle
-        public void Initialize(Canvas container, List<LotteryItem> prizes, int selectedButtonIndex)
+        public void Initialize(Canvas container, List<LotteryItem> prizes, int winnerCount)
         {
             _containerCanvas = container;
             // A null prize list becomes empty, and StartBatch then does nothing.
@@ -154,7 +151,7 @@ namespace Carousel
             cachedPrelotteryTurns = PresetStore.GetDouble(cachedThemeParams, StringTable.LookupString1064(), 1.0);
             cachedDotSize = PresetStore.GetInt(cachedThemeParams, StringTable.LookupString1060(), 3);
             // The setting is stored as a whole percentage, so 100 becomes 1.0.
-            cachedPrizeScale0 = PresetStore.GetInt(cachedThemeParams, StringTable.LookupString1062(), 100) / 100.0;
+            cachedFieldScale = PresetStore.GetInt(cachedThemeParams, StringTable.LookupString1062(), 100) / 100.0;
             cachedRotationSpeed = PresetStore.GetDouble(cachedThemeParams, StringTable.LookupString1066(), 1.0);
             cachedSingleScale = PresetStore.GetDouble(cachedThemeParams, StringTable.LookupString1040(), 2.2);
             cachedSlowDownDuration = PresetStore.GetInt(cachedThemeParams, StringTable.LookupString1024(), 1500);
@@ -185,7 +182,7 @@ namespace Carousel
                 if (_revealQueue.Count > 0)
                 {
                     // An already revealed grid is laid out again without replaying the bursts.
-                    ShowCircularLayout(false);
+                    ShowWinners(false);
                 }
             }
             catch { /* Ignore errors */ }
@@ -309,11 +306,11 @@ namespace Carousel
 
                 if (settled) {
                     // Leave pre-lottery mode and stop the timer before building the grid.
-                    // ShowCircularLayout sets _layersDirty, so one more tick would make
+                    // ShowWinners sets _layersDirty, so one more tick would make
                     // EnsureStarfieldLayers clear the canvas and wipe the revealed winners.
                     _isPrelotteryMode = false;
                     _animationTimer.Stop();
-                    ShowCircularLayout(true);
+                    ShowWinners(true);
                     return;
                 }
             }
@@ -321,7 +318,7 @@ namespace Carousel
             // The respawn radius is 100 px beyond the radius used for fading in
             // UpdateStarsPositions, so stars fade fully before they jump back. Example: a 1000 px
             // wide canvas at scale 1.0 gives 600 + 100 = 700.
-            double maxDistance = Math.Max(_containerCanvas.ActualWidth, _containerCanvas.ActualHeight) * DefaultMaxRadiusFactor * cachedPrizeScale0 + 100;
+            double maxDistance = Math.Max(_containerCanvas.ActualWidth, _containerCanvas.ActualHeight) * DefaultMaxRadiusFactor * cachedFieldScale + 100;
             
             foreach (var star in _stars)
             {
@@ -347,7 +344,7 @@ namespace Carousel
 
             double centerX = _containerCanvas.ActualWidth / 2;
             double centerY = _containerCanvas.ActualHeight / 2;
-            double maxDistance = Math.Max(_containerCanvas.ActualWidth, _containerCanvas.ActualHeight) * DefaultMaxRadiusFactor * cachedPrizeScale0;
+            double maxDistance = Math.Max(_containerCanvas.ActualWidth, _containerCanvas.ActualHeight) * DefaultMaxRadiusFactor * cachedFieldScale;
 
             // 仅更新每个点的位置与属性，不重建 UI
             for (int i = 0; i < _stars.Count && i < _starDots.Count; i++)
@@ -385,7 +382,7 @@ namespace Carousel
                     _frameCounter = 0;
                     // With more than 15 items, the visible window moves one item every 3 ticks,
                     // about 48 ms at the 16 ms interval. It wraps modulo the item count.
-                    _currentStarIndex = (_currentStarIndex + 1) % _prizes.Count;
+                    _nameWindowStart = (_nameWindowStart + 1) % _prizes.Count;
                 }
             }
 
@@ -394,7 +391,7 @@ namespace Carousel
                 var nameUI = _starNameUIs[i];
                 // Slot i shows the item at the window offset. With 15 or fewer items each slot
                 // keeps its own item.
-                int prizeIdx = _prizes.Count > 15 ? (i + _currentStarIndex) % _prizes.Count : i;
+                int prizeIdx = _prizes.Count > 15 ? (i + _nameWindowStart) % _prizes.Count : i;
                 var prize = _prizes[prizeIdx];
 
                 // The text is measured again only when the name changes, because the half sizes
@@ -518,7 +515,7 @@ namespace Carousel
             return ui;
         }
 
-        private void ShowCircularLayout(bool shouldAnimateShine = true)
+        private void ShowWinners(bool shouldAnimateShine = true)
         {
             _containerCanvas.Children.Clear();
             // Marks the starfield for a full rebuild when the next draw starts.
@@ -531,7 +528,7 @@ namespace Carousel
 
             for (int i = 0; i < totalItems; i++)
             {
-                var itemContainer = CreatePrelotteryItem(_revealQueue[i], 220);
+                var itemContainer = CreateWinnerItem(_revealQueue[i], 220);
                 itemContainer.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
                 double w = itemContainer.DesiredSize.Width;
                 double h = itemContainer.DesiredSize.Height;
@@ -640,7 +637,7 @@ namespace Carousel
                         {
                             Width = starSize,
                             Height = starSize,
-                            Fill = _pendingRingBrush,
+                            Fill = _burstBrush,
                             Effect = new DropShadowEffect { Color = Colors.Gold, BlurRadius = 8, ShadowDepth = 0, Opacity = 0.9 }
                         };
 
@@ -649,8 +646,8 @@ namespace Carousel
                         _containerCanvas.Children.Add(starEllipse);
 
                         // 基于 TranslateTransform 的动画方法
-                        var xTranslate = new TranslateTransform();
-                        starEllipse.RenderTransform = xTranslate;
+                        var translate = new TranslateTransform();
+                        starEllipse.RenderTransform = translate;
 
                         var starDuration = TimeSpan.FromSeconds(0.8 + _starRng.NextDouble() * 0.5);
                         // Bursts and scale-ups for item i start i × 180 ms after the reveal, so
@@ -676,8 +673,8 @@ namespace Carousel
                             BeginTime = itemStartTime
                         };
 
-                        xTranslate.BeginAnimation(TranslateTransform.XProperty, animX);
-                        xTranslate.BeginAnimation(TranslateTransform.YProperty, animY);
+                        translate.BeginAnimation(TranslateTransform.XProperty, animX);
+                        translate.BeginAnimation(TranslateTransform.YProperty, animY);
                         starEllipse.BeginAnimation(UIElement.OpacityProperty, animOpacity);
                     }
                 }
@@ -708,7 +705,7 @@ namespace Carousel
 
 		// 单个奖项在揭晓时的呈现。
 		// 开启图片显示且有图片时以更大的图片作为展示主角；否则(或无图片)使用高亮字。
-		private UIElement CreatePrelotteryItem(LotteryItem prize, double itemWidth)
+		private UIElement CreateWinnerItem(LotteryItem prize, double itemWidth)
 		{
 			Color color = RenderHelpers.PaletteColor(prize.Id);
 			BitmapImage bmp = RenderHelpers.LoadImage(prize.ImagePath);
