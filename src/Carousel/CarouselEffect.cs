@@ -38,9 +38,9 @@ namespace Carousel
         private Dictionary<string, string> _style = new Dictionary<string, string>();
         private readonly List<Border> _reelBorders = new List<Border>();
         private Border _centerLine;
-        private readonly List<CarouselItem> _reelColumns = new List<CarouselItem>();
+        private readonly List<CarouselItem> _reelItems = new List<CarouselItem>();
         private bool _forceRedraw = true;
-        private double _nameWrapWidth = 200d;
+        private double _maxImageWidth = 200d;
 
         public string EffectName => StringTable.LookupString1104();
         public Category EffectType => Category.Carousel2;
@@ -71,12 +71,12 @@ namespace Carousel
             double uiFontScale = FontSettings.GetZoomRatio();
 
             // Example: in photo mode at zoom 1 the height is 234, which leaves 208 for
-            // _nameWrapWidth, enough for the 200 px image. Either way the height never drops below
+            // _maxImageWidth, enough for the 200 px image. Either way the height never drops below
             // 80.
             double itemH = _itemStyle == Mode.On ? 200 * uiFontScale + 34 : FontSettings.ScaleFontSize(15) * 1.35 + 12;
             _itemHeight = Math.Max(80d, itemH);
             // Also serves as the upper bound on image size in CreateReelItem and ApplyStyle.
-            _nameWrapWidth = _itemHeight - 26;
+            _maxImageWidth = _itemHeight - 26;
 
             CalcMaxNameWidth();
 
@@ -105,7 +105,7 @@ namespace Carousel
             {
                 // A random whole starting offset in 0..count-1, so columns start on different
                 // people.
-                _offsets.Add(_persons.Count > 0 ? (double)_rng.Next(_persons.Count) : 0.0);
+                _offsets.Add(_persons.Count > 0 ? _rng.Next(_persons.Count) : 0.0);
                 // Starting speed of 2.5 to 5.5 items per tick, scaled by the preset factor.
                 _velocities.Add((2.5 + _rng.NextDouble() * 3.0) * PresetStore.GetDouble(_style, StringTable.LookupString1021(), 1.0));
                 _targetPos.Add(double.NaN);
@@ -162,7 +162,7 @@ namespace Carousel
             _forceRedraw = true;
             while (_offsets.Count < _columnCount)
             {
-                _offsets.Add(_persons.Count > 0 ? (double)_rng.Next(_persons.Count) : 0.0);
+                _offsets.Add(_persons.Count > 0 ? _rng.Next(_persons.Count) : 0.0);
                 _velocities.Add((2.5 + _rng.NextDouble() * 3.0) * PresetStore.GetDouble(_style, StringTable.LookupString1021(), 1.0));
             }
             while (_targetPos.Count < _columnCount) _targetPos.Add(double.NaN);
@@ -195,7 +195,7 @@ namespace Carousel
             FontSettings.Changed -= OnFontConfigChanged;
             _timer?.Stop();
             _canvas?.Children.Clear();
-            _reelColumns.Clear();
+            _reelItems.Clear();
             _reelBorders.Clear();
             _centerLine = null;
             _forceRedraw = true;
@@ -297,7 +297,7 @@ namespace Carousel
                 // Recompute item height and measure from the new font scale
                 double itemH = _itemStyle == Mode.On ? 200 * uiFontScale + 34 : FontSettings.ScaleFontSize(15) * 1.35 + 12;
                 _itemHeight = Math.Max(80d, itemH);
-                _nameWrapWidth = _itemHeight - 26;
+                _maxImageWidth = _itemHeight - 26;
                 CalcMaxNameWidth();
 
                 _forceRedraw = true;
@@ -336,7 +336,7 @@ namespace Carousel
             double cy = _canvas.ActualHeight / 2.0;
             int half = _visibleCount;
             double itemCompWidth = _itemStyle == Mode.On
-                ? Math.Max(ItemWidth, Math.Min(_nameWrapWidth, 200 * FontSettings.GetZoomRatio()))
+                ? Math.Max(ItemWidth, Math.Min(_maxImageWidth, 200 * FontSettings.GetZoomRatio()))
                 : Math.Max(ItemWidth, _maxNameWidth + 24);
 
             double columnSpacing = itemCompWidth + 14;
@@ -353,14 +353,14 @@ namespace Carousel
                 // 27.25 with 10 people puts person 7 a quarter item above centre and person 8 one
                 // item below it.
                 int baseIdx = (int)Math.Floor(_offsets[j]);
-                double frac = _offsets[j] - (double)baseIdx;
+                double frac = _offsets[j] - baseIdx;
                 double cx = offsetX + j * columnSpacing + itemCompWidth / 2.0;
 
                 for (int k = -half; k <= half; k++)
                 {
                     // Must walk the items in the same order EnsureReels created them: columns
                     // outer, then k from -half to half, 2 * _visibleCount + 1 items per column.
-                    var item = _reelColumns[itemIndex++];
+                    var item = _reelItems[itemIndex++];
                     // The double modulo keeps the index in 0..count-1 even when baseIdx + k is
                     // negative.
                     int itemI = (((baseIdx + k) % count) + count) % count;
@@ -384,10 +384,10 @@ namespace Carousel
         {
             // Reel items are reused across ticks and rebuilt only after a start, a change of
             // column count, a font change or the winners view.
-            if (!_forceRedraw && _reelColumns.Count > 0) return;
+            if (!_forceRedraw && _reelItems.Count > 0) return;
 
             _canvas.Children.Clear();
-            _reelColumns.Clear();
+            _reelItems.Clear();
             _reelBorders.Clear();
             _centerLine = null;
 
@@ -395,7 +395,7 @@ namespace Carousel
             int half = _visibleCount;
 
             double itemCompWidth = _itemStyle == Mode.On
-                ? Math.Max(ItemWidth, Math.Min(_nameWrapWidth, 200 * FontSettings.GetZoomRatio()))
+                ? Math.Max(ItemWidth, Math.Min(_maxImageWidth, 200 * FontSettings.GetZoomRatio()))
                 : Math.Max(ItemWidth, _maxNameWidth + 24);
 
             double columnSpacing = itemCompWidth + 14;
@@ -448,7 +448,7 @@ namespace Carousel
                     Canvas.SetLeft(reel.root, cx - itemCompWidth / 2.0);
                     Canvas.SetTop(reel.root, cy + k * _itemHeight - reel.itemHeight / 2.0);
                     _canvas.Children.Add(reel.root);
-                    _reelColumns.Add(reel);
+                    _reelItems.Add(reel);
                 }
             }
 
@@ -470,7 +470,7 @@ namespace Carousel
                 };
 
                 double imgSize = 200 * FontSettings.GetZoomRatio();
-                imgSize = Math.Max(24d, Math.Min(imgSize, _nameWrapWidth));
+                imgSize = Math.Max(24d, Math.Min(imgSize, _maxImageWidth));
 
                 var bmp = RenderHelpers.LoadImage(person.ImagePath);
                 var image = new Image
@@ -522,7 +522,7 @@ namespace Carousel
             reel.currentName = person.Name;
             // false rather than null, so the first Update with a non-centre item skips ApplyStyle.
             reel.lastSelected = false;
-            reel.maxImageWidth = _nameWrapWidth;
+            reel.maxImageWidth = _maxImageWidth;
             reel.root.Measure(new Size(compWidth, double.PositiveInfinity));
             reel.itemHeight = Math.Max(1.0, reel.root.DesiredSize.Height);
             reel.hasExpandedHeight = false;
@@ -535,7 +535,7 @@ namespace Carousel
         /// </summary>
         private UIElement CreateReelUIElement(LotteryItem person, bool isCenter, double compWidth)
         {
-            double wordSize = isCenter ? 22 : 15;
+            double nameFontSize = isCenter ? 22 : 15;
 
             if (_itemStyle == Mode.On)
             {
@@ -547,7 +547,7 @@ namespace Carousel
                 };
 
                 double imgSize = (isCenter ? 220d : 200d) * FontSettings.GetZoomRatio();
-                imgSize = Math.Max(24d, Math.Min(imgSize, _nameWrapWidth));
+                imgSize = Math.Max(24d, Math.Min(imgSize, _maxImageWidth));
                 var bmp = RenderHelpers.LoadImage(person.ImagePath);
                 var image = new Image
                 {
@@ -569,7 +569,6 @@ namespace Carousel
                     IsHitTestVisible = false
                 });
 
-                var nameFontSize = wordSize;
                 var fg = isCenter ? Brushes.Gold : Brushes.White;
                 var weight = isCenter && _settling ? FontWeights.Bold : FontWeights.Normal;
                 var nameTb = FontSettings.CreateTextBlock(person.Name, nameFontSize, fg, compWidth * 0.95,
@@ -585,7 +584,6 @@ namespace Carousel
             else
             {
                 var fg = isCenter ? Brushes.Gold : Brushes.White;
-                var nameFontSize = wordSize;
                 var weight = isCenter && _settling ? FontWeights.Bold : FontWeights.Normal;
                 var nameTb = FontSettings.CreateTextBlock(person.Name, nameFontSize, fg, compWidth - 12,
                     weight, TextAlignment.Center, 1, true);
@@ -608,7 +606,7 @@ namespace Carousel
             if (!backgroundStyle)
             {
                 itemCompWidth = _itemStyle == Mode.On
-                    ? Math.Max(ItemWidth, Math.Min(_nameWrapWidth, 200 * FontSettings.GetZoomRatio()))
+                    ? Math.Max(ItemWidth, Math.Min(_maxImageWidth, 200 * FontSettings.GetZoomRatio()))
                     : Math.Max(ItemWidth, _maxNameWidth + 24);
                 columnSpacing = itemCompWidth + 14;
                 var centerLine = new Border
