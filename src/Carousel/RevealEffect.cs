@@ -36,13 +36,13 @@ namespace Carousel
         private Canvas? _canvas;
         private List<LotteryItem> _candidates = new List<LotteryItem>();
         private Mode _themeMode;
-        private int _swirlCount = 3;
+        private int _slotCount = 3;
         private int _columns;
-        private bool _showOrbitPath = true;
-        private int _orbitDuration = 450;
+        private bool _showPopIn = true;
+        private int _popInDurationMs = 450;
         private double _columnGap;
         private double _rowGap;
-        private double _topRowImageScale = 1.0;
+        private double _imageScale = 1.0;
         private List<LotteryItem> _winnerPersons = new List<LotteryItem>();
         private Dictionary<string, string> _effectConfig = new Dictionary<string, string>();
         private DispatcherTimer? _stepTimer;
@@ -68,14 +68,14 @@ namespace Carousel
         /// <summary>
         /// 初始化效果
         /// </summary>
-        public void Initialize(Canvas canvas, List<LotteryItem> candidates, int winnerCount)
+        public void Initialize(Canvas canvas, List<LotteryItem> candidates, int scrollCount)
         {
             _canvas = canvas;
             _candidates = candidates ?? new List<LotteryItem>();
             _themeMode = RenderHelpers.GetRenderMode();
-            // `winnerCount` of 0 or less falls back to 3, and other values are clamped to 1 to 10.
+            // `scrollCount` of 0 or less falls back to 3, and other values are clamped to 1 to 10.
             // Example: 25 gives 10.
-            _swirlCount = Math.Max(1, Math.Min(winnerCount <= 0 ? 3 : winnerCount, 10));
+            _slotCount = Math.Max(1, Math.Min(scrollCount <= 0 ? 3 : scrollCount, 10));
             // This value stands unless `LoadDisplayColumns` finds a stored positive number and
             // overrides it.
             _columns = Math.Max(0, this.DisplayColumns);
@@ -83,8 +83,8 @@ namespace Carousel
             LoadDisplayColumns();
 
             _effectConfig = PresetStore.LoadPreset((int)EffectType);
-            _showOrbitPath = PresetStore.GetBool(_effectConfig, StringTable.LookupString1011(), true);
-            _orbitDuration = PresetStore.GetInt(_effectConfig, StringTable.LookupString1013(), 450);
+            _showPopIn = PresetStore.GetBool(_effectConfig, StringTable.LookupString1011(), true);
+            _popInDurationMs = PresetStore.GetInt(_effectConfig, StringTable.LookupString1013(), 450);
 
             LoadConfig();
             LoadSpacing();
@@ -120,20 +120,20 @@ namespace Carousel
         /// <summary>
         /// 停止跳动并显示中奖者
         /// </summary>
-        public void EnqueueWinners(List<LotteryItem> winner)
+        public void EnqueueWinners(List<LotteryItem> selected)
         {
             _stepTimer?.Stop();
             _isRunning = false;
 
             var winners = new List<LotteryItem>();
-            if (winner != null)
+            if (selected != null)
             {
-                foreach (var selectedPrize in winner)
+                foreach (var winner in selected)
                 {
                     // The matching entry from `_candidates` is preferred, so the shown name and
                     // photo come from the candidate list. If no Id matches, the passed item is
                     // used. Repeated Ids keep only the first occurrence.
-                    var candidate = _candidates.Find(x => x.Id == selectedPrize.Id) ?? selectedPrize;
+                    var candidate = _candidates.Find(x => x.Id == winner.Id) ?? winner;
                     if (candidate != null && !winners.Exists(x => x.Id == candidate.Id))
                         winners.Add(candidate);
                 }
@@ -194,12 +194,12 @@ namespace Carousel
             // The scale is reset first, so a missing or unparsable value gives 1.0 rather than the
             // previous value. Parsed values are clamped to between 0.5 and
             // `FontSettings.GetMaxZoom()`.
-            _topRowImageScale = 1.0;
+            _imageScale = 1.0;
             try
             {
                 string scaleStr = SettingsDatabase.Instance.GetSetting(StringTable.LookupString1101() + FontSettings.Scope, StringTable.LookupString1023());
                 if (double.TryParse(scaleStr, out double scale))
-                    _topRowImageScale = Math.Max(0.5, Math.Min(FontSettings.GetMaxZoom(), scale));
+                    _imageScale = Math.Max(0.5, Math.Min(FontSettings.GetMaxZoom(), scale));
             }
             catch { }
         }
@@ -252,15 +252,15 @@ namespace Carousel
         /// -1 when the name is empty, the marker is missing, no digit follows, or the digits
         /// overflow an int. Example: a marker followed by "12a" gives 12.
         /// </summary>
-        private static int ExtractPrizeNumber(string dbName)
+        private static int ExtractPrizeNumber(string scope)
         {
-            if (string.IsNullOrEmpty(dbName)) return -1;
-            int idx = dbName.IndexOf(StringTable.StringAt344(), StringComparison.Ordinal);
+            if (string.IsNullOrEmpty(scope)) return -1;
+            int idx = scope.IndexOf(StringTable.StringAt344(), StringComparison.Ordinal);
             if (idx < 0) return -1;
             int start = idx + StringTable.StringAt344().Length;
             int end = start;
-            while (end < dbName.Length && char.IsDigit(dbName[end])) end++;
-            return (end > start && int.TryParse(dbName.Substring(start, end - start), out var v)) ? v : -1;
+            while (end < scope.Length && char.IsDigit(scope[end])) end++;
+            return (end > start && int.TryParse(scope.Substring(start, end - start), out var v)) ? v : -1;
         }
         #endregion
 
@@ -276,12 +276,12 @@ namespace Carousel
 
             // The list is padded to one entry per slot. -1 means no previous index, so the first
             // pick may be any candidate.
-            while (_currentIndexes.Count < _swirlCount)
+            while (_currentIndexes.Count < _slotCount)
                 _currentIndexes.Add(-1);
 
             // 固定同时展示的候选人数量，每轮随机抽一批
-            var candidateList = new List<LotteryItem>(_swirlCount);
-            for (int i = 0; i < _swirlCount; i++)
+            var candidateList = new List<LotteryItem>(_slotCount);
+            for (int i = 0; i < _slotCount; i++)
             {
                 // Each slot only avoids repeating its own previous candidate. Two slots may still
                 // show the same person in the same step.
@@ -289,7 +289,7 @@ namespace Carousel
                 _currentIndexes[i] = idx;
                 candidateList.Add(_candidates[idx]);
             }
-            DisplayGridFloats(candidateList, showWinner: false, out _, reuseItems: true);
+            LayoutGrid(candidateList, showWinner: false, out _, reuseItems: true);
         }
         #endregion
 
@@ -335,8 +335,8 @@ namespace Carousel
             // blank canvas.
             if (winners == null || winners.Count == 0) return;
 
-            List<UIElement> elements = DisplayGridFloats(winners, true, out _, false);
-            if (!_showOrbitPath) return;
+            List<UIElement> elements = LayoutGrid(winners, true, out _, false);
+            if (!_showPopIn) return;
 
             foreach (UIElement element in elements)
             {
@@ -347,7 +347,7 @@ namespace Carousel
                 // animation ends. The duration is at least 100 ms, and `BackEase` overshoots a
                 // little before settling. One animation drives both axes so the scaling stays
                 // uniform.
-                var scaleAnim = new DoubleAnimation { From = 0.7, To = 1.25, Duration = TimeSpan.FromMilliseconds(Math.Max(100, _orbitDuration)), EasingFunction = new BackEase { EasingMode = EasingMode.EaseOut, Amplitude = 0.4 } };
+                var scaleAnim = new DoubleAnimation { From = 0.7, To = 1.25, Duration = TimeSpan.FromMilliseconds(Math.Max(100, _popInDurationMs)), EasingFunction = new BackEase { EasingMode = EasingMode.EaseOut, Amplitude = 0.4 } };
                 var scaleTransform = new ScaleTransform(0.7, 0.7);
                 element.RenderTransform = scaleTransform;
                 scaleTransform.BeginAnimation(ScaleTransform.ScaleXProperty, scaleAnim);
@@ -358,7 +358,7 @@ namespace Carousel
         /// <summary>
         /// 将候选名以网格布局排布在画布中央
         /// </summary>
-        private List<UIElement> DisplayGridFloats(List<LotteryItem> persons, bool showWinner, out double columnWidth, bool reuseItems = false)
+        private List<UIElement> LayoutGrid(List<LotteryItem> persons, bool showWinner, out double columnWidth, bool reuseItems = false)
         {
             var elements = new List<UIElement>();
             // `count` is at least 1, so `columns` is at least 1 and the divisions below never
@@ -387,8 +387,8 @@ namespace Carousel
             {
                 // Photo theme gaps follow the image scale. Text theme gaps and padding follow the
                 // font ratio, floored at 0.1 so they never collapse to zero or go negative.
-                columnGap *= _topRowImageScale;
-                rowGap *= _topRowImageScale;
+                columnGap *= _imageScale;
+                rowGap *= _imageScale;
             }
             else
             {
@@ -405,7 +405,7 @@ namespace Carousel
                 // The canvas only ever grows here, up to the larger of the work area and its
                 // current height. Example: 2 rows, scale 1, not winners, row gap 20 gives 2 × (280
                 // + 80) + 20 + 20 = 760.
-                double imageSize = (showWinner ? 300 : 280) * _topRowImageScale;
+                double imageSize = (showWinner ? 300 : 280) * _imageScale;
                 double neededHeight = rows * (imageSize + 80) + rowGap * (rows - 1) + 20;
                 double maxHeight = Math.Max(SystemParameters.WorkArea.Height, canvasHeight);
                 neededHeight = Math.Min(neededHeight, maxHeight);
@@ -449,7 +449,7 @@ namespace Carousel
                 {
                     // The image is kept to the row height minus the text and 20 px, with a floor
                     // of 60, so photo and name fit in one row.
-                    double imageSize = Math.Min((showWinner ? 300 : 280) * _topRowImageScale, Math.Max(60, rowHeight - textHeight - 20));
+                    double imageSize = Math.Min((showWinner ? 300 : 280) * _imageScale, Math.Max(60, rowHeight - textHeight - 20));
                     itemWidth = Math.Max(imageSize, textWidth);
                     itemHeight = imageSize + textHeight + 10;
                 }
@@ -545,7 +545,7 @@ namespace Carousel
         {
             double width = _themeMode == Mode.On ? columnWidth * 0.92 : Math.Max(60, columnWidth - 16);
             if (_themeMode == Mode.On)
-                return CreateStarCandidateElement(candidate, displayText, isWinner, width, rowHeight);
+                return CreatePhotoCandidateElement(candidate, displayText, isWinner, width, rowHeight);
             return CreateTextCandidateElement(candidate, displayText, isWinner, width);
         }
 
@@ -574,7 +574,7 @@ namespace Carousel
         /// <summary>
         /// 照片主题：候选头像 + 姓名
         /// </summary>
-        private UIElement CreateStarCandidateElement(LotteryItem candidate, string displayText, bool isWinner, double columnWidth, double columnHeight)
+        private UIElement CreatePhotoCandidateElement(LotteryItem candidate, string displayText, bool isWinner, double columnWidth, double rowHeight)
         {
             var panel = new StackPanel
             {
@@ -583,11 +583,11 @@ namespace Carousel
                 VerticalAlignment = VerticalAlignment.Center
             };
 
-            // Despite its name, this value caps the image diameter, taken from the size setting
-            // and the column height minus 60.
-            double candidateRadius = Math.Min((isWinner ? 300 : 280) * _topRowImageScale, Math.Max(60, columnHeight - 60));
+            // This value caps the image diameter, taken from the size setting and the row height
+            // minus 60.
+            double maxDiameter = Math.Min((isWinner ? 300 : 280) * _imageScale, Math.Max(60, rowHeight - 60));
             double targetDiameter = Math.Max(40, columnWidth);
-            double imageDiameter = Math.Min(candidateRadius, targetDiameter);
+            double imageDiameter = Math.Min(maxDiameter, targetDiameter);
 
             BitmapImage image = RenderHelpers.LoadImage(candidate.ImagePath);
             var img = new Image
@@ -735,7 +735,7 @@ namespace Carousel
                     slot.Photo.Source = image;
                 // The non-winner base size of 280 is used because slots only serve the running
                 // phase, where `showWinner` is false.
-                double limit = Math.Min(280 * _topRowImageScale, Math.Max(60, ch - 60));
+                double limit = Math.Min(280 * _imageScale, Math.Max(60, ch - 60));
                 double target = Math.Max(40, cw * 0.92);
                 double imageDiameter = Math.Min(limit, target);
                 // Slots are resized only when the diameter moves by more than half a pixel, so the
