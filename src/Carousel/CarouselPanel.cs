@@ -283,10 +283,10 @@ namespace Carousel
             }
             else
             {
-                double fallbackScale = Math.Max(0.5, Math.Min(2.0, _scale));
-                if (Math.Abs(fallbackScale - 1.0) > 0.001)
+                double savedScale = Math.Max(0.5, Math.Min(2.0, _scale));
+                if (Math.Abs(savedScale - 1.0) > 0.001)
                 {
-                    cellSize *= fallbackScale;
+                    cellSize *= savedScale;
                 }
             }
             // This centres the grid. Example: (1600 − 7 × 180) / 2 = 170.
@@ -453,8 +453,8 @@ namespace Carousel
             }
             if (_winnerOverlay != null)
             {
-                var ok = !_isScrolling && _winnerIndexes.Count > 0;
-                _winnerOverlay.Visibility = ok ? Visibility.Visible : Visibility.Collapsed;
+                var showOverlay = !_isScrolling && _winnerIndexes.Count > 0;
+                _winnerOverlay.Visibility = showOverlay ? Visibility.Visible : Visibility.Collapsed;
             }
         }
         private UIElement BuildCardContent(LotteryItem item, TileState state, double width, double height)
@@ -517,10 +517,10 @@ namespace Carousel
                 return text;
             }
         }
-        private static TextBlock CreateFittedText(string text, double fontSize, Brush foreground, double maxWidth, bool dimmed = false)
+        private static TextBlock CreateFittedText(string text, double fontSize, Brush foreground, double maxWidth, bool applyColor = false)
         {
             maxWidth = Math.Max(8, maxWidth);
-            var tb = FontSettings.CreateTextBlock(text, fontSize, foreground, maxWidth, FontWeights.Bold, TextAlignment.Center, 1, dimmed);
+            var tb = FontSettings.CreateTextBlock(text, fontSize, foreground, maxWidth, FontWeights.Bold, TextAlignment.Center, 1, applyColor);
             tb.TextTrimming = TextTrimming.None;
             tb.TextWrapping = TextWrapping.NoWrap;
             tb.MaxWidth = maxWidth;
@@ -641,7 +641,7 @@ namespace Carousel
                 // The photo size follows the saved scale, clamped to 0.5–2.0, which gives 65 to
                 // 260 px.
                 double size = 130 * Math.Max(0.5, Math.Min(2.0, _scale));
-                var imgAs = new Image
+                var photo = new Image
                 {
                     Width = size,
                     Height = size,
@@ -655,7 +655,7 @@ namespace Carousel
                 nameTb.HorizontalAlignment = HorizontalAlignment.Center;
                 nameTb.Margin = new Thickness(0, 10, 0, 0);
                 nameTb.Effect = new DropShadowEffect { Color = Colors.Black, BlurRadius = 5, ShadowDepth = 2, Opacity = 0.7 };
-                panel.Children.Add(imgAs);
+                panel.Children.Add(photo);
                 panel.Children.Add(nameTb);
                 return panel;
             }
