@@ -1039,7 +1039,7 @@ namespace Carousel
 
             // Sorting on a random key shuffles the items. OrderBy computes each key once, so the
             // order is consistent.
-            var winners = items
+            var restItems = items
                         .Where(w => IsNotRevealed(w))
                         .OrderBy(w => RandomOrder(w))
                         .ToList();
@@ -1047,9 +1047,9 @@ namespace Carousel
             // The stagger is tighter for large boards. For example, 60 free cards at 30 ms means
             // the last flip starts at 1770 ms.
             double step = unfilled.Count > 40 ? 30 : 50;
-            for (int index = 0; index < unfilled.Count && index < winners.Count; index++)
+            for (int index = 0; index < unfilled.Count && index < restItems.Count; index++)
             {
-                AnimateRestReveal(unfilled[index], winners[index], (int)(index * step));
+                AnimateRestReveal(unfilled[index], restItems[index], (int)(index * step));
             }
         }
 
@@ -1093,9 +1093,9 @@ namespace Carousel
             flip.BeginAnimation(ScaleTransform.ScaleXProperty, shrink);
         }
 
-        private static TextBlock CreateNameText(string text, double fontSize, Brush foreground, double maxWidth, bool shadow = true)
+        private static TextBlock CreateNameText(string text, double fontSize, Brush foreground, double maxWidth, bool applyColor = true)
         {
-            TextBlock block = FontSettings.CreateTextBlock(text, fontSize, foreground, maxWidth, FontWeights.Bold, TextAlignment.Center, 1, shadow);
+            TextBlock block = FontSettings.CreateTextBlock(text, fontSize, foreground, maxWidth, FontWeights.Bold, TextAlignment.Center, 1, applyColor);
             block.TextTrimming = TextTrimming.None;
             block.TextWrapping = TextWrapping.NoWrap;
 
