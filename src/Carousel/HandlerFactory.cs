@@ -8,41 +8,30 @@ namespace Carousel
     {
         public static ILotteryEffect Create(Category category)
         {
-            ILotteryEffect effect;
             switch(category)
             {
                 case Category.Slot0:
-                    effect = new RevealEffect();
-                    break;
+                    return new RevealEffect();
                 case Category.Carousel2:
-                    effect = new CarouselEffect();
-                    break;
+                    return new CarouselEffect();
                 case Category.Slot2:
-                    effect = new BallSphereEffect();
-                    break;
+                    return new BallSphereEffect();
                 case Category.Slot3:
-                    effect = new SphereEffect();
-                    break;
+                    return new SphereEffect();
                 case Category.Slot4:
-                    effect = new BallShowcaseEffect();
-                    break;
+                    return new BallShowcaseEffect();
                 case Category.Slot5:
-                    effect = new FloatingItemsEffect();
-                    break;
+                    return new FloatingItemsEffect();
                 case Category.Slot6:
-                    effect = new CarouselPanel();
-                    break;
+                    return new CarouselPanel();
                 case Category.Slot7:
-                    effect = new RevealBoard();
-                    break;
+                    return new RevealBoard();
                 // Categories not listed above, such as an undefined value cast into the enum, get
                 // the same effect as Slot0. This avoids throwing and means Create never returns
                 // null.
                 default:
-                    effect = new RevealEffect();
-                    break;
+                    return new RevealEffect();
             }
-            return effect;
         }
     }
 }
