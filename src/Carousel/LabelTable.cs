@@ -8,40 +8,29 @@ namespace Carousel
         /// </summary>
         public static string GetLabel(int index)
         {
-            string label;
             switch(index)
             {
                 case 0:
-                    label = App.Text.StringTable.Text639();
-                    break;
+                    return App.Text.StringTable.Text639();
                 case 1:
-                    label = App.Text.StringTable.LookupString1104();
-                    break;
+                    return App.Text.StringTable.LookupString1104();
                 case 2:
-                    label = App.Text.StringTable.LookupString1105();
-                    break;
+                    return App.Text.StringTable.LookupString1105();
                 case 3:
-                    label = App.Text.StringTable.LookupString1106();
-                    break;
+                    return App.Text.StringTable.LookupString1106();
                 case 4:
-                    label = App.Text.StringTable.LookupString1107();
-                    break;
+                    return App.Text.StringTable.LookupString1107();
                 case 5:
-                    label = App.Text.StringTable.LookupString1108();
-                    break;
+                    return App.Text.StringTable.LookupString1108();
                 case 6:
-                    label = App.Text.StringTable.LookupString1109();
-                    break;
+                    return App.Text.StringTable.LookupString1109();
                 case 7:
-                    label = App.Text.StringTable.LookupString1110();
-                    break;
+                    return App.Text.StringTable.LookupString1110();
                 // Negative or larger indices reuse the label for index 0 instead of throwing, so a
                 // bad index still shows text on screen.
                 default:
-                    label = App.Text.StringTable.Text639();
-                    break;
+                    return App.Text.StringTable.Text639();
             }
-            return label;
         }
     }
 }
