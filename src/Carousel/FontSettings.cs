@@ -270,7 +270,7 @@ namespace Carousel
             // The global colour overrides fallbackBrush unless applyColor is false. A new brush is
             // created on each call.
             var brush = applyColor && FontColor.HasValue
-                ? (System.Windows.Media.Brush)new System.Windows.Media.SolidColorBrush(FontColor.Value)
+                ? new System.Windows.Media.SolidColorBrush(FontColor.Value)
                 : fallbackBrush;
             // Single line with an ellipsis, so long text is cut rather than wrapped.
             var block = new System.Windows.Controls.TextBlock

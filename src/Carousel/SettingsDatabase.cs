@@ -346,7 +346,7 @@ namespace Carousel
                                 {
                                     // Source NULLs are bound as DBNull.Value so they stay NULL in
                                     // the copy.
-                                    sqliteParams[i].Value = rdr.IsDBNull(i) ? (object)DBNull.Value : rdr.GetValue(i);
+                                    sqliteParams[i].Value = rdr.IsDBNull(i) ? DBNull.Value : rdr.GetValue(i);
                                 }
                                 insertCmd.ExecuteNonQuery();
                             }
