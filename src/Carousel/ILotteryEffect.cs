@@ -12,7 +12,7 @@ namespace Carousel
         /// </summary>
         bool IsScrolling { get => false; }
 
-        void Initialize(Canvas canvas, List<LotteryItem> participants, int scrollCount);
+        void Initialize(Canvas canvas, List<LotteryItem> participants, int winnerCount);
         void StartBatch();
         void EnqueueWinners(List<LotteryItem> selected);
         void Stop2();

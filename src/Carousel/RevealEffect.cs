@@ -68,14 +68,14 @@ namespace Carousel
         /// <summary>
         /// 初始化效果
         /// </summary>
-        public void Initialize(Canvas canvas, List<LotteryItem> candidates, int scrollCount)
+        public void Initialize(Canvas canvas, List<LotteryItem> candidates, int winnerCount)
         {
             _canvas = canvas;
             _candidates = candidates ?? new List<LotteryItem>();
             _themeMode = RenderHelpers.GetRenderMode();
-            // `scrollCount` of 0 or less falls back to 3, and other values are clamped to 1 to 10.
+            // `winnerCount` of 0 or less falls back to 3, and other values are clamped to 1 to 10.
             // Example: 25 gives 10.
-            _slotCount = Math.Max(1, Math.Min(scrollCount <= 0 ? 3 : scrollCount, 10));
+            _slotCount = Math.Max(1, Math.Min(winnerCount <= 0 ? 3 : winnerCount, 10));
             // This value stands unless `LoadDisplayColumns` finds a stored positive number and
             // overrides it.
             _columns = Math.Max(0, this.DisplayColumns);
