@@ -41,7 +41,7 @@ namespace TelsaTo.WPF.Views
         private int textOffsetX = -1;
 
         // 文字是否自动滚动
-        private bool autoMoveToNext = true;
+        private bool autoScroll = true;
         // Scrolling state before the pointer entered the text, given back when it leaves.
         private bool scrollBeforeHover = true;
         /// <summary>
@@ -59,7 +59,7 @@ namespace TelsaTo.WPF.Views
         /// <summary>
         /// Drives the particle effects, separately from scrollTimer.
         /// </summary>
-        private DispatcherTimer timer;
+        private DispatcherTimer crackersTimer;
 
         // 音乐播放相关
         private IWavePlayer wavePlayer;
@@ -170,14 +170,14 @@ namespace TelsaTo.WPF.Views
             {
                 if (screenMode == 1)
                 {
-                    double w1 = SystemParameters.PrimaryScreenWidth;
+                    double primaryWidth = SystemParameters.PrimaryScreenWidth;
                     double vw = SystemParameters.VirtualScreenWidth;
                     double vh = SystemParameters.VirtualScreenHeight;
-                    if (vw > w1)
+                    if (vw > primaryWidth)
                     {
-                        Left = w1;
+                        Left = primaryWidth;
                         Top = 0;
-                        Width = vw - w1;
+                        Width = vw - primaryWidth;
                         Height = vh;
                         // The window takes explicit bounds with no border instead of maximising.
                         WindowState = WindowState.Normal;
@@ -238,24 +238,24 @@ namespace TelsaTo.WPF.Views
                 }
                 catch { }
             }
-            string[] cp2 = mgr.GetSetting(StringTable.StringAt52(), StringTable.StringAt49()).Split('|');
-            if (cp2.Length == 3)
+            string[] cp = mgr.GetSetting(StringTable.StringAt52(), StringTable.StringAt49()).Split('|');
+            if (cp.Length == 3)
             {
                 try
                 {
                     prizeText.Foreground = new System.Windows.Media.SolidColorBrush(
-                        WpfColor.FromRgb(Convert.ToByte(cp2[0]), Convert.ToByte(cp2[1]), Convert.ToByte(cp2[2])));
+                        WpfColor.FromRgb(Convert.ToByte(cp[0]), Convert.ToByte(cp[1]), Convert.ToByte(cp[2])));
                 }
                 catch { }
             }
-            string pp2 = PathResolver.ResolvePath(mgr.GetSetting(StringTable.StringAt53(), StringTable.StringAt4()));
+            string backgroundPath = PathResolver.ResolvePath(mgr.GetSetting(StringTable.StringAt53(), StringTable.StringAt4()));
             // The background is set only if the resolved file exists. Otherwise the window default
             // is kept.
-            if (!string.IsNullOrEmpty(pp2) && File.Exists(pp2))
+            if (!string.IsNullOrEmpty(backgroundPath) && File.Exists(backgroundPath))
             {
                 try
                 {
-                    Background = new System.Windows.Media.ImageBrush(new System.Windows.Media.Imaging.BitmapImage(new Uri(pp2)));
+                    Background = new System.Windows.Media.ImageBrush(new System.Windows.Media.Imaging.BitmapImage(new Uri(backgroundPath)));
                 }
                 catch { }
             }
@@ -278,8 +278,7 @@ namespace TelsaTo.WPF.Views
 
             if (gradientEnabled)
             {
-                var gb = new LinearGradientBrush(gradientStart, gradientEnd, gradientAngle);
-                prizeText.Foreground = gb;
+                prizeText.Foreground = new LinearGradientBrush(gradientStart, gradientEnd, gradientAngle);
             }
             else if (prizeText.Foreground is LinearGradientBrush)
             {
@@ -315,7 +314,7 @@ namespace TelsaTo.WPF.Views
             // shown.
             if (viewMode == StringTable.StringAt58() && allWinners.Count > 0)
             {
-                UpdateBannerText();
+                DisplayLatestPrize();
                 return;
             }
             DisplayAllResults();
@@ -330,7 +329,7 @@ namespace TelsaTo.WPF.Views
             // Both timers tick every 30 ms, about 33 times per second. Speed 2 is about 66 px per
             // second.
             scrollTimer.Interval = TimeSpan.FromMilliseconds(30);
-            scrollTimer.Tick += timer_Tick;
+            scrollTimer.Tick += ScrollTimer_Tick;
             scrollTimer.Start();
         }
 
@@ -356,10 +355,10 @@ namespace TelsaTo.WPF.Views
                 return;
             }
 
-            List<string> local = new List<string>();
+            List<string> lines = new List<string>();
             if (currentIndex >= 0 && !string.IsNullOrEmpty(displayingPrizeName))
             {
-                local.Add(StringTable.StringAt60() + displayingPrizeName + StringTable.StringAt61());
+                lines.Add(StringTable.StringAt60() + displayingPrizeName + StringTable.StringAt61());
             }
             int cardIdx = 0;
             while (cardIdx < displayedWinners.Count)
@@ -380,10 +379,10 @@ namespace TelsaTo.WPF.Views
                     row += line;
                     if (c < displayPageSize - 1) row += StringTable.StringAt65();
                 }
-                local.Add(row);
+                lines.Add(row);
                 cardIdx += displayPageSize;
             }
-            prizeText.Text = string.Join(StringTable.StringAt66(), local);
+            prizeText.Text = string.Join(StringTable.StringAt66(), lines);
             // Each new text starts scrolling from mid-window.
             currentTextY = 0;
 
@@ -405,7 +404,7 @@ namespace TelsaTo.WPF.Views
             {
                 WallTick();
             }
-            else if (autoMoveToNext)
+            else if (autoScroll)
             {
                 // The text top sits at half the window height minus currentTextY, so the text
                 // starts mid-window and moves up.
@@ -560,9 +559,9 @@ namespace TelsaTo.WPF.Views
             // Estimated row count for one viewport, taken from a winner row's height. The divisor
             // is at least 40. Example: a 268.4-high row in a 960 viewport gives ceil(3.58) + 1 =
             // 5. Two extra rows are then kept on each side.
-            int visibleH = (int)Math.Ceiling(wallViewportHeight / Math.Max(40, wallCellSize + labelHeight + wallCellGap)) + 1;
+            int visibleRows = (int)Math.Ceiling(wallViewportHeight / Math.Max(40, wallCellSize + labelHeight + wallCellGap)) + 1;
             int vs = Math.Max(0, firstRow - 2);
-            int ve = Math.Min(wallRows.Count, firstRow + visibleH + 2);
+            int ve = Math.Min(wallRows.Count, firstRow + visibleRows + 2);
 
             // 回收可见范围外的宿主
             for (int i = wallCellHosts.Count - 1; i >= 0; i--)
@@ -619,7 +618,7 @@ namespace TelsaTo.WPF.Views
             else
             {
                 bool isRound = RenderHelpers.IsActivated();
-                var grid = new Canvas { Width = cw, Height = wallHeights[rowIndex] };
+                var rowCanvas = new Canvas { Width = cw, Height = wallHeights[rowIndex] };
                 for (int c = 0; c < row.Items.Count; c++)
                 {
                     var it = row.Items[c];
@@ -667,7 +666,7 @@ namespace TelsaTo.WPF.Views
 
                     cellStack.Children.Add(avatar);
                     cellStack.Children.Add(label);
-                    grid.Children.Add(cellStack);
+                    rowCanvas.Children.Add(cellStack);
                     host.Elements.Add(cellStack);
 
                     // A row is centred on its own item count, so a short last row is centred too.
@@ -678,7 +677,7 @@ namespace TelsaTo.WPF.Views
                     Canvas.SetLeft(cellStack, startX + c * (wallCellSize + wallCellGap));
                     Canvas.SetTop(cellStack, 0);
                 }
-                host.Container = grid;
+                host.Container = rowCanvas;
             }
 
             Canvas.SetLeft(host.Container, 0);
@@ -709,7 +708,7 @@ namespace TelsaTo.WPF.Views
         {
             if (wallCanvas == null || !wallCanScroll) return;
             // Paused scrolling or a cursor over a cell holds the wall still.
-            if (!autoMoveToNext || wallHoverActive) return;
+            if (!autoScroll || wallHoverActive) return;
 
             wallOffset += titleScrollSpeed;
             // Wraps to the top once the content's bottom edge reaches the viewport's bottom edge.
@@ -788,8 +787,7 @@ namespace TelsaTo.WPF.Views
                     bmp.Freeze();
                     wallImageCache[path] = bmp;
                 }
-                var brush = new ImageBrush(bmp) { Stretch = Stretch.UniformToFill };
-                return brush;
+                return new ImageBrush(bmp) { Stretch = Stretch.UniformToFill };
             }
             catch { return null; }
         }
@@ -817,7 +815,7 @@ namespace TelsaTo.WPF.Views
             return ids;
         }
 
-        private List<DrawWinner> CachePageWinners()
+        private List<DrawWinner> GetOrderedWinners()
         {
             List<List<DrawWinner>> groups = new List<List<DrawWinner>>();
             foreach (DrawWinner item in allWinners)
@@ -839,11 +837,11 @@ namespace TelsaTo.WPF.Views
         {
             currentIndex = -1;
             displayingPrizeName = StringTable.StringAt4();
-            displayedWinners = CachePageWinners();
+            displayedWinners = GetOrderedWinners();
             UpdateDisplayContent();
         }
 
-        private void UpdateBannerText()
+        private void DisplayLatestPrize()
         {
             if (allWinners.Count == 0) return;
             // The latest prize belongs to the winner with the greatest WonAt text under ordinal
@@ -895,7 +893,7 @@ namespace TelsaTo.WPF.Views
             textMarginAtMouseDown = prizeText.Margin.Left;
             // Capture keeps move and release events arriving when the pointer leaves the text.
             prizeText.CaptureMouse();
-            autoMoveToNext = false;
+            autoScroll = false;
         }
 
         private void Border_MouseMove(object sender, MouseEventArgs e)
@@ -918,14 +916,14 @@ namespace TelsaTo.WPF.Views
                 isMouseDown = false;
                 prizeText.ReleaseMouseCapture();
                 SettingsDatabase.Instance.SetSetting(StringTable.StringAt27(), textOffsetX.ToString());
-                autoMoveToNext = scrollBeforeHover;
+                autoScroll = scrollBeforeHover;
             }
         }
 
         private void Border_MouseEnter(object sender, MouseEventArgs e)
         {
-            scrollBeforeHover = autoMoveToNext;
-            autoMoveToNext = false;
+            scrollBeforeHover = autoScroll;
+            autoScroll = false;
         }
 
         private void Border_MouseLeave(object sender, MouseEventArgs e)
@@ -933,7 +931,7 @@ namespace TelsaTo.WPF.Views
             // Leaving the text does not resume scrolling during a drag. The button release resumes
             // it. Both give back the state from before the hover, so a pause the user chose stays.
             if (!isMouseDown)
-                autoMoveToNext = scrollBeforeHover;
+                autoScroll = scrollBeforeHover;
         }
 
         // ==================== 烟花 ====================
@@ -945,45 +943,45 @@ namespace TelsaTo.WPF.Views
         {
             // Created stopped. ToggleCrackers starts it from Window_Loaded, once the window has a
             // real size to seed particles across.
-            timer = new DispatcherTimer();
-            timer.Interval = TimeSpan.FromMilliseconds(30);
-            timer.Tick += TimerCrackersTick;
+            crackersTimer = new DispatcherTimer();
+            crackersTimer.Interval = TimeSpan.FromMilliseconds(30);
+            crackersTimer.Tick += TimerCrackersTick;
         }
 
         private void ToggleCrackers()
         {
-            if (timer == null) return;
+            if (crackersTimer == null) return;
 
             // The rocket effect starts the timer with no particles. Rockets are spawned inside the
             // tick instead.
             if (crackersType == StringTable.StringAt67())
             {
                 ClearParticles();
-                timer.Start();
+                crackersTimer.Start();
             }
             else if (crackersType == StringTable.StringAt23())
             {
-                timer.Start();
+                crackersTimer.Start();
                 ShowFirework();
             }
             else if (crackersType == StringTable.StringAt68())
             {
-                timer.Start();
+                crackersTimer.Start();
                 ShowSnow();
             }
             else if (crackersType == StringTable.StringAt69())
             {
-                timer.Start();
+                crackersTimer.Start();
                 ShowRain();
             }
             else if (crackersType == StringTable.StringAt70())
             {
-                timer.Start();
+                crackersTimer.Start();
                 ShowMatrix();
             }
             else
             {
-                timer.Stop();
+                crackersTimer.Stop();
                 ClearParticles();
             }
         }
@@ -1288,7 +1286,7 @@ namespace TelsaTo.WPF.Views
 
         private void CurrentPrize_Click(object sender, RoutedEventArgs e)
         {
-            UpdateBannerText();
+            DisplayLatestPrize();
             SaveState();
         }
 
@@ -1309,7 +1307,7 @@ namespace TelsaTo.WPF.Views
                 // The mode is read from the stored setting, which SaveState writes, not from
                 // currentIndex.
                 if (SettingsDatabase.Instance.GetSetting(StringTable.StringAt55(), StringTable.StringAt56()) == StringTable.StringAt58())
-                    UpdateBannerText();
+                    DisplayLatestPrize();
                 else
                     DisplayAllResults();
             }
@@ -1323,7 +1321,7 @@ namespace TelsaTo.WPF.Views
             if (allWinners.Count > 0)
             {
                 if (SettingsDatabase.Instance.GetSetting(StringTable.StringAt55(), StringTable.StringAt56()) == StringTable.StringAt58())
-                    UpdateBannerText();
+                    DisplayLatestPrize();
                 else
                     DisplayAllResults();
             }
@@ -1346,7 +1344,7 @@ namespace TelsaTo.WPF.Views
 
         private void ToggleAutoScroll()
         {
-            autoMoveToNext = !autoMoveToNext;
+            autoScroll = !autoScroll;
         }
 
         private void SpeedUp_Click(object sender, RoutedEventArgs e)
@@ -1659,7 +1657,7 @@ namespace TelsaTo.WPF.Views
         {
             // Timers stop first, so no tick runs while the window closes.
             try { scrollTimer?.Stop(); } catch { }
-            try { timer?.Stop(); } catch { }
+            try { crackersTimer?.Stop(); } catch { }
             try
             {
                 if (wavePlayer != null)
@@ -1686,7 +1684,7 @@ namespace TelsaTo.WPF.Views
             base.OnClosed(e);
         }
 
-        private void timer_Tick(object sender, EventArgs e)
+        private void ScrollTimer_Tick(object sender, EventArgs e)
         {
             TimerTick();
         }
