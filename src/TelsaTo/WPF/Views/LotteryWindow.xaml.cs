@@ -52,8 +52,8 @@ namespace TelsaTo.WPF.Views
         private DispatcherTimer? _resizeDebounceTimer;
         private bool _sizeHandlerReady;
         private int _countdownSeconds;
-        private NAudio.Wave.IWavePlayer? _lotteryPlayer;
-        private AudioFileReader? _lotteryReader;
+        private NAudio.Wave.IWavePlayer? _backgroundPlayer;
+        private AudioFileReader? _backgroundReader;
         private NAudio.Wave.IWavePlayer? _musicPlayer;
         private AudioFileReader? _musicReader;
         private bool _musicLooping;
@@ -480,7 +480,7 @@ namespace TelsaTo.WPF.Views
 
         // ==================== 待抽人员准备 ====================
 
-        private void PreparePreDrawWinners()
+        private void PrepareNameItems()
         {
             // Names are masked before they reach the effect.
             _nameItems = _allCandidates.Select(p => new LotteryItem
@@ -589,7 +589,7 @@ namespace TelsaTo.WPF.Views
                 DrawButton.IsEnabled = false;
                 StopBackgroundMusic();
                 PlayMusic(StringTable.StringAt352(), true);
-                PreparePreDrawWinners();
+                PrepareNameItems();
                 _effect?.Stop2();
                 _effect = HandlerFactory.Create(_category);
 
@@ -1180,22 +1180,22 @@ namespace TelsaTo.WPF.Views
             try
             {
                 StopBackgroundMusic();
-                _lotteryReader = new AudioFileReader(path);
-                _lotteryPlayer = new WaveOutEvent();
-                _lotteryPlayer.Init(_lotteryReader);
-                _lotteryPlayer.PlaybackStopped += LotteryPlayer_PlaybackStopped;
-                _lotteryPlayer.Play();
+                _backgroundReader = new AudioFileReader(path);
+                _backgroundPlayer = new WaveOutEvent();
+                _backgroundPlayer.Init(_backgroundReader);
+                _backgroundPlayer.PlaybackStopped += BackgroundPlayer_PlaybackStopped;
+                _backgroundPlayer.Play();
             }
             catch { }
         }
 
-        private void LotteryPlayer_PlaybackStopped(object? sender, StoppedEventArgs e)
+        private void BackgroundPlayer_PlaybackStopped(object? sender, StoppedEventArgs e)
         {
             // The track restarts only while both fields are set. StopBackgroundMusic clears them.
-            if (_lotteryReader != null && _lotteryPlayer != null)
+            if (_backgroundReader != null && _backgroundPlayer != null)
             {
-                _lotteryReader.Position = 0;
-                _lotteryPlayer.Play();
+                _backgroundReader.Position = 0;
+                _backgroundPlayer.Play();
             }
         }
 
@@ -1204,16 +1204,16 @@ namespace TelsaTo.WPF.Views
         {
             try
             {
-                if (_lotteryPlayer != null)
+                if (_backgroundPlayer != null)
                 {
-                    _lotteryPlayer.Stop();
-                    _lotteryPlayer.Dispose();
+                    _backgroundPlayer.Stop();
+                    _backgroundPlayer.Dispose();
                 }
             }
             catch { }
-            try { if (_lotteryReader != null) _lotteryReader.Dispose(); } catch { }
-            _lotteryPlayer = null;
-            _lotteryReader = null;
+            try { if (_backgroundReader != null) _backgroundReader.Dispose(); } catch { }
+            _backgroundPlayer = null;
+            _backgroundReader = null;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
