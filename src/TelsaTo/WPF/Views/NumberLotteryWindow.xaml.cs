@@ -49,7 +49,7 @@ namespace TelsaTo.WPF.Views
         private const string ShowHistoryKey = "NumberLottery_ShowHistory";
         private const string HistoryKey = "NumberLottery_History";
 
-        private DispatcherTimer? _timer;
+        private DispatcherTimer? _rollTimer;
         private DispatcherTimer? _stopTimer;
         private DispatcherTimer? _pulseTimer;
         private DispatcherTimer? _historyScrollTimer;
@@ -59,11 +59,11 @@ namespace TelsaTo.WPF.Views
         private int _monitorRole;
         private bool _initialized;
         private DispatcherTimer? _layoutDebounceTimer;
-        private IWavePlayer? _player;
-        private AudioFileReader? _selectAudioReader;
+        private IWavePlayer? _soundPlayer;
+        private AudioFileReader? _soundReader;
         private bool _loopSound;
-        private IWavePlayer? selectSoundPlayer;
-        private AudioFileReader? selectSoundReader;
+        private IWavePlayer? _ambientPlayer;
+        private AudioFileReader? _ambientReader;
 
         private readonly List<int> _currentNumbers = new();
         private readonly List<List<TextBlock>> _digitBlocks = new();
@@ -163,7 +163,7 @@ namespace TelsaTo.WPF.Views
 
             _enableDigitJump = Cfg(DigitJumpKey, ConfigDefaults.EnableSoundOn) != ConfigDefaults.EnableSoundOff;
 
-            RebuildDigitBlocks();
+            RestyleDigitBlocks();
         }
 
         /// <summary>
@@ -276,7 +276,7 @@ namespace TelsaTo.WPF.Views
             _stopIndex = -1;
             _isRolling = false;
             _isStopping = false;
-            _timer?.Stop();
+            _rollTimer?.Stop();
             _stopTimer?.Stop();
 
             DigitPanel.Children.Clear();
@@ -340,18 +340,18 @@ namespace TelsaTo.WPF.Views
             UpdateDigitBlocksForeground();
             StartButton.Content = "开始";
             StartButton.IsEnabled = true;
-            StartTitleFlicker();
+            StartPlaceholderPulse();
         }
 
-        private void StartTitleFlicker()
+        private void StartPlaceholderPulse()
         {
             _pulseTimer?.Stop();
             _pulseTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(260) };
-            _pulseTimer.Tick += TitleFlickerTick;
+            _pulseTimer.Tick += PlaceholderPulseTick;
             _pulseTimer.Start();
         }
 
-        private void TitleFlickerTick(object? sender, EventArgs e)
+        private void PlaceholderPulseTick(object? sender, EventArgs e)
         {
             // There are 12 ticks of 260 ms, so one cycle takes 3.12 s, and the opacity swings
             // between 0.35 and 0.55. _spinTick is also advanced by RollingTick.
@@ -421,10 +421,10 @@ namespace TelsaTo.WPF.Views
             // the default cyan.
             if (parts.Length != 3)
                 return System.Windows.Media.Color.FromRgb(0, 220, 255);
-            byte a, b, c;
-            if (!byte.TryParse(parts[0], out a) || !byte.TryParse(parts[1], out b) || !byte.TryParse(parts[2], out c))
+            byte r, g, b;
+            if (!byte.TryParse(parts[0], out r) || !byte.TryParse(parts[1], out g) || !byte.TryParse(parts[2], out b))
                 return System.Windows.Media.Color.FromRgb(0, 220, 255);
-            return System.Windows.Media.Color.FromRgb(a, b, c);
+            return System.Windows.Media.Color.FromRgb(r, g, b);
         }
 
         private void UpdateDigitBlocksForeground()
@@ -478,7 +478,7 @@ namespace TelsaTo.WPF.Views
             }
         }
 
-        private void RebuildDigitBlocks()
+        private void RestyleDigitBlocks()
         {
             if (DigitPanel == null) return;
             UpdateDigitBlocksForeground();
@@ -661,8 +661,8 @@ namespace TelsaTo.WPF.Views
                 tb.FontFamily = new System.Windows.Media.FontFamily(p[0]);
                 if (double.TryParse(p[1], out double sz) && sz > 0) tb.FontSize = sz;
                 tb.FontWeight = p[2] == ConfigDefaults.EnableSoundOn ? System.Windows.FontWeights.Bold : System.Windows.FontWeights.Normal;
-                if (byte.TryParse(p[3], out byte a1) && byte.TryParse(p[4], out byte b1) && byte.TryParse(p[5], out byte c1))
-                    tb.Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(a1, b1, c1));
+                if (byte.TryParse(p[3], out byte r) && byte.TryParse(p[4], out byte g) && byte.TryParse(p[5], out byte b))
+                    tb.Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(r, g, b));
             }
             catch { }
         }
@@ -750,7 +750,7 @@ namespace TelsaTo.WPF.Views
         {
             if (_isRolling)
             {
-                DoubleClick_Stop();
+                StopRoll();
                 return;
             }
             StartRoll();
@@ -771,7 +771,7 @@ namespace TelsaTo.WPF.Views
             }
             if (EnableSound) PlaySound(StartSoundKey, true, EmbeddedAudio.NumberLotteryStart);
             // Ambient music pauses for the roll. Nothing in the stop sequence resumes it.
-            PauseSelectBackgroundMusic();
+            PauseAmbient();
             _isRolling = true;
             StartButton.Content = "停止";
             StartButton.IsEnabled = true;
@@ -780,10 +780,10 @@ namespace TelsaTo.WPF.Views
             ResetUnitBlock(_stopIndex);
             // The rolling unit switches to a solid brush of the configured colour, replacing the
             // default gradient.
-            var cyanBrush = new System.Windows.Media.SolidColorBrush(GetFontColor());
+            var fontBrush = new System.Windows.Media.SolidColorBrush(GetFontColor());
             foreach (var tb in GetRow(_stopIndex))
             {
-                tb.Foreground = cyanBrush;
+                tb.Foreground = fontBrush;
                 if (tb.Parent is Border b)
                 {
                     b.BorderBrush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 200, 0));
@@ -792,9 +792,9 @@ namespace TelsaTo.WPF.Views
                     b.RenderTransform = new System.Windows.Media.ScaleTransform(1.07, 1.07);
                 }
             }
-            _timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(SpeedMs) };
-            _timer.Tick += RollingTick;
-            _timer.Start();
+            _rollTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(SpeedMs) };
+            _rollTimer.Tick += RollingTick;
+            _rollTimer.Start();
         }
 
         private void RollingTick(object? sender, EventArgs e)
@@ -803,7 +803,7 @@ namespace TelsaTo.WPF.Views
             if (_enableDigitJump)
             {
                 // The rolling digits bob up by 7 px on alternate ticks of the counter shared with
-                // the title flicker.
+                // the placeholder pulse.
                 bool up = _spinTick++ % 2 == 0;
                 foreach (var tb in GetRow(_stopIndex))
                     tb.RenderTransform = new System.Windows.Media.TranslateTransform(0, up ? -7 : 0);
@@ -816,13 +816,13 @@ namespace TelsaTo.WPF.Views
             }
         }
 
-        private void DoubleClick_Stop()
+        private void StopRoll()
         {
             // The hotkey path reaches here even though the button is disabled. _isStopping keeps a
             // second press during the slowdown from starting another stop timer.
             if (!_isRolling || _isStopping) return;
             _isStopping = true;
-            _timer?.Stop();
+            _rollTimer?.Stop();
             StartButton.IsEnabled = false;
             // The unit index is captured so the slowdown and ConfirmStop act on the unit that was
             // rolling.
@@ -896,7 +896,7 @@ namespace TelsaTo.WPF.Views
             {
                 // The looping start sound is cut before the stop sound plays.
                 StopSoundPlayback();
-                PlaySelectSound(StopSoundKey, EmbeddedAudio.NumberLotteryStop);
+                PlaySoundOnce(StopSoundKey, EmbeddedAudio.NumberLotteryStop);
             }
             PlaySpinEffect(unitIndex, OnStopSpinDone);
         }
@@ -1018,7 +1018,7 @@ namespace TelsaTo.WPF.Views
                     // pair. StopSoundPlayback clears _loopSound and the fields, so a replaced or
                     // stopped player falls through to disposal instead of rewinding a disposed
                     // reader.
-                    if (_loopSound && ReferenceEquals(_player, player) && ReferenceEquals(_selectAudioReader, reader))
+                    if (_loopSound && ReferenceEquals(_soundPlayer, player) && ReferenceEquals(_soundReader, reader))
                     {
                         try
                         {
@@ -1035,8 +1035,8 @@ namespace TelsaTo.WPF.Views
                 catch { try { player.Dispose(); } catch { } try { reader.Dispose(); } catch { } throw; }
                 // The fields are assigned only after Init and Play succeed. If either throws, the
                 // catch leaves them null, as StopSoundPlayback left them.
-                _player = player;
-                _selectAudioReader = reader;
+                _soundPlayer = player;
+                _soundReader = reader;
             }
             catch { }
         }
@@ -1045,7 +1045,7 @@ namespace TelsaTo.WPF.Views
         /// This plays once and is not tracked. It disposes itself on stop, and StopSoundPlayback
         /// does not cut it.
         /// </summary>
-        private void PlaySelectSound(string configKey, string embeddedResourceKey = "")
+        private void PlaySoundOnce(string configKey, string embeddedResourceKey = "")
         {
             string path = PathResolver.ResolvePath(SettingsDatabase.Instance.GetSetting(configKey, ConfigDefaults.EmptyString));
             if (string.IsNullOrEmpty(path) && !string.IsNullOrEmpty(embeddedResourceKey))
@@ -1074,16 +1074,16 @@ namespace TelsaTo.WPF.Views
             _loopSound = false;
             try
             {
-                if (_player != null)
+                if (_soundPlayer != null)
                 {
-                    _player.Stop();
-                    _player.Dispose();
+                    _soundPlayer.Stop();
+                    _soundPlayer.Dispose();
                 }
             }
             catch { }
-            try { _selectAudioReader?.Dispose(); } catch { }
-            _player = null;
-            _selectAudioReader = null;
+            try { _soundReader?.Dispose(); } catch { }
+            _soundPlayer = null;
+            _soundReader = null;
         }
 
         public void StartAmbient()
@@ -1096,8 +1096,8 @@ namespace TelsaTo.WPF.Views
                     return;
                 var reader = new AudioFileReader(path);
                 var player = new WaveOutEvent();
-                selectSoundReader = reader;
-                selectSoundPlayer = player;
+                _ambientReader = reader;
+                _ambientPlayer = player;
                 // The fields are set before Init, so a player whose Init throws is still released
                 // by the next StopAmbient.
                 player.Init(reader);
@@ -1105,7 +1105,7 @@ namespace TelsaTo.WPF.Views
                 {
                     // The loop restarts only while this player is still the current ambient
                     // player. StopAmbient nulls the field first, which ends the loop.
-                    if (ReferenceEquals(player, selectSoundPlayer))
+                    if (ReferenceEquals(player, _ambientPlayer))
                     {
                         try { reader.Position = 0L; player.Play(); }
                         catch { }
@@ -1116,9 +1116,9 @@ namespace TelsaTo.WPF.Views
             catch { }
         }
 
-        private void PauseSelectBackgroundMusic()
+        private void PauseAmbient()
         {
-            try { selectSoundPlayer?.Pause(); } catch { }
+            try { _ambientPlayer?.Pause(); } catch { }
         }
 
         public void StopAmbient()
@@ -1126,10 +1126,10 @@ namespace TelsaTo.WPF.Views
             // The fields are copied and nulled before Stop, so the PlaybackStopped handler from
             // StartAmbient sees a different player and does not rewind and replay the track being
             // torn down.
-            IWavePlayer? p = selectSoundPlayer;
-            AudioFileReader? r = selectSoundReader;
-            selectSoundPlayer = null;
-            selectSoundReader = null;
+            IWavePlayer? p = _ambientPlayer;
+            AudioFileReader? r = _ambientReader;
+            _ambientPlayer = null;
+            _ambientReader = null;
             try { if (p != null) p.Stop(); } catch { }
             try { if (p != null) p.Dispose(); } catch { }
             try { r?.Dispose(); } catch { }
@@ -1187,9 +1187,9 @@ namespace TelsaTo.WPF.Views
                 // relayout.
                 _initialized = true;
                 var closeAction = new Action(CloseFromMenu);
-                AddSeparatorWhenReady(TitleText.ContextMenu, closeAction);
-                AddSeparatorWhenReady(SubtitleText.ContextMenu, closeAction);
-                AddSeparatorWhenReady(TickerText.ContextMenu, closeAction);
+                AddCloseMenuItem(TitleText.ContextMenu, closeAction);
+                AddCloseMenuItem(SubtitleText.ContextMenu, closeAction);
+                AddCloseMenuItem(TickerText.ContextMenu, closeAction);
             }
             catch { }
         }
@@ -1199,7 +1199,7 @@ namespace TelsaTo.WPF.Views
             try { Close(); } catch { }
         }
 
-        private void AddSeparatorWhenReady(System.Windows.Controls.ContextMenu ctxMenu, Action onReady)
+        private void AddCloseMenuItem(System.Windows.Controls.ContextMenu ctxMenu, Action onClose)
         {
             if (ctxMenu == null) return;
             // ApplyInitialLayout repeats on every resize, and this check keeps the menu from
@@ -1211,9 +1211,9 @@ namespace TelsaTo.WPF.Views
                     return;
             }
             ctxMenu.Items.Add(new System.Windows.Controls.Separator());
-            var miGo = new System.Windows.Controls.MenuItem { Header = ConfigDefaults.BgSelectWindowOpenLabel };
-            miGo.Click += (s, ev) => { try { onReady(); } catch { } };
-            ctxMenu.Items.Add(miGo);
+            var miClose = new System.Windows.Controls.MenuItem { Header = ConfigDefaults.BgSelectWindowOpenLabel };
+            miClose.Click += (s, ev) => { try { onClose(); } catch { } };
+            ctxMenu.Items.Add(miClose);
         }
 
         private void OnRollWindowSizeChanged(object sender, SizeChangedEventArgs e)
@@ -1259,7 +1259,7 @@ namespace TelsaTo.WPF.Views
                     if (KeyMatches(pressed, nextKey))
                     {
                         e.Handled = true;
-                        DoubleClick_Stop();
+                        StopRoll();
                     }
                 }
                 else
@@ -1286,12 +1286,12 @@ namespace TelsaTo.WPF.Views
         }
 
         /// <summary>
-        /// Timers and both players are released here. The title pulse timer is stopped in the
+        /// Timers and both players are released here. The pulse timer is stopped in the
         /// Closed handler.
         /// </summary>
         protected override void OnClosed(EventArgs e)
         {
-            _timer?.Stop();
+            _rollTimer?.Stop();
             _stopTimer?.Stop();
             _historyScrollTimer?.Stop();
             StopSoundPlayback();
