@@ -38,18 +38,18 @@ namespace TelsaTo.WPF.Views
         public bool ShowHistory => ShowHistoryCheck.IsChecked == true;
         public bool DigitJump => DigitJumpCheck.IsChecked == true;
         public NumberLotteryWindow? Target { get; set; }
-        public int GetMinimum(int g)
+        public int GetMinimum(int row)
         {
             // An out-of-range row or unparsable text yields 1.
-            if (g >= 0 && g < minBoxes.Count && int.TryParse(minBoxes[g].Text, out var val)) return val;
+            if (row >= 0 && row < minBoxes.Count && int.TryParse(minBoxes[row].Text, out var val)) return val;
             return 1;
         }
 
-        public int GetMaximum(int g)
+        public int GetMaximum(int row)
         {
             // The result is never below the minimum for the same row. For example, min "5" with
             // max "3" returns 5.
-            if (g >= 0 && g < maxBoxes.Count && int.TryParse(maxBoxes[g].Text, out var val)) return Math.Max(val, GetMinimum(g));
+            if (row >= 0 && row < maxBoxes.Count && int.TryParse(maxBoxes[row].Text, out var val)) return Math.Max(val, GetMinimum(row));
             return 9;
         }
 
@@ -123,12 +123,12 @@ namespace TelsaTo.WPF.Views
 
         private void RefreshSoundLabels()
         {
-            var a1 = SettingsDatabase.Instance.GetSetting(StringTable.Text475(), StringTable.StringAt4());
-            if (string.IsNullOrEmpty(a1)) a1 = SettingsDatabase.Instance.GetSetting(StringTable.StringAt352(), StringTable.StringAt4());
-            StartSoundFileText.Text = string.IsNullOrEmpty(a1) ? StringTable.Text495() : Path.GetFileName(a1);
-            var a2 = SettingsDatabase.Instance.GetSetting(StringTable.Text476(), StringTable.StringAt4());
-            if (string.IsNullOrEmpty(a2)) a2 = SettingsDatabase.Instance.GetSetting(StringTable.StringAt356(), StringTable.StringAt4());
-            StopSoundFileText.Text = string.IsNullOrEmpty(a2) ? StringTable.Text495() : Path.GetFileName(a2);
+            var startSound = SettingsDatabase.Instance.GetSetting(StringTable.Text475(), StringTable.StringAt4());
+            if (string.IsNullOrEmpty(startSound)) startSound = SettingsDatabase.Instance.GetSetting(StringTable.StringAt352(), StringTable.StringAt4());
+            StartSoundFileText.Text = string.IsNullOrEmpty(startSound) ? StringTable.Text495() : Path.GetFileName(startSound);
+            var stopSound = SettingsDatabase.Instance.GetSetting(StringTable.Text476(), StringTable.StringAt4());
+            if (string.IsNullOrEmpty(stopSound)) stopSound = SettingsDatabase.Instance.GetSetting(StringTable.StringAt356(), StringTable.StringAt4());
+            StopSoundFileText.Text = string.IsNullOrEmpty(stopSound) ? StringTable.Text495() : Path.GetFileName(stopSound);
             RefreshExtraSoundLabel();
         }
 
@@ -176,19 +176,19 @@ namespace TelsaTo.WPF.Views
             }
         }
 
-        private static void FitWidth(TextBox g)
+        private static void FitWidth(TextBox box)
         {
             try
             {
-                var ft = new FormattedText(g.Text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface(g.FontFamily, g.FontStyle, g.FontWeight, g.FontStretch), g.FontSize, Brushes.Black, VisualTreeHelper.GetDpi(g).PixelsPerDip);
+                var ft = new FormattedText(box.Text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface(box.FontFamily, box.FontStyle, box.FontWeight, box.FontStretch), box.FontSize, Brushes.Black, VisualTreeHelper.GetDpi(box).PixelsPerDip);
                 // The width is the text width plus 18, with a floor of 48. Text 20 wide gives 48,
                 // and text 40 wide gives 58. Any measuring failure falls back to 48.
-                g.Width = Math.Max(48, ft.Width + 18);
+                box.Width = Math.Max(48, ft.Width + 18);
             }
-            catch { g.Width = 48; }
+            catch { box.Width = 48; }
         }
 
-        private void DigitCountComboBox_SelectionChanged(object g, SelectionChangedEventArgs h)
+        private void DigitCountComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // This skips calls that come before the rows panel is assigned, or while nothing is
             // selected.
@@ -196,7 +196,7 @@ namespace TelsaTo.WPF.Views
             BuildNumberRows(DigitCount);
         }
 
-        private void OnChooseBackgroundClick(object g, RoutedEventArgs h)
+        private void OnChooseBackgroundClick(object sender, RoutedEventArgs e)
         {
             var ofd = new OpenFileDialog { Filter = StringTable.StringAt73(), Title = StringTable.Text506() };
             if (ofd.ShowDialog(this) == true)
@@ -208,35 +208,35 @@ namespace TelsaTo.WPF.Views
             }
         }
 
-        private void OnClearBackgroundClick(object g, RoutedEventArgs h)
+        private void OnClearBackgroundClick(object sender, RoutedEventArgs e)
         {
             SettingsDatabase.Instance.SetSetting(StringTable.Text474(), StringTable.StringAt4());
             BackgroundFileText.Text = StringTable.Text494();
         }
 
-        private void ChooseSound(string g)
+        private void ChooseSound(string settingKey)
         {
             var ofd = new OpenFileDialog { Filter = StringTable.StringAt75(), Title = StringTable.Text507() };
             if (ofd.ShowDialog(this) == true)
             {
-                SettingsDatabase.Instance.SetSetting(g, PathResolver.ImportFile(ofd.FileName, Tier.Basic));
+                SettingsDatabase.Instance.SetSetting(settingKey, PathResolver.ImportFile(ofd.FileName, Tier.Basic));
                 // RefreshSoundLabels also refreshes the ambient label, so this one helper serves
                 // all three sound keys.
                 RefreshSoundLabels();
             }
         }
 
-        private void OnChooseStartSoundClick(object g, RoutedEventArgs h) => ChooseSound(StringTable.Text475());
-        private void OnChooseStopSoundClick(object g, RoutedEventArgs h) => ChooseSound(StringTable.Text476());
+        private void OnChooseStartSoundClick(object sender, RoutedEventArgs e) => ChooseSound(StringTable.Text475());
+        private void OnChooseStopSoundClick(object sender, RoutedEventArgs e) => ChooseSound(StringTable.Text476());
 
-        private void PreviewSound(string g)
+        private void PreviewSound(string settingKey)
         {
-            var v = PathResolver.ResolvePath(SettingsDatabase.Instance.GetSetting(g, StringTable.StringAt4()));
+            var v = PathResolver.ResolvePath(SettingsDatabase.Instance.GetSetting(settingKey, StringTable.StringAt4()));
             if (string.IsNullOrEmpty(v))
             {
                 // Only the start and stop sounds have a fallback key. The ambient sound has none.
-                var fb = g == StringTable.Text475() ? StringTable.StringAt352()
-                    : g == StringTable.Text476() ? StringTable.StringAt356()
+                var fb = settingKey == StringTable.Text475() ? StringTable.StringAt352()
+                    : settingKey == StringTable.Text476() ? StringTable.StringAt356()
                     : StringTable.StringAt4();
                 if (!string.IsNullOrEmpty(fb)) v = PathResolver.ResolvePath(SettingsDatabase.Instance.GetSetting(fb, StringTable.StringAt4()));
             }
@@ -254,25 +254,25 @@ namespace TelsaTo.WPF.Views
             } catch { }
         }
 
-        private void OnPreviewStartSoundClick(object g, RoutedEventArgs h) => PreviewSound(StringTable.Text475());
-        private void OnPreviewStopSoundClick(object g, RoutedEventArgs h) => PreviewSound(StringTable.Text476());
+        private void OnPreviewStartSoundClick(object sender, RoutedEventArgs e) => PreviewSound(StringTable.Text475());
+        private void OnPreviewStopSoundClick(object sender, RoutedEventArgs e) => PreviewSound(StringTable.Text476());
 
-        private void ClearSound(string g)
+        private void ClearSound(string settingKey)
         {
-            SettingsDatabase.Instance.SetSetting(g, StringTable.StringAt4());
+            SettingsDatabase.Instance.SetSetting(settingKey, StringTable.StringAt4());
             RefreshSoundLabels();
         }
 
-        private void OnClearStartSoundClick(object g, RoutedEventArgs h) => ClearSound(StringTable.Text475());
-        private void OnClearStopSoundClick(object g, RoutedEventArgs h) => ClearSound(StringTable.Text476());
+        private void OnClearStartSoundClick(object sender, RoutedEventArgs e) => ClearSound(StringTable.Text475());
+        private void OnClearStopSoundClick(object sender, RoutedEventArgs e) => ClearSound(StringTable.Text476());
 
         /// <summary>
         /// Target may be null. When it is set, it is told to resume its ambient sound after the
         /// setting changes.
         /// </summary>
-        private void OnChooseExtraSoundClick(object g, RoutedEventArgs h) { ChooseSound(StringTable.Text496()); Target?.ResumeAmbient(); }
-        private void OnPreviewExtraSoundClick(object g, RoutedEventArgs h) => PreviewSound(StringTable.Text496());
-        private void OnClearExtraSoundClick(object g, RoutedEventArgs h) { ClearSound(StringTable.Text496()); Target?.ResumeAmbient(); }
+        private void OnChooseExtraSoundClick(object sender, RoutedEventArgs e) { ChooseSound(StringTable.Text496()); Target?.ResumeAmbient(); }
+        private void OnPreviewExtraSoundClick(object sender, RoutedEventArgs e) => PreviewSound(StringTable.Text496());
+        private void OnClearExtraSoundClick(object sender, RoutedEventArgs e) { ClearSound(StringTable.Text496()); Target?.ResumeAmbient(); }
 
         private void StopPreview()
         {
@@ -285,14 +285,14 @@ namespace TelsaTo.WPF.Views
         private AudioFileReader? previewReader;
         private WaveOutEvent? previewOutput;
 
-        private void OnOkClick(object g, RoutedEventArgs h)
+        private void OnOkClick(object sender, RoutedEventArgs e)
         {
             // Only the title is required; the subtitle may be empty.
             if (string.IsNullOrWhiteSpace(LabelTextBox.Text)) { System.Windows.MessageBox.Show(StringTable.Text510(), StringTable.StringAt18(), MessageBoxButton.OK, MessageBoxImage.Warning); return; }
             for (int i = 0; i < DigitCount; i++)
             {
                 // Both bounds must parse and max must be at least min. Equal bounds are accepted.
-                if (!int.TryParse(minBoxes[i].Text, out var s) || !int.TryParse(maxBoxes[i].Text, out var e) || e < s)
+                if (!int.TryParse(minBoxes[i].Text, out var min) || !int.TryParse(maxBoxes[i].Text, out var max) || max < min)
                 {
                     System.Windows.MessageBox.Show($"{StringTable.Text497()}{i + 1}{StringTable.Text511()}", StringTable.StringAt18(), MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
@@ -310,12 +310,12 @@ namespace TelsaTo.WPF.Views
             Close();
         }
 
-        private void OnPreviewStopped(object? s, StoppedEventArgs g)
+        private void OnPreviewStopped(object? sender, StoppedEventArgs e)
         {
             // Stopping a preview raises this event later, after the fields may already point to a
             // newer preview. The reference check keeps a stale event from disposing the current
             // one.
-            if (!ReferenceEquals(s, previewOutput)) return;
+            if (!ReferenceEquals(sender, previewOutput)) return;
             // The fields stay set after disposal here. StopPreview may dispose them again, but
             // inside its own try blocks.
             try { previewReader?.Dispose(); previewOutput?.Dispose(); } catch { }
