@@ -28,7 +28,7 @@ namespace TelsaTo.WPF.Views
             PlayButtonTwo.Tag = ClearButtonTwo.Tag = StringTable.StringAt356();
             PlayButtonThree.Tag = ClearButtonThree.Tag = StringTable.Text433();
             ClearButtonFour.Tag = StringTable.StringAt291();
-            // The key combos hold every display that SetBackgroundModeCombo and GetBackgroundModeValue map.
+            // The key combos hold every display that SetHotkeyCombo and GetHotkeyValue map.
             foreach (var combo in new[] { PrimaryScopeCombo, SecondaryScopeCombo })
                 foreach (var display in new[]
                 {
@@ -147,8 +147,8 @@ namespace TelsaTo.WPF.Views
             Option8Check.IsChecked = db.GetSetting(StringTable.StringAt0(), StringTable.StringAt1()) == StringTable.StringAt2();
             SecretBox.Password = db.GetSetting(StringTable.StringAt3(), StringTable.StringAt4());
 
-            SetBackgroundModeCombo(PrimaryScopeCombo, db.GetSetting(StringTable.Text393(), StringTable.Text394()));
-            SetBackgroundModeCombo(SecondaryScopeCombo, db.GetSetting(StringTable.Text395(), StringTable.Text394()));
+            SetHotkeyCombo(PrimaryScopeCombo, db.GetSetting(StringTable.Text393(), StringTable.Text394()));
+            SetHotkeyCombo(SecondaryScopeCombo, db.GetSetting(StringTable.Text395(), StringTable.Text394()));
 
             Option6Check.IsChecked = db.GetSetting(StringTable.Text556(), StringTable.StringAt1()) == StringTable.StringAt2();
             NumberBoxOne.Text = db.GetSetting(StringTable.Text557(), StringTable.StringAt38());
@@ -201,9 +201,9 @@ namespace TelsaTo.WPF.Views
             }
         }
 
-        private void SetBackgroundModeCombo(ComboBox combo, string modeValue)
+        private void SetHotkeyCombo(ComboBox combo, string hotkey)
         {
-            // Maps a stored mode value to the combo text that represents it. The first match wins.
+            // Maps a stored hotkey to the combo text that represents it. The first match wins.
             // A value not listed falls back to the Text582 display, which is the one paired with
             // Text478.
             var displayByValue = new (string Value, string Display)[]
@@ -244,7 +244,7 @@ namespace TelsaTo.WPF.Views
             string expectedDisplay = StringTable.Text582();
             foreach (var (value, display) in displayByValue)
             {
-                if (modeValue == value)
+                if (hotkey == value)
                 {
                     expectedDisplay = display;
                     break;
@@ -265,11 +265,11 @@ namespace TelsaTo.WPF.Views
             combo.SelectedIndex = 0;
         }
 
-        private string GetBackgroundModeValue(ComboBox combo)
+        private string GetHotkeyValue(ComboBox combo)
         {
             string selected = (combo.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Content?.ToString() ?? StringTable.Text582();
 
-            // This is the reverse of the table in SetBackgroundModeCombo. A mode added to one
+            // This is the reverse of the table in SetHotkeyCombo. A hotkey added to one
             // table needs its pair in the other, or the choice will not reload as the same combo
             // item after a save.
             var valueByDisplay = new (string Display, string Value)[]
@@ -433,17 +433,17 @@ namespace TelsaTo.WPF.Views
 
         private void BrowseFileOne_Click(object sender, RoutedEventArgs e)
         {
-            SelectBackgroundImage(StringTable.StringAt352(), PathTextOne);
+            SelectSoundFile(StringTable.StringAt352(), PathTextOne);
         }
 
         private void BrowseFileTwo_Click(object sender, RoutedEventArgs e)
         {
-            SelectBackgroundImage(StringTable.StringAt356(), PathTextTwo);
+            SelectSoundFile(StringTable.StringAt356(), PathTextTwo);
         }
 
         private void BrowseFileThree_Click(object sender, RoutedEventArgs e)
         {
-            SelectBackgroundImage(StringTable.Text433(), PathTextThree);
+            SelectSoundFile(StringTable.Text433(), PathTextThree);
         }
 
         private void PlayFile_Click(object sender, RoutedEventArgs e)
@@ -519,7 +519,7 @@ namespace TelsaTo.WPF.Views
             base.OnClosed(e);
         }
 
-        private void SelectBackgroundImage(string settingKey, TextBlock displayText)
+        private void SelectSoundFile(string settingKey, TextBlock displayText)
         {
             var dialog = new Microsoft.Win32.OpenFileDialog
             {
@@ -530,7 +530,7 @@ namespace TelsaTo.WPF.Views
             if (dialog.ShowDialog() == true)
             {
                 // The stored value is whatever ImportFile returns, not the picked file path.
-                // Background files use Tier.Basic, while the logo uses Tier.Standard.
+                // Sound files use Tier.Basic, while the logo uses Tier.Standard.
                 var relativePath = PathResolver.ImportFile(dialog.FileName, Tier.Basic);
                 SettingsDatabase.Instance.SetSetting(settingKey, relativePath);
                 displayText.Text = GetShortPath(relativePath);
@@ -604,8 +604,8 @@ namespace TelsaTo.WPF.Views
             db.SetSetting(StringTable.StringAt290(), (Option5Check.IsChecked ?? false).ToString().ToLower());
             db.SetSetting(StringTable.StringAt0(), (Option8Check.IsChecked ?? false).ToString().ToLower());
             db.SetSetting(StringTable.StringAt3(), SecretBox.Password);
-            db.SetSetting(StringTable.Text393(), GetBackgroundModeValue(PrimaryScopeCombo));
-            db.SetSetting(StringTable.Text395(), GetBackgroundModeValue(SecondaryScopeCombo));
+            db.SetSetting(StringTable.Text393(), GetHotkeyValue(PrimaryScopeCombo));
+            db.SetSetting(StringTable.Text395(), GetHotkeyValue(SecondaryScopeCombo));
             db.SetSetting(StringTable.Text556(), (Option6Check.IsChecked ?? false).ToString().ToLower());
             // Negative numbers are saved as 0. Unparsable text saves the same default the loader
             // uses.
