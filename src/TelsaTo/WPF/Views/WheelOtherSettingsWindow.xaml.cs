@@ -218,14 +218,14 @@ namespace TelsaTo.WPF.Views
             RadioOption3.IsChecked = mode == StringTable.LookupString868();
             UpdateRowVisibility();
 
-            string soundFile = SettingsDatabase.Instance.GetSetting(StringTable.LookupString812(), StringTable.StringAt4());
+            string backgroundFile = SettingsDatabase.Instance.GetSetting(StringTable.LookupString812(), StringTable.StringAt4());
             // When the primary key is empty, the label falls back to a second key. Picking and
             // clearing only touch the primary key.
-            if (string.IsNullOrEmpty(soundFile))
+            if (string.IsNullOrEmpty(backgroundFile))
             {
-                soundFile = SettingsDatabase.Instance.GetSetting(StringTable.StringAt291(), StringTable.StringAt4());
+                backgroundFile = SettingsDatabase.Instance.GetSetting(StringTable.StringAt291(), StringTable.StringAt4());
             }
-            SoundFileLabel.Text = string.IsNullOrEmpty(soundFile) ? StringTable.Text494() : Path.GetFileName(soundFile);
+            SoundFileLabel.Text = string.IsNullOrEmpty(backgroundFile) ? StringTable.Text494() : Path.GetFileName(backgroundFile);
 
             LoadAudioSettings();
         }

@@ -282,14 +282,14 @@ public partial class WheelPrizeSettingsWindow : Window
         if (e.Key == Key.Delete || e.Key == Key.Back)
         {
             e.Handled = true;
-            if (sender is TextBox tb1)
+            if (sender is TextBox textBox)
             {
-                tb1.Text = StringTable.StringAt4();
+                textBox.Text = StringTable.StringAt4();
                 // Text is pushed to the binding explicitly rather than waiting for the TextBox to
                 // lose focus.
-                tb1.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
-                var g = FindParent<DataGrid>(tb1);
-                g?.CommitEdit(DataGridEditingUnit.Cell, exitEditingMode: true);
+                textBox.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
+                var parentGrid = FindParent<DataGrid>(textBox);
+                parentGrid?.CommitEdit(DataGridEditingUnit.Cell, exitEditingMode: true);
             }
             return;
         }
