@@ -52,7 +52,7 @@ namespace TelsaTo.WPF.Views
             InitializeComponent();
             UpdateWindowSize();
             LoadPrizes();
-            ReloadLogo();
+            ReloadBackground();
             ApplyLayoutMode();
             Watermark.ShowWatermark = !Licensing.IsRegistered;
             InitContextMenu();
@@ -199,7 +199,7 @@ namespace TelsaTo.WPF.Views
         public void ReapplyConfiguration()
         {
             ApplyLayoutMode();
-            ReloadLogo();
+            ReloadBackground();
             RestartAmbient();
         }
 
@@ -219,7 +219,7 @@ namespace TelsaTo.WPF.Views
             if (!_spinning) DrawWheel();
         }
 
-        public void ReloadLogo()
+        public void ReloadBackground()
         {
             string path = PathResolver.ResolvePath(Cfg(StringTable.LookupString812(), StringTable.StringAt4()));
             if (string.IsNullOrEmpty(path))

@@ -315,7 +315,7 @@ namespace TelsaTo.WPF.Views
                 string storedPath = PathResolver.ImportFile(dialog.FileName, Tier.Standard);
                 SettingsDatabase.Instance.SetSetting(StringTable.LookupString812(), storedPath);
                 SoundFileLabel.Text = Path.GetFileName(storedPath);
-                Target?.ReloadLogo();
+                Target?.ReloadBackground();
             }
         }
 
@@ -323,7 +323,7 @@ namespace TelsaTo.WPF.Views
         {
             SettingsDatabase.Instance.SetSetting(StringTable.LookupString812(), StringTable.StringAt4());
             SoundFileLabel.Text = StringTable.Text494();
-            Target?.ReloadLogo();
+            Target?.ReloadBackground();
         }
 
         private void ResetHistory_Click(object sender, RoutedEventArgs e)
