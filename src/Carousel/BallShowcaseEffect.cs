@@ -143,7 +143,7 @@ namespace Carousel
             _stopRequested = true;
         }
 
-        public void Stop2()
+        public void Stop()
         {
             FontSettings.Changed -= FontSettings_Changed;
             _movingTimer?.Stop();

@@ -225,7 +225,7 @@ namespace Carousel
             _hasWinners = true;
         }
 
-        public void Stop2()
+        public void Stop()
         {
             // Unsubscribes and marks the visuals dirty, so a later spin rebuilds them from
             // scratch.

@@ -111,7 +111,7 @@ namespace Carousel
                 _targetPos.Add(double.NaN);
             }
 
-            // Ticks about every 16 ms; StartBatch and Stop2 rely on this timer, so Initialize must
+            // Ticks about every 16 ms; StartBatch and Stop rely on this timer, so Initialize must
             // come first.
             _timer?.Stop();
             _timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(16) };
@@ -190,7 +190,7 @@ namespace Carousel
         /// <summary>
         /// Detaches from font changes and stops the timer before the visuals are cleared.
         /// </summary>
-        public void Stop2()
+        public void Stop()
         {
             FontSettings.Changed -= OnFontConfigChanged;
             _timer?.Stop();

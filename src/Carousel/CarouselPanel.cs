@@ -204,7 +204,7 @@ namespace Carousel
             }
             _isStopping = true;
         }
-        public void Stop2()
+        public void Stop()
         {
             FontSettings.Changed -= OnFontSettingsChanged;
             _timer?.Stop();
@@ -549,7 +549,7 @@ namespace Carousel
             if (_winners.Count == 0) return;
             if (!_showReveal) return;
             // This one-shot timer waits at least 100 ms and stops itself on its first tick. A new
-            // batch or Stop2 stops it before then.
+            // batch or Stop stops it before then.
             var revealTimer = _revealTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(Math.Max(100, _revealDelayMs)) };
             revealTimer.Tick += delegate
             {

@@ -219,7 +219,7 @@ namespace Carousel
             _isTransitioningToReveal = true;
         }
 
-        public void Stop2()
+        public void Stop()
         {
 			FontSettings.Changed -= OnSettingsChanged;
             _animationTimer?.Stop();

@@ -15,7 +15,7 @@ namespace Carousel
         void Initialize(Canvas canvas, List<LotteryItem> participants, int winnerCount);
         void StartBatch();
         void EnqueueWinners(List<LotteryItem> selected);
-        void Stop2();
+        void Stop();
         /// <summary>
         /// Does nothing unless overridden.
         /// </summary>

@@ -204,7 +204,7 @@ namespace Carousel
         /// <summary>
         /// Stops timed reveals, releases audio, clears the board and detaches from font changes.
         /// </summary>
-        public void Stop2()
+        public void Stop()
         {
             manualDrawing = false;
             autoRevealing = false;

@@ -90,7 +90,7 @@ namespace Carousel
             LoadSpacing();
 
             // Removing the handler before adding it keeps a repeated `Initialize` from attaching
-            // it twice, which would rebuild the grid twice per change. `Stop2` removes it again.
+            // it twice, which would rebuild the grid twice per change. `Stop` removes it again.
             FontSettings.Changed -= OnConfigurationChanged;
             FontSettings.Changed += OnConfigurationChanged;
 
@@ -146,7 +146,7 @@ namespace Carousel
         /// <summary>
         /// 清理效果
         /// </summary>
-        public void Stop2()
+        public void Stop()
         {
             _stepTimer?.Stop();
             _canvas?.Children.Clear();

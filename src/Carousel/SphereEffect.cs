@@ -83,7 +83,7 @@ namespace Carousel
             _timer.Tick += OnTick;
 
             // Removing the handler before adding it means calling Initialize again never
-            // subscribes twice. Stop2 removes it again.
+            // subscribes twice. Stop removes it again.
             FontSettings.Changed -= OnSettingsChanged;
             FontSettings.Changed += OnSettingsChanged;
 
@@ -224,7 +224,7 @@ namespace Carousel
             _isStopping = true;
         }
 
-        public void Stop2()
+        public void Stop()
         {
             FontSettings.Changed -= OnSettingsChanged;
             _timer?.Stop();

@@ -531,7 +531,7 @@ namespace TelsaTo.WPF.Views
             SetupDrawCanvas();
             BindCurrentPrize();
             DisplayCurrentDrawInfo();
-            _effect?.Stop2();
+            _effect?.Stop();
             ApplyAllSavedPositions();
             DrawCanvas.Children.Clear();
             NextButton.IsEnabled = false;
@@ -590,7 +590,7 @@ namespace TelsaTo.WPF.Views
                 StopBackgroundMusic();
                 PlayMusic(StringTable.StringAt352(), true);
                 PrepareNameItems();
-                _effect?.Stop2();
+                _effect?.Stop();
                 _effect = HandlerFactory.Create(_category);
 
                 // The scroll count is capped at the number of undrawn candidates, but never below
@@ -963,7 +963,7 @@ namespace TelsaTo.WPF.Views
             LoadCandidatesForDraw();
             SetupDrawCanvas();
             BindCurrentPrize();
-            _effect?.Stop2();
+            _effect?.Stop();
             ApplyAllSavedPositions();
             DrawCanvas.Children.Clear();
             return true;
@@ -998,7 +998,7 @@ namespace TelsaTo.WPF.Views
                 LoadCandidatesForDraw();
                 SetupDrawCanvas();
                 BindCurrentPrize();
-                _effect?.Stop2();
+                _effect?.Stop();
                 ApplyAllSavedPositions();
                 DrawCanvas.Children.Clear();
                 _drawState = DrawState.Idle;
@@ -1443,7 +1443,7 @@ namespace TelsaTo.WPF.Views
             StopMusic();
             _tickerTimer?.Stop();
             _countdownTimer?.Stop();
-            _effect?.Stop2();
+            _effect?.Stop();
             if (_currentDraw != null)
             {
                 SettingsDatabase.Instance.ExecuteUpdate(StringTable.Text434(), new Dictionary<string, object>
