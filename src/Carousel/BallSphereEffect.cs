@@ -407,7 +407,7 @@ namespace Carousel
                 {
                     BorderBrush = new SolidColorBrush(Color.FromArgb(180, 255, 215, 130)),
                     BorderThickness = new Thickness(1),
-                    CornerRadius = new CornerRadius(RenderHelpers.IsActivated() ? s / 2 : s * 0.14),
+                    CornerRadius = new CornerRadius(RenderHelpers.UseRoundPhotos() ? s / 2 : s * 0.14),
                     IsHitTestVisible = false
                 });
                 element = grid;
@@ -644,7 +644,7 @@ namespace Carousel
                 {
                     BorderBrush = new SolidColorBrush(Color.FromArgb(255, 255, 215, 130)),
                     BorderThickness = new Thickness(3),
-                    CornerRadius = new CornerRadius(RenderHelpers.IsActivated() ? size / 2 : size * 0.14),
+                    CornerRadius = new CornerRadius(RenderHelpers.UseRoundPhotos() ? size / 2 : size * 0.14),
                     IsHitTestVisible = false
                 });
 

@@ -489,7 +489,7 @@ namespace Carousel
                 {
                     BorderBrush = new SolidColorBrush(Color.FromArgb(180, 255, 215, 130)),
                     BorderThickness = new Thickness(1),
-                    CornerRadius = new CornerRadius(RenderHelpers.IsActivated() ? imgSize / 2 : imgSize * 0.14),
+                    CornerRadius = new CornerRadius(RenderHelpers.UseRoundPhotos() ? imgSize / 2 : imgSize * 0.14),
                     IsHitTestVisible = false
                 };
                 imageContainer.Children.Add(imageBorder);
@@ -565,7 +565,7 @@ namespace Carousel
                 {
                     BorderBrush = new SolidColorBrush(Color.FromArgb((byte)(isCenter ? 255 : 180), 255, 215, 130)),
                     BorderThickness = new Thickness(isCenter ? 3 : 1),
-                    CornerRadius = new CornerRadius(RenderHelpers.IsActivated() ? imgSize / 2 : imgSize * 0.14),
+                    CornerRadius = new CornerRadius(RenderHelpers.UseRoundPhotos() ? imgSize / 2 : imgSize * 0.14),
                     IsHitTestVisible = false
                 });
 
@@ -763,7 +763,7 @@ namespace Carousel
                     }
                     imageBorder.BorderBrush = new SolidColorBrush(Color.FromArgb((byte)(isCenter ? 255 : 180), 255, 215, 130));
                     imageBorder.BorderThickness = new Thickness(isCenter ? 3 : 1);
-                    imageBorder.CornerRadius = new CornerRadius(RenderHelpers.IsActivated() ? imgSize / 2 : imgSize * 0.14);
+                    imageBorder.CornerRadius = new CornerRadius(RenderHelpers.UseRoundPhotos() ? imgSize / 2 : imgSize * 0.14);
                     if (isCenter)
                     {
                         root.Measure(new Size(width, double.PositiveInfinity));

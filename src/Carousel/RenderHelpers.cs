@@ -68,7 +68,7 @@ namespace Carousel
             return palette[index];
         }
 
-        public static bool IsActivated()
+        public static bool UseRoundPhotos()
         {
             try
             {
@@ -121,7 +121,7 @@ namespace Carousel
             // Produces either a circle with the shorter side as its diameter, or a rounded
             // rectangle whose corner radius is 14% of that side. For 214 that is a radius of 107,
             // or a corner of about 30.
-            if (IsActivated())
+            if (UseRoundPhotos())
             {
                 double diameter = Math.Min(w, h);
                 return new EllipseGeometry(new Point(w / 2, h / 2), diameter / 2, diameter / 2);

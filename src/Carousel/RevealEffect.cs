@@ -613,7 +613,7 @@ namespace Carousel
             {
                 BorderBrush = new SolidColorBrush(Color.FromArgb(230, 255, 215, 130)),
                 BorderThickness = new Thickness(isWinner ? 3 : 2),
-                CornerRadius = new CornerRadius(RenderHelpers.IsActivated() ? imageDiameter / 2 : imageDiameter * 0.14),
+                CornerRadius = new CornerRadius(RenderHelpers.UseRoundPhotos() ? imageDiameter / 2 : imageDiameter * 0.14),
                 IsHitTestVisible = false
             };
             imageHost.Children.Add(frame);
@@ -746,7 +746,7 @@ namespace Carousel
                     slot.Photo.Width = imageDiameter;
                     slot.Photo.Height = imageDiameter;
                     slot.Photo.Clip = RenderHelpers.CreateShape(imageDiameter, imageDiameter);
-                    slot.Frame.CornerRadius = new CornerRadius(RenderHelpers.IsActivated() ? imageDiameter / 2 : imageDiameter * 0.14);
+                    slot.Frame.CornerRadius = new CornerRadius(RenderHelpers.UseRoundPhotos() ? imageDiameter / 2 : imageDiameter * 0.14);
                     slot.LastSize = imageDiameter;
                 }
             }

@@ -617,7 +617,7 @@ namespace TelsaTo.WPF.Views
             }
             else
             {
-                bool isRound = RenderHelpers.IsActivated();
+                bool isRound = RenderHelpers.UseRoundPhotos();
                 var rowCanvas = new Canvas { Width = cw, Height = wallHeights[rowIndex] };
                 for (int c = 0; c < row.Items.Count; c++)
                 {
