@@ -9,8 +9,8 @@ namespace TelsaTo.WPF.Views
     internal static class ConfigDefaults
     {
         public static string EmptyString => StringTable.StringAt4();
-        public static string EnableSoundOn => StringTable.StringAt2();
-        public static string EnableSoundOff => StringTable.StringAt1();
+        public static string ToggleOn => StringTable.StringAt2();
+        public static string ToggleOff => StringTable.StringAt1();
         public static string MonitorModeFullScreen => StringTable.StringAt25();
         public static string MonitorModeWindow => StringTable.StringAt26();
         public static string MonitorWindowWidthDefault => StringTable.StringAt284();
@@ -18,11 +18,11 @@ namespace TelsaTo.WPF.Views
         public static string DigitCountDefaultString => StringTable.Text484();
         // NumberLotterySettingsWindow reads the order as StringAt25 by default and as high first
         // when it equals StringAt26.
-        public static string OrderDefaultHighFirst => StringTable.StringAt25();
+        public static string OrderLowFirst => StringTable.StringAt25();
         public static string OrderHighFirst => StringTable.StringAt26();
         // The speed is the settings window's combo index: 0 slow, 1 normal, 2 fast.
-        public const string BgVideoSpeedFast = "2";
-        public const string BgVideoSpeedNormal = "1";
+        public const string SpeedFast = "2";
+        public const string SpeedNormal = "1";
         public static string DefaultFontName => StringTable.StringAt71();
         public const string DefaultFontSizeString = "44";
         public const string DefaultFontColorCyan = "0|220|255";
@@ -50,6 +50,6 @@ namespace TelsaTo.WPF.Views
         public const string MenuExportHistoryLabel = "导出历史记录…";
         public const string MenuCloseLabel = "关闭";
         // Added to the text labels' own menus; choosing it closes the window.
-        public const string BgSelectWindowOpenLabel = "关闭摇号窗口";
+        public const string MenuCloseWindowLabel = "关闭摇号窗口";
     }
 }

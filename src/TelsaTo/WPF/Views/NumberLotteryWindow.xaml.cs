@@ -153,15 +153,15 @@ namespace TelsaTo.WPF.Views
 
             // The ticker bar shows unless it is explicitly off, and the history panel shows only
             // if it is explicitly on.
-            bool showSubtitle = Cfg(ShowSubtitleKey, ConfigDefaults.EnableSoundOn) != ConfigDefaults.EnableSoundOff;
+            bool showSubtitle = Cfg(ShowSubtitleKey, ConfigDefaults.ToggleOn) != ConfigDefaults.ToggleOff;
             if (SubtitleBorder != null)
                 SubtitleBorder.Visibility = showSubtitle ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
-            bool showHistory = Cfg(ShowHistoryKey, ConfigDefaults.EnableSoundOff) == ConfigDefaults.EnableSoundOn;
+            bool showHistory = Cfg(ShowHistoryKey, ConfigDefaults.ToggleOff) == ConfigDefaults.ToggleOn;
             if (HistoryHost != null)
                 HistoryHost.Visibility = showHistory ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
-            _enableDigitJump = Cfg(DigitJumpKey, ConfigDefaults.EnableSoundOn) != ConfigDefaults.EnableSoundOff;
+            _enableDigitJump = Cfg(DigitJumpKey, ConfigDefaults.ToggleOn) != ConfigDefaults.ToggleOff;
 
             RestyleDigitBlocks();
         }
@@ -196,7 +196,7 @@ namespace TelsaTo.WPF.Views
             int min = GetRangeMin(unitIndex);
             int max = GetRangeMax(unitIndex);
 
-            bool excludeFour = Cfg(ExcludeFourKey, ConfigDefaults.EnableSoundOff) == ConfigDefaults.EnableSoundOn;
+            bool excludeFour = Cfg(ExcludeFourKey, ConfigDefaults.ToggleOff) == ConfigDefaults.ToggleOn;
             HashSet<int> exclude = new();
             foreach (var e in Cfg(ExcludeListKey, ConfigDefaults.EmptyString)
                          .Split(new[] { ',', '，', ';', '；', ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries))
@@ -224,17 +224,17 @@ namespace TelsaTo.WPF.Views
             return pool[_rnd.Next(pool.Count)];
         }
 
-        private bool HighFirst => Cfg(OrderKey, ConfigDefaults.OrderDefaultHighFirst) == ConfigDefaults.OrderHighFirst;
+        private bool HighFirst => Cfg(OrderKey, ConfigDefaults.OrderLowFirst) == ConfigDefaults.OrderHighFirst;
         /// <summary>
         /// Unknown speed values fall through to the slowest interval, 130 ms.
         /// </summary>
-        private int SpeedMs => Cfg(SpeedKey, ConfigDefaults.BgVideoSpeedNormal) switch
+        private int SpeedMs => Cfg(SpeedKey, ConfigDefaults.SpeedNormal) switch
         {
-            ConfigDefaults.BgVideoSpeedFast => 45,
-            ConfigDefaults.BgVideoSpeedNormal => 80,
+            ConfigDefaults.SpeedFast => 45,
+            ConfigDefaults.SpeedNormal => 80,
             _ => 130
         };
-        private bool EnableSound => Cfg(EnableSoundKey, ConfigDefaults.EnableSoundOn) != ConfigDefaults.EnableSoundOff;
+        private bool EnableSound => Cfg(EnableSoundKey, ConfigDefaults.ToggleOn) != ConfigDefaults.ToggleOff;
 
         private static Brush CyanBrush()
         {
@@ -432,7 +432,7 @@ namespace TelsaTo.WPF.Views
             if (DigitPanel == null) return;
             string fontName = Cfg(FontNameKey, ConfigDefaults.DefaultFontName);
             double fontSize = double.TryParse(Cfg(FontSizeKey, ConfigDefaults.DefaultFontSizeString), out var fs) ? Math.Max(12, fs) : 44;
-            bool bold = Cfg(FontBoldKey, ConfigDefaults.EnableSoundOn) == ConfigDefaults.EnableSoundOn;
+            bool bold = Cfg(FontBoldKey, ConfigDefaults.ToggleOn) == ConfigDefaults.ToggleOn;
             var color = GetFontColor();
             int count = Math.Max(1, DigitPanel.Children.Count);
             double available = Math.Max(820, Width * 0.8);
@@ -645,7 +645,7 @@ namespace TelsaTo.WPF.Views
         {
             bool show = HistoryHost.Visibility != System.Windows.Visibility.Visible;
             HistoryHost.Visibility = show ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-            SettingsDatabase.Instance.SetSetting(ShowHistoryKey, show ? ConfigDefaults.EnableSoundOn : ConfigDefaults.EnableSoundOff);
+            SettingsDatabase.Instance.SetSetting(ShowHistoryKey, show ? ConfigDefaults.ToggleOn : ConfigDefaults.ToggleOff);
         }
 
         private void ApplyFont(TextBlock tb, string configKey)
@@ -660,7 +660,7 @@ namespace TelsaTo.WPF.Views
             {
                 tb.FontFamily = new System.Windows.Media.FontFamily(p[0]);
                 if (double.TryParse(p[1], out double sz) && sz > 0) tb.FontSize = sz;
-                tb.FontWeight = p[2] == ConfigDefaults.EnableSoundOn ? System.Windows.FontWeights.Bold : System.Windows.FontWeights.Normal;
+                tb.FontWeight = p[2] == ConfigDefaults.ToggleOn ? System.Windows.FontWeights.Bold : System.Windows.FontWeights.Normal;
                 if (byte.TryParse(p[3], out byte r) && byte.TryParse(p[4], out byte g) && byte.TryParse(p[5], out byte b))
                     tb.Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(r, g, b));
             }
@@ -672,7 +672,7 @@ namespace TelsaTo.WPF.Views
             try
             {
                 using var dlg = new System.Windows.Forms.FontDialog();
-                bool bold = Cfg(FontBoldKey, ConfigDefaults.EnableSoundOn) == ConfigDefaults.EnableSoundOn;
+                bool bold = Cfg(FontBoldKey, ConfigDefaults.ToggleOn) == ConfigDefaults.ToggleOn;
                 dlg.Font = new System.Drawing.Font(
                     Cfg(FontNameKey, ConfigDefaults.DefaultFontName),
                     (float)Math.Max(12, double.TryParse(Cfg(FontSizeKey, ConfigDefaults.DefaultFontSizeString), out var fs) ? fs : 44),
@@ -687,7 +687,7 @@ namespace TelsaTo.WPF.Views
                     // way on any locale.
                     SettingsDatabase.Instance.SetSetting(FontSizeKey, dlg.Font.Size.ToString(ConfigDefaults.InvariantRealFormat));
                     SettingsDatabase.Instance.SetSetting(FontBoldKey, dlg.Font.Bold
-                        ? ConfigDefaults.EnableSoundOn : ConfigDefaults.EnableSoundOff);
+                        ? ConfigDefaults.ToggleOn : ConfigDefaults.ToggleOff);
                     SettingsDatabase.Instance.SetSetting(FontColorKey,
                         $"{dlg.Color.R}|{dlg.Color.G}|{dlg.Color.B}");
                     UpdateDigitBlocksForeground();
@@ -710,15 +710,15 @@ namespace TelsaTo.WPF.Views
                 ApplyFont(SubtitleText, HintFont2Key);
 
                 SettingsDatabase.Instance.SetSetting(CountKey, dlg.DigitCount.ToString());
-                SettingsDatabase.Instance.SetSetting(OrderKey, dlg.HighFirst ? ConfigDefaults.OrderHighFirst : ConfigDefaults.OrderDefaultHighFirst);
+                SettingsDatabase.Instance.SetSetting(OrderKey, dlg.HighFirst ? ConfigDefaults.OrderHighFirst : ConfigDefaults.OrderLowFirst);
                 SettingsDatabase.Instance.SetSetting(SpeedKey, dlg.SpeedIndex.ToString());
-                SettingsDatabase.Instance.SetSetting(EnableSoundKey, dlg.EnableSound ? ConfigDefaults.EnableSoundOn : ConfigDefaults.EnableSoundOff);
-                SettingsDatabase.Instance.SetSetting(ExcludeFourKey, dlg.ExcludeFour ? ConfigDefaults.EnableSoundOn : ConfigDefaults.EnableSoundOff);
+                SettingsDatabase.Instance.SetSetting(EnableSoundKey, dlg.EnableSound ? ConfigDefaults.ToggleOn : ConfigDefaults.ToggleOff);
+                SettingsDatabase.Instance.SetSetting(ExcludeFourKey, dlg.ExcludeFour ? ConfigDefaults.ToggleOn : ConfigDefaults.ToggleOff);
                 SettingsDatabase.Instance.SetSetting(ExcludeListKey, dlg.ExcludeList);
                 SettingsDatabase.Instance.SetSetting(StartHotkeyKey, dlg.StartHotkey);
-                SettingsDatabase.Instance.SetSetting(ShowSubtitleKey, dlg.ShowSubtitle ? ConfigDefaults.EnableSoundOn : ConfigDefaults.EnableSoundOff);
-                SettingsDatabase.Instance.SetSetting(ShowHistoryKey, dlg.ShowHistory ? ConfigDefaults.EnableSoundOn : ConfigDefaults.EnableSoundOff);
-                SettingsDatabase.Instance.SetSetting(DigitJumpKey, dlg.DigitJump ? ConfigDefaults.EnableSoundOn : ConfigDefaults.EnableSoundOff);
+                SettingsDatabase.Instance.SetSetting(ShowSubtitleKey, dlg.ShowSubtitle ? ConfigDefaults.ToggleOn : ConfigDefaults.ToggleOff);
+                SettingsDatabase.Instance.SetSetting(ShowHistoryKey, dlg.ShowHistory ? ConfigDefaults.ToggleOn : ConfigDefaults.ToggleOff);
+                SettingsDatabase.Instance.SetSetting(DigitJumpKey, dlg.DigitJump ? ConfigDefaults.ToggleOn : ConfigDefaults.ToggleOff);
                 _enableDigitJump = dlg.DigitJump;
 
                 string bgPath = PathResolver.ResolvePath(dlg.BackgroundPath);
@@ -1207,11 +1207,11 @@ namespace TelsaTo.WPF.Views
             foreach (var item in ctxMenu.Items)
             {
                 if (item is System.Windows.Controls.MenuItem mi &&
-                    string.Equals(mi.Header as string, ConfigDefaults.BgSelectWindowOpenLabel, StringComparison.Ordinal))
+                    string.Equals(mi.Header as string, ConfigDefaults.MenuCloseWindowLabel, StringComparison.Ordinal))
                     return;
             }
             ctxMenu.Items.Add(new System.Windows.Controls.Separator());
-            var miClose = new System.Windows.Controls.MenuItem { Header = ConfigDefaults.BgSelectWindowOpenLabel };
+            var miClose = new System.Windows.Controls.MenuItem { Header = ConfigDefaults.MenuCloseWindowLabel };
             miClose.Click += (s, ev) => { try { onClose(); } catch { } };
             ctxMenu.Items.Add(miClose);
         }
